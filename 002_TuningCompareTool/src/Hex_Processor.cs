@@ -317,9 +317,58 @@ namespace TuningCompareTool
             return strByteArray;
         }
 
+        /// <summary>
+        /// Writes HexArray as Intel HEX with HexArray[0] at address 0: a type 04 record wherever
+        /// the upper 16 address bits change, type 00 records of up to 16 bytes and the type 01 end
+        /// record, each line CRLF-terminated. Every byte is written, 0xFF included, so
+        /// DecodeIntelHex reads back the same bytes.
+        /// </summary>
         public void ByteArray2Hex(Byte[] HexArray, String FilePath)
         {
+            Int32 inUpperAddress = -1;
+            Byte[] bSaveMemory;
 
+            StreamWriter spw = new StreamWriter(FilePath, false);
+            for (Int32 inHexAddress = 0x00; inHexAddress < HexArray.Length; inHexAddress += _IHEX_MAX_DATA_LEN_)
+            {
+                // Records start on 16-byte boundaries, so none crosses a 64 KB boundary.
+                if ((inHexAddress >> 0x010) != inUpperAddress)
+                {
+                    inUpperAddress = inHexAddress >> 0x010;
+                    spw.Write(IntelHexRecord(0x04, 0x0000, new Byte[] { (Byte)(inUpperAddress >> 0x08), (Byte)inUpperAddress }) + "\r\n");
+                }
+
+                // The last record holds what is left when the length is not a multiple of 16.
+                bSaveMemory = new Byte[Math.Min(_IHEX_MAX_DATA_LEN_, HexArray.Length - inHexAddress)];
+                Array.Copy(HexArray, inHexAddress, bSaveMemory, 0x00, bSaveMemory.Length);
+                spw.Write(IntelHexRecord(0x00, inHexAddress & 0xFFFF, bSaveMemory) + "\r\n");
+            }
+            spw.Write(IntelHexRecord(0x01, 0x0000, new Byte[0x00]) + "\r\n");
+            spw.Close();
+        }
+
+        /// <summary>
+        /// One record line: colon, count, 16-bit offset, type, data and checksum, two hex digits a
+        /// byte. The checksum makes all bytes after the colon sum to 0 modulo 256, the check
+        /// DecodeIntelHex does. Example: type 01 with no data gives ":00000001FF".
+        /// </summary>
+        private static String IntelHexRecord(Byte inGetStyle, Int32 inOffset, Byte[] bSaveMemory)
+        {
+            Byte[] bRecord = new Byte[bSaveMemory.Length + 0x05];
+            Int32 inCheckSum = 0x00;
+
+            bRecord[0x00] = (Byte)bSaveMemory.Length;
+            bRecord[0x01] = (Byte)(inOffset >> 0x08);
+            bRecord[0x02] = (Byte)inOffset;
+            bRecord[0x03] = inGetStyle;
+            Array.Copy(bSaveMemory, 0x00, bRecord, 0x04, bSaveMemory.Length);
+            for (Int32 i = 0x00; i < bRecord.Length - 0x01; i++)
+            {
+                inCheckSum += bRecord[i];
+            }
+            bRecord[bRecord.Length - 0x01] = (Byte)(0x100 - (inCheckSum & 0xFF));
+
+            return ":" + ByteArrayToString(bRecord);
         }
 
     }

@@ -1002,6 +1002,9 @@ namespace DalnoLix {
 		/// Same value as the 0x0C written directly by both open-frame methods.
 		/// </summary>
 		public const byte MC_OPEN = 0x0C;
+		public const byte MC_OPEN_RAW = 0x0C;
+		public const byte MC_AD_RAW = 0x01;
+		public const byte MC_AD_DAC = 0x04;
 
 		public const byte MC_RAW_BIT = 0x01;
 		public const byte MC_BG_BIT = 0x02;

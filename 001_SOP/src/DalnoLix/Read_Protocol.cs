@@ -110,11 +110,11 @@ namespace DalnoLix
                                     {
                                         if (Global_Variable.gs16UsbDevicePID == (short)Parameters.Protocol)
                                         {
-                                            Read_MC_DAC_I2C(Global.TP_Data_State.MC_PDAC);
+                                            Read_MC_DAC_I2C(TP_Data_State.MC_PDAC);
                                         }
                                         else
                                         {
-                                            Read_MC_DAC_USB(Global.TP_Data_State.MC_PDAC);
+                                            Read_MC_DAC_USB(TP_Data_State.MC_PDAC);
                                         }
 
                                     }
@@ -122,11 +122,11 @@ namespace DalnoLix
                                     {
                                         if (Global_Variable.gs16UsbDevicePID == (short)Parameters.Protocol)
                                         {
-                                            Read_MC_DAC_I2C(Global.TP_Data_State.MC_NDAC);
+                                            Read_MC_DAC_I2C(TP_Data_State.MC_NDAC);
                                         }
                                         else
                                         {
-                                            Read_MC_DAC_USB(Global.TP_Data_State.MC_NDAC);
+                                            Read_MC_DAC_USB(TP_Data_State.MC_NDAC);
                                         }
                                     }
                                     else if (Global_Variable.bCDC_DataState == (byte)TP_Data_State.SC_PDAC)
@@ -456,7 +456,7 @@ namespace DalnoLix
             while (true)
             {
                 // Any mode other than MC_PDAC writes to the negative table.
-                if (u8McDAC_Mode == Global.TP_Data_State.MC_PDAC)
+                if (u8McDAC_Mode == TP_Data_State.MC_PDAC)
                 {
                     // DAC cells are one byte each, read as signed: 0x7F is 127, 0x80 is -128, 0xFF
                     // is -1. With i stepping by 1, an I2C packet carries up to 30 cells and a USB
@@ -583,7 +583,7 @@ namespace DalnoLix
             }
             while (true)
             {
-                if (u8McDAC_Mode == Global.TP_Data_State.MC_PDAC)
+                if (u8McDAC_Mode == TP_Data_State.MC_PDAC)
                 {
                     Global_Variable.gas8MC_DAC_P[gu8MC_Y, gu8MC_X] = unchecked((sbyte)(Global_Variable.gabReadBuffer[i + 6]));
                 }

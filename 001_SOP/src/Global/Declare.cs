@@ -325,6 +325,22 @@ namespace Global
         public const int WM_MESSAGE_PARAMETER = 0x400 + 7;
         public const int WM_PROGRESSBARMAX = 0x400 + 8;
         public const int WM_PROGRESSBARVALUE = 0x400 + 9;
+        // Numbers handled by FormMain.WndProc
+        public enum WM_User
+        {
+            InitProgressBar = 1032,
+            SetPosProgressBar = 1033,
+        }
+        public enum WNDMSG
+        {
+            WM_LOGDISPLAY = 1029,
+            WM_PROGRESS_SETMAX = 1032,
+            WM_PROGRESS_SETPOS = 1033,
+        }
+        public enum MessageType
+        {
+            MT_SHOW_ERROR = 9,
+        }
         // Define calling convention...
         [DllImport("user32.dll")]
         public static extern int SendMessage(IntPtr hWnd, int Msg, int wParam, int lParam);
@@ -399,6 +415,114 @@ namespace Global
             SCY.Clear();
         }
     }
+    /// <summary>
+    /// Tuning ranges and current settings read from the template. Sequential, so it can be copied
+    /// to unmanaged memory for WM_COPYDATA.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct _PARA_RANGE
+    {
+        public UInt16 u16ReceivedFrom;
+        public UInt16 u16TX_MaxCh;
+        public UInt16 u16RX_MaxCh;
+        public UInt16 u16RX_StartCH_RXMaxRange;
+        public UInt16 u16RX_EndCH_RXMaxRange;
+        public UInt16 u16TX_StartCH_RXMaxRange;
+        public UInt16 u16TX_EndCH_RXMaxRange;
+        public UInt16 u16RX_StartCH_TXMaxRange;
+        public UInt16 u16RX_EndCH_TXMaxRange;
+        public UInt16 u16TX_StartCH_TXMaxRange;
+        public UInt16 u16TX_EndCH_TXMaxRange;
+        public UInt16 u16TX_StartCH;
+        public UInt16 u16TX_EndCH;
+        public UInt16 u16RX_StartCH;
+        public UInt16 u16RX_EndCH;
+        public UInt16 u16SetChannel_Enable;
+        public UInt16 u16NODP;
+        public UInt16 u16NODP_Max;
+        public UInt16 u16NODP_Min;
+        public UInt16 u16MC_TXPW;
+        public UInt16 u16MC_TXPW_Start;
+        public UInt16 u16MC_TXPW_End;
+        public UInt16 u16SC_TXPW;
+        public UInt16 u16SC_TXPW_Start;
+        public UInt16 u16SC_TXPW_End;
+        public UInt16 u16TXPW_STEP;
+        public UInt16 u16TDB;
+        public UInt16 u16MC_Gain_RF;
+        public UInt16 u16MC_Gain_RINT;
+        public UInt16 u16MC_Gain_RF_Initial;
+        public UInt16 u16MC_Gain_RINT_Initial;
+        public UInt16 u16SC_Gain_RF_Initial;
+        public UInt16 u16SC_Gain_RINT_Initial;
+        public UInt16 u16SC_X_Gain_RF;
+        public UInt16 u16SC_X_Gain_RINT;
+        public UInt16 u16SC_Y_Gain_RF;
+        public UInt16 u16SC_Y_Gain_RINT;
+        public UInt16 u16MC_GAIN_RANK_START;
+        public UInt16 u16MC_GAIN_RANK_END;
+        public UInt16 u16SC_GAIN_RANK_START;
+        public UInt16 u16SC_GAIN_RANK_END;
+        public UInt16 u16BK_Enable;
+        public UInt16 u16MC_BK_Cnt;
+        public UInt16 u16MC_BK_CNT_Start;
+        public UInt16 u16MC_BK_CNT_End;
+        public UInt16 u16SC_X_BK_Cnt;
+        public UInt16 u16SC_X_BK_CNT_Start;
+        public UInt16 u16SC_X_BK_CNT_End;
+        public UInt16 u16SC_Y_BK_Cnt;
+        public UInt16 u16SC_Y_BK_CNT_Start;
+        public UInt16 u16SC_Y_BK_CNT_End;
+        public UInt16 u16MC_TDF_TDB;
+        public UInt16 u16SC_TDF;
+        public UInt16 u16TDF_TDB_Start;
+        public UInt16 u16TDF_TDB_End;
+        public UInt16 u16TDF_TDB_Step;
+        public UInt16 u16Min_DeltaC_Frame_CNT;
+        public UInt16 u16SNR_FRAME_CNT;
+        public Int32 i32AlgoTime;
+        public Double dScanTime;
+    }
+
+    public struct _SCAN_CHANNEL_RESULT
+    {
+        public UInt16 u16RX_StartCH;
+        public UInt16 u16RX_EndCH;
+        public UInt16 u16TX_StartCH;
+        public UInt16 u16TX_EndCH;
+    }
+
+    public class ParameterStruct
+    {
+        public struct Scan_Channel
+        {
+            public UInt16 u16TX_MaxChannelNb;
+            public UInt16 u16RX_MaxChannelNb;
+            public UInt16 u16RX_StartCh;
+            public UInt16 u16RX_EndCh;
+            public UInt16 u16TX_StartCh;
+            public UInt16 u16TX_EndCh;
+            public UInt16 u16SensingNb;
+            public UInt16 u16DrivingNb;
+        }
+
+        public struct Analysis_Parameters
+        {
+            // FormMain builds one with (28, 300, 0u); nothing reads it back.
+            public Analysis_Parameters(int i32Value1, int i32Value2, uint u32Value3)
+            {
+            }
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct COPYDATASTRUCT
+    {
+        public IntPtr dwData;
+        public int cbData;
+        public IntPtr lpData;
+    }
+
     public struct _PARA_CONTROL
     {
        static public bool gbolTChartMark_Enable;
@@ -671,6 +795,52 @@ namespace Global
         #endregion
     }
 
+    /// <summary>
+    /// The device's own settings, filled from its 0xFA reply (Read_Protocol).
+    /// </summary>
+    class INITIAL_PARAMETER
+    {
+        public static UInt16 u16MC_TXPW;
+        public static UInt16 u16SC_TXPW;
+        public static UInt16 u16NODP;
+        public static UInt16 u16MC_Gain_RF;
+        public static UInt16 u16MC_Gain_RINT;
+        public static UInt16 u16SC_X_Gain_RF;
+        public static UInt16 u16SC_X_Gain_RINT;
+        public static UInt16 u16SC_Y_Gain_RF;
+        public static UInt16 u16SC_Y_Gain_RINT;
+        public static UInt16 u16MC_BK_Cnt;
+        public static UInt16 u16SC_X_BK_Cnt;
+        public static UInt16 u16SC_Y_BK_Cnt;
+        public static UInt16 u16MC_TDF_TDB;
+        public static UInt16 u16SC_TDF;
+        public static UInt16 u16TX_StartCh;
+        public static UInt16 u16TX_EndCh;
+        public static UInt16 u16RX_StartCh;
+        public static UInt16 u16RX_EndCh;
+    }
+
+    class ParameterDefine
+    {
+        /// <summary>
+        /// WParam of message 1029: which prompt or picture FormMain.WndProc shows.
+        /// </summary>
+        public enum ChannelTouch
+        {
+            Hide = 1,
+            TouchInstruction = 2,
+            Copper_Rod_Enabled = 3,
+            Copper_Rod_Disabled = 4,
+            Copper_Rod_Removed_EnableTouch = 5,
+            Copper_Rod_Removed_DisableTouch = 6,
+            NoCopperRod_Analyzing = 7,
+            NoCopperRod = 8,
+            Result = 9,
+            Busy = 10,
+            HideALL = 11,
+        }
+    }
+
     class RecordStatus
     {
         public const UInt16 RECORD_GETDATA = 0x01;
@@ -755,4 +925,11 @@ namespace Global
         }
     }
     #endregion
+}
+
+namespace CustomException
+{
+    public class GainOutOffRangeException : Exception
+    {
+    }
 }

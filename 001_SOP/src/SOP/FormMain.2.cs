@@ -4,18 +4,8 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using System.Data.SQLite;
 
-using TPRSP250_Receiving;
-using Global_Variable;
 using Global;
-using Common;
-using Console_UI;
-using Option_Table;
-using TPRSP250_Transmitting;
 using WELROVIK;
-using Debug_Function;
-using BasicFunction;
-using Student_T;
-using Global.AutoTuning;
 
 namespace SOP
 {

@@ -2,7 +2,7 @@ using System.Windows.Forms;
 using System.Data.SQLite;
 using KK_USB;
 using Auto_Tuning.Global;
-using SOP.Global;
+using Global;
 using WELROVIK;
 using DalnoLix;
 

@@ -178,7 +178,7 @@ namespace SOP
                 if (rtn == DialogResult.Yes)
                 {
                     genumAICoreStatus = enumAICoreState.FIND_MINIMUM_TOUCH;
-                    AICoreState[(int)((byte)AI.FIND_MINIMUM_TOUCH)] = false;
+                    AICoreState[(int)((byte)enumAICoreState.FIND_MINIMUM_TOUCH)] = false;
                     return Global.Global_Variable.SendCommandResult;
                 }
             }
@@ -200,7 +200,7 @@ namespace SOP
                         if (rtn == DialogResult.Yes)
                         {
                             genumAICoreStatus = enumAICoreState.FIND_MINIMUM_TOUCH;
-                            AICoreState[(int)((byte)AI.FIND_MINIMUM_TOUCH)] = false;
+                            AICoreState[(int)((byte)enumAICoreState.FIND_MINIMUM_TOUCH)] = false;
                             return Global.Global_Variable.SendCommandResult;
                         }
                     }
@@ -218,7 +218,7 @@ namespace SOP
                             if (rtn == DialogResult.Yes)
                             {
                                 genumAICoreStatus = enumAICoreState.FIND_MINIMUM_TOUCH;
-                                AICoreState[(int)((byte)AI.FIND_MINIMUM_TOUCH)] = false;
+                                AICoreState[(int)((byte)enumAICoreState.FIND_MINIMUM_TOUCH)] = false;
                                 return Global.Global_Variable.SendCommandResult;
                             }
                         }

@@ -409,6 +409,22 @@ namespace SOP
             tChartTouch.Legend.Font.Size = 12;
         }
         
+        private void Version_Setting()
+        {
+            this.Text = "Auto Tuning Tool V" + Application.ProductVersion;
+        }
+
+        /// <summary>
+        /// Message 1026: the buttons follow the connection and whether a scan or tuning runs.
+        /// </summary>
+        private void WindowsControlsEnableChanges()
+        {
+            bool bolRunning = !IsStopTest && ((thdStartTest != null && thdStartTest.IsAlive) || (thdScanChannel != null && thdScanChannel.IsAlive));
+            btnStart.Enabled = IsUsbOpen && !bolRunning;
+            btnScanChStart.Enabled = IsUsbOpen && !bolRunning;
+            btnStopRecord.Enabled = IsUsbOpen && bolRunning;
+        }
+
         /// <summary>
         /// The custom message numbers must match what worker code passes to
         /// MessageDefine.SendMessage. base.WndProc still runs for handled messages.

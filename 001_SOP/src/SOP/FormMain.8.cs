@@ -119,6 +119,85 @@ namespace SOP
             SW_Tmp.Write("");
             SW_Tmp.Close();
         }
+
+        /// <summary>
+        /// Index of the parameter Name in the template group TypeName, -1 when either is absent.
+        /// </summary>
+        private int GetTuningDataExists(string TypeName, string Name)
+        {
+            int i32Group = TPLProcess.XMLContent.FindIndex(x => x.strTypeName == TypeName);
+            if (i32Group == -1)
+            {
+                return -1;
+            }
+            return TPLProcess.XMLContent[i32Group].lsTuningVar.FindIndex(x => x.strName == Name);
+        }
+
+        /// <summary>
+        /// Current value (Value[0]) of the parameter Name in the group TypeName, -1 when absent.
+        /// </summary>
+        private int GetTuningDataFromTPLProcess(string TypeName, string Name)
+        {
+            int i32Item = GetTuningDataExists(TypeName, Name);
+            if (i32Item == -1)
+            {
+                return -1;
+            }
+            return TPLProcess.XMLContent.Find(x => x.strTypeName == TypeName).lsTuningVar[i32Item].alValue[0];
+        }
+
+        /// <summary>
+        /// Writes Value into Value[0] of the "ADC" parameter Name and into its grid cell.
+        /// </summary>
+        private void SetTuningDataToTPLProcess(string Name, ushort Value)
+        {
+            int i32Group = TPLProcess.XMLContent.FindIndex(x => x.strTypeName == "ADC");
+            int i32Item = GetTuningDataExists("ADC", Name);
+            if (i32Item == -1)
+            {
+                return;
+            }
+            TPLProcess.XMLContent[i32Group].lsTuningVar[i32Item].alValue[0] = Value;
+            this.Invoke(new MethodInvoker(delegate ()
+            {
+                foreach (DataGridView TmpDataGridView in ValueDataGridView)
+                {
+                    foreach (DataGridViewRow Row in TmpDataGridView.Rows)
+                    {
+                        if (Convert.ToInt32(Row.Cells[(int)enumDataGridViewColumn._PAGECOUNT_].Value) == i32Group
+                            && Convert.ToInt32(Row.Cells[(int)enumDataGridViewColumn._ITEMCOUNT_].Value) == i32Item)
+                        {
+                            Row.Cells[(int)enumDataGridViewColumn._VALUE_].Value = (int)Value;
+                        }
+                    }
+                }
+            }));
+        }
+
+        /// <summary>
+        /// Refuses a value outside the row's Min..Max; a valid value goes into the template.
+        /// </summary>
+        private void DGV_CellValidating(object sender, DataGridViewCellValidatingEventArgs e)
+        {
+            if (e.ColumnIndex != (int)enumDataGridViewColumn._VALUE_)
+            {
+                return;
+            }
+            DataGridViewRow Row = ((DataGridView)sender).Rows[e.RowIndex];
+            int i32Max = Convert.ToInt32(Row.Cells[(int)enumDataGridViewColumn._MAX_].Value);
+            int i32Min = Convert.ToInt32(Row.Cells[(int)enumDataGridViewColumn._MIN_].Value);
+            int i32Value;
+            if (!Int32.TryParse(Convert.ToString(e.FormattedValue), out i32Value) || i32Value > i32Max || i32Value < i32Min)
+            {
+                // The edit stays open until the value is corrected or the edit is cancelled.
+                Row.Cells[e.ColumnIndex].ErrorText = string.Format("Please enter a value from {0} to {1}!!", i32Min, i32Max);
+                e.Cancel = true;
+                return;
+            }
+            Row.Cells[e.ColumnIndex].ErrorText = "";
+            TPLProcess.XMLContent[Convert.ToInt32(Row.Cells[(int)enumDataGridViewColumn._PAGECOUNT_].Value)]
+                .lsTuningVar[Convert.ToInt32(Row.Cells[(int)enumDataGridViewColumn._ITEMCOUNT_].Value)].alValue[0] = i32Value;
+        }
         #endregion
 
         #region Log Analysis Core Function

@@ -4,7 +4,6 @@ using LanneZo;
 using System.Threading;
 using WELROVIK;
 using Global;
-using DORTAVAN;
 using DalnoLix;
 using System.Text;
 using System.Data;
@@ -41,35 +40,9 @@ namespace SOP
         private DalnoLix.Write_Protocol WriteProtocol = new DalnoLix.Write_Protocol(ref Global.Global_Variable.gabWriteBuffer, ref Global.Global_Variable.gabReadBuffer);
         private DalnoLix.CDC_Protocol CDCProtocol = new DalnoLix.CDC_Protocol();
         private ushort gus16RecordStatus = 3;
-        private DORTAVAN.USBHID UsbHid = new DORTAVAN.USBHID();
+        private KK_USB.USBHID UsbHid = new KK_USB.USBHID();
         private DataTable dtScanTime_Pre = new DataTable("ScanTime_Pre");
 
-        /// <summary>
-        /// The scan-channel state machine keeps its current and previous state in the fields below.
-        /// AICoreState_ScanCh holds one flag per member of this enum.
-        /// </summary>
-        private enum enumScanChAICoreState
-        {
-            Idle,
-            Connect2Device,
-            Waiting,
-            DetectContainer,
-            DetectOpenShort,
-            FunctionVerify,
-            CheckResult,
-        };
-        private enum enumScanChProcessState
-        {
-            Idle,
-            Detect,
-            Verify,
-            PadtoPad,
-            Inverval,
-            Container,
-            OpenShort,
-            Failed,
-            Pass,
-        };
         private enumScanChAICoreState genumScanChAICoreStatus;
         private enumScanChAICoreState genumPreScanChAICoreStatus;
         private enumScanChProcessState genumScanChProcessStatus;
@@ -84,53 +57,13 @@ namespace SOP
         /// </summary>
         private bool[] AICoreState_ScanCh = new bool[Enum.GetNames(typeof(enumScanChAICoreState)).Length];
 
-        /// <summary>
-        /// Main tuning state machine states; AICoreState holds one flag per member, indexed by this
-        /// order.
-        /// </summary>
-        private enum enumAICoreState
-        {
-            Idle,
-            Connect2Device,
-            Waiting,
-            GetData,
-            Analysis,
-            CheckTargetPass,
-            CheckTargetFail,
-        };
         private enumAICoreState genumAICoreStatus;
 
         private enumAICoreState genumPreAIState;
-        /// <summary>
-        /// These process steps are tracked apart from the core states, so one core state can span
-        /// several steps.
-        /// </summary>
-        private enum enumAIProcessState
-        {
-            Idle,
-            ScanChannelStart,
-            GetCurScanData,
-            ResetSettingState,
-            ScanChannelOrder,
-            ScanChannelStop,
-            WaitingOrderStop,
-            CheckAllWaveformReady,
-            PreAIProcess,
-            AnalysisCalPass,
-            AnalysisCalFail,
-            AIFail,
-            AIPass,
-        };
         private enumAIProcessState genumAIProcessStatus;
 
         #region Variable for SQLite
         private List<DataGridView> ValueDataGridView = new List<DataGridView>();
-        private WELROVIK.TPL_Processor TPLProcess = new WELROVIK.TPL_Processor();
-        private WELROVIK.ILI_SQLDatabase SQLDB1 = new WELROVIK.ILI_SQLDatabase();
-        private WELROVIK.ILI_SQLDatabase SQLDB2 = new WELROVIK.ILI_SQLDatabase();
-        private WELROVIK.ILI_SQLDatabase SQLDB3 = new WELROVIK.ILI_SQLDatabase();
-        private WELROVIK.ILI_SQLDatabase SQLDB4 = new WELROVIK.ILI_SQLDatabase();
-        private WELROVIK.ILI_SQLDatabase SQLDB5 = new WELROVIK.ILI_SQLDatabase();
         private WELROVIK.ILI_SQLDatabase AnalysisSQLDB1 = new WELROVIK.ILI_SQLDatabase();
         private WELROVIK.ILI_SQLDatabase AnalysisSQLDB2 = new WELROVIK.ILI_SQLDatabase();
         private WELROVIK.ILI_SQLDatabase AnalysisSQLDB3 = new WELROVIK.ILI_SQLDatabase();
@@ -160,7 +93,6 @@ namespace SOP
         private System.Windows.Forms.Button btnStart;
         private System.Windows.Forms.Button btnStopRecord;
         private System.Windows.Forms.TabControl tabTuningParameter;
-        private System.Windows.Forms.PictureBox PBox_Notification;
         private System.Windows.Forms.Label Lbl_ICName;
         private System.Windows.Forms.TableLayoutPanel tableLayoutPanelMC;
         private Steema.TeeChart.TChart tChartDeltaC;
@@ -337,6 +269,9 @@ namespace SOP
                 MessageBox.Show("TPL Can't find the necessary parameter!!", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Environment.Exit(-1); // Close the form
             }
+            Diagram_Setting_Initial();
+            // Connect to the panel once the window is shown.
+            this.Shown += delegate { new Thread(ThreadFunc_UsbConnect).Start(); };
         }
         #endregion
     }

@@ -25,7 +25,6 @@ namespace SOP
         private ILI_SQLDatabase SQLDB4 = new ILI_SQLDatabase();
         private ILI_SQLDatabase SQLDB5 = new ILI_SQLDatabase();
 
-        private Label lbl_Result;
 
 
         private void FormMain_Resize(object sender, EventArgs e)

@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using SOP;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Auto_Tuning.Tests
+{
+    /// <summary>
+    /// Opens the window on the template the tuning tool hands over (stubs/tmp.tpl), as the start does.
+    /// </summary>
+    public class FormMainTests : IDisposable
+    {
+        // The program joins its folder and file names as BaseDirectory + name; under the test
+        // runner BaseDirectory has no trailing separator, so the files are named the same way.
+        public static readonly string ProgramFolder = AppDomain.CurrentDomain.BaseDirectory;
+        public static readonly string TemplateFile = ProgramFolder + "tmp.tpl";
+        public static readonly string SignalFile = ProgramFolder + "{B2938260-3B06-45E0-9F94-CD460C7F210B}";
+        private readonly FormMain Form;
+
+        public FormMainTests()
+        {
+            Environment.SetEnvironmentVariable("temp", Path.GetTempPath().TrimEnd('/'));
+            File.Copy(Path.Combine(ProgramFolder, "template.tpl"), TemplateFile, true);
+            Form = new FormMain();
+            File.Delete(SignalFile);
+        }
+
+        public void Dispose()
+        {
+            Form.Dispose();
+        }
+
+        public static T Field<T>(object Target, string Name)
+        {
+            return (T)Target.GetType().GetField(Name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Target);
+        }
+
+        public static object Call(object Target, string Name, params object[] Args)
+        {
+            try
+            {
+                return Target.GetType().GetMethod(Name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(Target, Args);
+            }
+            catch (TargetInvocationException ex)
+            {
+                throw ex.InnerException;
+            }
+        }
+
+        private DataGridViewRow AdcRow(string Name)
+        {
+            DataGridView Grid = Field<System.Collections.Generic.List<DataGridView>>(Form, "ValueDataGridView").Single(x => x.Name == "ADC");
+            return Grid.Rows.Cast<DataGridViewRow>().Single(x => (string)x.Cells[0].Value == Name);
+        }
+
+        private bool Validate(DataGridViewRow Row, string Text)
+        {
+            DataGridViewCellValidatingEventArgs Args = (DataGridViewCellValidatingEventArgs)Activator.CreateInstance(typeof(DataGridViewCellValidatingEventArgs),
+                BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { 1, Row.Index, Text }, null);
+            Call(Form, "DGV_CellValidating", Row.DataGridView, Args);
+            return !Args.Cancel;
+        }
+
+        private int DecodedValue(string Group, string Name)
+        {
+            WELROVIK.TPL_Processor Tpl = new WELROVIK.TPL_Processor();
+            Assert.True(Tpl.DecodeTPL(TemplateFile));
+            return Tpl.XMLContent.Single(x => x.strTypeName == Group).lsTuningVar.Single(x => x.strName == Name).alValue[0];
+        }
+
+        [Fact]
+        public void Start_ShowsICNameAndOneTabPerGroup()
+        {
+            Assert.Equal("IC Name : IXBENIX2510", Field<Label>(Form, "Lbl_ICName").Text);
+            Assert.Equal(new[] { "Setting", "ADC" }, Field<TabControl>(Form, "tabTuningParameter").TabPages.Cast<TabPage>().Select(x => x.Text));
+            Assert.Equal(12, Convert.ToInt32(AdcRow("PULSE_NUMBER").Cells[1].Value));
+            Assert.Equal(1, global::Global.Global_Struct.ParameterBuffer.u16ReceivedFrom);
+            Assert.Equal(30, global::Global.Global_Struct.ParameterBuffer.u16TX_MaxCh);
+        }
+
+        [Fact]
+        public void LoadParametersFromTPL_MissingKey_ReturnsMinusOne()
+        {
+            WELROVIK.TPL_Processor Tpl = Field<WELROVIK.TPL_Processor>(Form, "TPLProcess");
+            Tpl.XMLContent.Single(x => x.strTypeName == "Setting").lsTuningVar.RemoveAll(x => x.strName == "DAC_TH");
+            Assert.Equal(-1, Call(Form, "LoadParametersFromTPL"));
+            Assert.Equal(-1, Call(Form, "GetTuningDataFromTPLProcess", "Setting", "DAC_TH"));
+        }
+
+        [Fact]
+        public void EditValue_OutsideMaxMinRefused_ValidKeptWithSignalFile()
+        {
+            DataGridViewRow Row = AdcRow("PULSE_NUMBER");
+            Assert.False(Validate(Row, "256"));
+            Assert.False(Validate(Row, "0"));
+            Assert.False(Validate(Row, "abc"));
+            Assert.True(Validate(Row, "20"));
+            Row.Cells[1].Value = 20;
+            Assert.Equal(20, Call(Form, "GetTuningDataFromTPLProcess", "ADC", "PULSE_NUMBER"));
+            Assert.True(File.Exists(SignalFile));
+        }
+
+        [Fact]
+        public void Close_RewritesTemplateWithTheValuesSet()
+        {
+            Call(Form, "SetTuningDataToTPLProcess", "TX_PULSE_WIDTH", (ushort)90);
+            Assert.Equal(90, Convert.ToInt32(AdcRow("TX_PULSE_WIDTH").Cells[1].Value));
+            Call(Form, "FormMain_FormClosing", Form, new FormClosingEventArgs(CloseReason.UserClosing, false));
+            Assert.Equal(90, DecodedValue("ADC", "TX_PULSE_WIDTH"));
+            Assert.Equal(12, DecodedValue("ADC", "PULSE_NUMBER"));
+        }
+    }
+}
