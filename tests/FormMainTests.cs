@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using SOP;
 using Xunit;
@@ -13,16 +14,16 @@ namespace Auto_Tuning.Tests
     /// <summary>
     /// Opens the window on the template the tuning tool hands over (stubs/tmp.tpl), as the start does.
     /// </summary>
-    public class FormMainTests : IDisposable
+    public abstract class WindowTestBase : IDisposable
     {
         // The program joins its folder and file names as BaseDirectory + name; under the test
         // runner BaseDirectory has no trailing separator, so the files are named the same way.
         public static readonly string ProgramFolder = AppDomain.CurrentDomain.BaseDirectory;
         public static readonly string TemplateFile = ProgramFolder + "tmp.tpl";
         public static readonly string SignalFile = ProgramFolder + "{B2938260-3B06-45E0-9F94-CD460C7F210B}";
-        private readonly FormMain Form;
+        protected readonly FormMain Form;
 
-        public FormMainTests()
+        protected WindowTestBase()
         {
             Environment.SetEnvironmentVariable("temp", Path.GetTempPath().TrimEnd('/'));
             File.Copy(Path.Combine(ProgramFolder, "template.tpl"), TemplateFile, true);
@@ -40,6 +41,11 @@ namespace Auto_Tuning.Tests
             return (T)Target.GetType().GetField(Name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Target);
         }
 
+        public static void SetField(object Target, string Name, object Value)
+        {
+            Target.GetType().GetField(Name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Target, Value);
+        }
+
         public static object Call(object Target, string Name, params object[] Args)
         {
             try
@@ -52,25 +58,56 @@ namespace Auto_Tuning.Tests
             }
         }
 
-        private DataGridViewRow AdcRow(string Name)
+        /// <summary>
+        /// Pumps the window's messages, as its message loop would, until the worker thread in
+        /// the field ThreadName ends; a timer on the window's thread answers each message box
+        /// (they run loops of their own) with Answer.
+        /// </summary>
+        protected void RunWorker(string ThreadName, DialogResult Answer, int TimeoutMs = 60000)
+        {
+            int i32Start = Environment.TickCount;
+            Thread Worker = Field<Thread>(Form, ThreadName);
+            using (System.Windows.Forms.Timer Answering = new System.Windows.Forms.Timer() { Interval = 50 })
+            {
+                Answering.Tick += delegate
+                {
+                    foreach (Form Box in Application.OpenForms.Cast<Form>().Where(x => x != Form && x.Modal).ToList())
+                    {
+                        Box.DialogResult = Answer;
+                    }
+                };
+                Answering.Start();
+                while (Worker != null && Worker.IsAlive)
+                {
+                    Assert.True(Environment.TickCount - i32Start < TimeoutMs, "the run did not end");
+                    Application.DoEvents();
+                    Thread.Sleep(10);
+                }
+            }
+        }
+
+        protected int DecodedValue(string Group, string Name)
+        {
+            WELROVIK.TPL_Processor Tpl = new WELROVIK.TPL_Processor();
+            Assert.True(Tpl.DecodeTPL(TemplateFile));
+            return Tpl.XMLContent.Single(x => x.strTypeName == Group).lsTuningVar.Single(x => x.strName == Name).alValue[0];
+        }
+
+        protected DataGridViewRow AdcRow(string Name)
         {
             DataGridView Grid = Field<System.Collections.Generic.List<DataGridView>>(Form, "ValueDataGridView").Single(x => x.Name == "ADC");
             return Grid.Rows.Cast<DataGridViewRow>().Single(x => (string)x.Cells[0].Value == Name);
         }
+    }
 
+    public class FormMainTests : WindowTestBase
+    {
         private bool Validate(DataGridViewRow Row, string Text)
         {
             DataGridViewCellValidatingEventArgs Args = (DataGridViewCellValidatingEventArgs)Activator.CreateInstance(typeof(DataGridViewCellValidatingEventArgs),
                 BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { 1, Row.Index, Text }, null);
             Call(Form, "DGV_CellValidating", Row.DataGridView, Args);
             return !Args.Cancel;
-        }
-
-        private int DecodedValue(string Group, string Name)
-        {
-            WELROVIK.TPL_Processor Tpl = new WELROVIK.TPL_Processor();
-            Assert.True(Tpl.DecodeTPL(TemplateFile));
-            return Tpl.XMLContent.Single(x => x.strTypeName == Group).lsTuningVar.Single(x => x.strName == Name).alValue[0];
         }
 
         [Fact]

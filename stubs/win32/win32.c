@@ -126,7 +126,7 @@ int GetPrivateProfileString(const wchar *section, const wchar *key, const wchar 
 #define MONO_FUNCS(X)                                                  \
     X(P, mono_threads_enter_gc_unsafe_region, (P *))                   \
     X(void, mono_threads_exit_gc_unsafe_region, (P, P *))              \
-    X(P, mono_get_root_domain, (void))                                 \
+    X(P, mono_domain_get, (void))                                      \
     X(P, mono_image_loaded, (const char *))                            \
     X(P, mono_get_corlib, (void))                                      \
     X(P, mono_get_object_class, (void))                                \
@@ -148,7 +148,8 @@ int GetPrivateProfileString(const wchar *section, const wchar *key, const wchar 
 #define DECLARE(r, name, args) static r(*name) args;
 MONO_FUNCS(DECLARE)
 
-static pthread_once_t load_once = PTHREAD_ONCE_INIT, init_once = PTHREAD_ONCE_INIT;
+static pthread_once_t load_once = PTHREAD_ONCE_INIT;
+static pthread_mutex_t init_lock = PTHREAD_MUTEX_INITIALIZER;
 static int loaded;
 static P domain, msg_class, from_handle, invoke;
 static uint32_t sender;  /* GC handle of the Func<IntPtr, Msg, IntPtr, IntPtr, IntPtr> over XplatUI.SendMessage */
@@ -165,7 +166,8 @@ static void init(void)
     char func[] = "System.Func`5[[System.IntPtr],[System.Windows.Forms.Msg, System.Windows.Forms],"
                   "[System.IntPtr],[System.IntPtr],[System.IntPtr]]";
     P swf, xplat, control, create, type, args[2], d, exc = NULL;
-    domain = mono_get_root_domain();
+    domain = mono_domain_get();
+    sender = 0;
     if (!(swf = mono_image_loaded("System.Windows.Forms"))) return;
     xplat = mono_class_from_name(swf, "System.Windows.Forms", "XplatUI");
     control = mono_class_from_name(swf, "System.Windows.Forms", "Control");
@@ -212,7 +214,9 @@ int SendMessage(P hwnd, int msg, int wparam, intptr_t lparam)
     if (!loaded) return 0;
     /* P/Invoke callers arrive GC-safe; the embedding API must run GC-unsafe */
     cookie = mono_threads_enter_gc_unsafe_region(&stack);
-    pthread_once(&init_once, init);
+    pthread_mutex_lock(&init_lock);  /* once per application domain (the test runner has its own) */
+    if (mono_domain_get() != domain) init();
+    pthread_mutex_unlock(&init_lock);
     r = sender ? send(hwnd, msg, wparam, lparam) : 0;
     mono_threads_exit_gc_unsafe_region(cookie, &stack);
     return r;
