@@ -14,7 +14,7 @@ namespace Auto_Tuning.Tests
         [Fact]
         public void Connect_DecodesPanelInformationAndEnablesButtons()
         {
-            File.Delete(ProgramFolder + "no-device");
+            File.Delete(Path.Combine(ProgramFolder, "no-device"));
             Global_Variable.gbSystemBusyCheck = 0;
             Call(Form, "ThreadFunc_UsbConnect");
 

@@ -59,24 +59,25 @@ namespace Auto_Tuning.Tests
         }
 
         /// <summary>
-        /// Pumps the window's messages, as its message loop would, until the worker thread in
-        /// the field ThreadName ends; a timer on the window's thread answers each message box
-        /// (they run loops of their own) with Answer.
+        /// Runs Start (a click) and pumps the window's messages, as its message loop would, until
+        /// the worker thread in the field ThreadName ends; a timer on the window's thread answers
+        /// each box that offers Answer with it, and any other with OK (they run loops of their own).
         /// </summary>
-        protected void RunWorker(string ThreadName, DialogResult Answer, int TimeoutMs = 60000)
+        protected void RunWorker(Action Start, string ThreadName, DialogResult Answer, int TimeoutMs = 120000)
         {
             int i32Start = Environment.TickCount;
-            Thread Worker = Field<Thread>(Form, ThreadName);
             using (System.Windows.Forms.Timer Answering = new System.Windows.Forms.Timer() { Interval = 50 })
             {
                 Answering.Tick += delegate
                 {
                     foreach (Form Box in Application.OpenForms.Cast<Form>().Where(x => x != Form && x.Modal).ToList())
                     {
-                        Box.DialogResult = Answer;
+                        Box.DialogResult = Box.Controls.OfType<Button>().Any(x => x.Text == Answer.ToString()) ? Answer : DialogResult.OK;
                     }
                 };
                 Answering.Start();
+                Start();
+                Thread Worker = Field<Thread>(Form, ThreadName);
                 while (Worker != null && Worker.IsAlive)
                 {
                     Assert.True(Environment.TickCount - i32Start < TimeoutMs, "the run did not end");

@@ -21,10 +21,9 @@ namespace Auto_Tuning.Tests
         [Fact]
         public void ScanChannel_FindsThePanelPinsAndWritesThemOnYes()
         {
-            File.Delete(ProgramFolder + "no-device");
+            File.Delete(Path.Combine(ProgramFolder, "no-device"));
             Call(Form, "ThreadFunc_UsbConnect");
-            Call(Form, "btnScanChStart_Click", Form, EventArgs.Empty);
-            RunWorker("thdScanChannel", DialogResult.Yes);
+            RunWorker(() => Call(Form, "btnScanChStart_Click", Form, EventArgs.Empty), "thdScanChannel", DialogResult.Yes);
 
             Assert.Equal(new ushort[] { 4, 23, 3, 17 }, new[] { ScanCh("u16RX_StartCh"), ScanCh("u16RX_EndCh"), ScanCh("u16TX_StartCh"), ScanCh("u16TX_EndCh") });
             Assert.Equal("FINISH", Field<object>(Form, "genumScanChAICoreStatus").ToString());
@@ -37,11 +36,13 @@ namespace Auto_Tuning.Tests
         [Fact]
         public void StopDuringScan_EndsInUserStop()
         {
-            File.Delete(ProgramFolder + "no-device");
+            File.Delete(Path.Combine(ProgramFolder, "no-device"));
             Call(Form, "ThreadFunc_UsbConnect");
-            Call(Form, "btnScanChStart_Click", Form, EventArgs.Empty);
-            Call(Form, "btnStopRecord_Click", Form, EventArgs.Empty);
-            RunWorker("thdScanChannel", DialogResult.Yes);
+            RunWorker(() =>
+            {
+                Call(Form, "btnScanChStart_Click", Form, EventArgs.Empty);
+                Call(Form, "btnStopRecord_Click", Form, EventArgs.Empty);
+            }, "thdScanChannel", DialogResult.Yes);
 
             Assert.Equal("USER_STOP", Field<object>(Form, "genumScanChAICoreStatus").ToString());
             Assert.Equal(29, DecodedValue("ADC", "TX_END_CH"));

@@ -201,7 +201,7 @@ namespace KK_USB
                         double dSig = bolX ? dScx : dScy, dTouch = 0;
                         foreach (int s32C in bolX ? new[] { SENSE_NB / 4, 3 * SENSE_NB / 4 } : new[] { DRIVE_NB / 4, 3 * DRIVE_NB / 4 })
                         {
-                            dTouch += bolTouch ? 300 * dSig / (1 + (s32I - s32C) * (s32I - s32C)) : 0;
+                            dTouch += bolTouch ? 300 * TouchDepth(abSet[bolX ? 11 : 13], abSet[bolX ? 12 : 14]) / (1 + (s32I - s32C) * (s32I - s32C)) : 0;
                         }
                         lstVal.Add(u8State == 0x04 ? (int)(1100 + 700 * dSig - 80 * (s32Bk - 2) + 30 * (s32I % 3) - dTouch) + Noise(1 + (int)(2 * dSig))
                             : (u8State == 0x22 ? 1 : -1) * Dac(s32Bk, s32Rf, s32I % 3));
@@ -261,7 +261,7 @@ namespace KK_USB
             {
                 int s32Cx = c * SENSE_NB / 4, s32Cy = c * DRIVE_NB / 4;
                 double dFar = 1 - 2.0 * s32Cy / (DRIVE_NB * Math.Max(1, U16(18)));
-                dRaw -= 450 * dSig * dFar / (1 + (s32X - s32Cx) * (s32X - s32Cx) + (s32Y - s32Cy) * (s32Y - s32Cy));
+                dRaw -= 450 * TouchDepth(abSet[9], abSet[10]) * dFar / (1 + (s32X - s32Cx) * (s32X - s32Cx) + (s32Y - s32Cy) * (s32Y - s32Cy));
             }
             return Math.Max(0, (int)dRaw + Noise(1 + (int)(36 * dSig / Math.Max(4, (int)abSet[8]))));
         }
@@ -273,6 +273,15 @@ namespace KK_USB
         private static double Signal(int s32Rf, int s32Rint, int s32Tdf, int s32Txpw)
         {
             return (0.6 + 0.1 * Math.Max(1, s32Rf)) / (0.6 + 0.1 * Math.Max(1, s32Rint)) * (0.8 + 0.01 * Math.Min(s32Tdf, 40)) * Math.Max(1, s32Txpw) / 73.0;
+        }
+
+        /// <summary>
+        /// Depth of a touch: up with the gain, and settling as the TDF (written last with 0xFA)
+        /// grows, about 87 % of the full depth at TDF 20.
+        /// </summary>
+        private double TouchDepth(int s32Rf, int s32Rint)
+        {
+            return (0.6 + 0.1 * Math.Max(1, s32Rf)) / (0.6 + 0.1 * Math.Max(1, s32Rint)) * (1 - Math.Exp(-U16(18) / 10.0));
         }
 
         /// <summary>

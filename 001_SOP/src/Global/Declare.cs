@@ -188,7 +188,7 @@ namespace Global
         #region NODP
         /// <summary>
         /// Computes a count from the scan time, drive lines and TX pulse width, then clamps it to
-        /// ParameterBuffer's NODP range. For example, ILI2315 with ScanTime 1000, DrivingNumber 10
+        /// ParameterBuffer's NODP range. For example, IXBENIX2315 with ScanTime 1000, DrivingNumber 10
         /// and TXPW 200 gives 72000 / (12 * 200 * 2) = 15. An unknown ICName leaves 0, which is
         /// then raised to the minimum.
         /// </summary>
@@ -196,14 +196,14 @@ namespace Global
         {
             Int32 Value = 0;
 
-            if (ICName == "ILI2315" || ICName == "ILI2312")
+            if (ICName == "IXBENIX2315" || ICName == "IXBENIX2312")
             {
                 // A TXPW of 0 or a DrivingNumber of -2 makes the divisor zero. Convert.ToInt32
                 // then receives infinity or NaN and throws OverflowException. When the result is
                 // not zero, Convert.ToInt32 rounds half to even.
                 Value = Convert.ToInt32(ScanTime * 72 / (Convert.ToDouble((DrivingNumber + 2) * TXPW * 2)));
             }
-            else if (ICName == "ILI2510" || ICName == "ILI2511")
+            else if (ICName == "IXBENIX2510" || ICName == "IXBENIX2511")
             {
                 Value = Convert.ToInt32(ScanTime * 96 / (Convert.ToDouble((DrivingNumber + 2) * TXPW * 2)));
             }
@@ -227,15 +227,15 @@ namespace Global
         #region TXPW
         /// <summary>
         /// Pulse width is TDF plus an offset that depends on the IC family: TDF 20 gives 200 on
-        /// ILI2315/ILI2312 and 73 on ILI2510/ILI2511. Any other name returns 0.
+        /// IXBENIX2315/IXBENIX2312 and 73 on IXBENIX2510/IXBENIX2511. Any other name returns 0.
         /// </summary>
         public static int TXPW(string ICName, int TDF)
         {
-            if (ICName == "ILI2315" || ICName == "ILI2312")
+            if (ICName == "IXBENIX2315" || ICName == "IXBENIX2312")
             {
                 return TDF + 180;
             }
-            else if (ICName == "ILI2510" || ICName == "ILI2511")
+            else if (ICName == "IXBENIX2510" || ICName == "IXBENIX2511")
             {
                 return TDF + 53;
             }

@@ -315,7 +315,7 @@ namespace SOP
             // The category check uses an ordinal, case-sensitive string comparison. Any other
             // value, including null or a different casing, takes the else branch and its
             // model-specific keys.
-            if (TPLProcess.TPLCatagory == "ILI2312" || TPLProcess.TPLCatagory == "ILI2315")
+            if (TPLProcess.TPLCatagory == "IXBENIX2312" || TPLProcess.TPLCatagory == "IXBENIX2315")
             {
                 // This model has one internal-step range. The same START key fills the MC, SC X
                 // and SC Y start fields, and the same END key fills the three end fields.
@@ -602,7 +602,7 @@ namespace SOP
             // u16ReceivedFrom unchanged.
             Global_Struct.ParameterBuffer.u16ReceivedFrom = 1;
 
-            // On success this returns the last value read, not a status code. For ILI2312/ILI2315
+            // On success this returns the last value read, not a status code. For IXBENIX2312/IXBENIX2315
             // that is the Setting QSH_TDB value; for any other category it is SC_Y_GAIN_RINT. If
             // SC_Y_GAIN_RINT is 3, the method returns 3. Callers can only treat -1 as failure; 0
             // and other values mean success.

@@ -98,9 +98,9 @@ namespace SOP
                     ControlVariable.u16MC_Gain_RF = ushort.Parse(reader1["GAIN_RF"].ToString());
                     ControlVariable.u16MC_Gain_RINT = ushort.Parse(reader1["GAIN_RINT"].ToString());
 
-                    if ((TPLProcess.TPLCatagory == "ILI2315") || (TPLProcess.TPLCatagory == "ILI2312"))
+                    if ((TPLProcess.TPLCatagory == "IXBENIX2315") || (TPLProcess.TPLCatagory == "IXBENIX2312"))
                     {
-                        // On ILI2315 and ILI2312 one BK_CNT, GAIN_RF and GAIN_RINT is shared by
+                        // On IXBENIX2315 and IXBENIX2312 one BK_CNT, GAIN_RF and GAIN_RINT is shared by
                         // the mutual, SCX and SCY groups. The mutual values are therefore copied
                         // into both self groups.
                         ControlVariable.u16MC_BK_Cnt = ushort.Parse(reader1["BK_CNT"].ToString());
@@ -240,7 +240,7 @@ namespace SOP
                     ControlVariable.u16SCX_Gain_RF = ushort.Parse(reader1["GAIN_RF"].ToString());
                     ControlVariable.u16SCX_Gain_RINT = ushort.Parse(reader1["GAIN_RINT"].ToString());
                    
-                    if ((TPLProcess.TPLCatagory == "ILI2315") || (TPLProcess.TPLCatagory == "ILI2312"))
+                    if ((TPLProcess.TPLCatagory == "IXBENIX2315") || (TPLProcess.TPLCatagory == "IXBENIX2312"))
                     {
                         ControlVariable.u16SCX_BK_Cnt = ushort.Parse(reader1["BK_CNT"].ToString());
 
@@ -285,7 +285,7 @@ namespace SOP
                     PeakPoint.Peak2_2PDAC = sbyte.Parse(reader1["Peak2_YPDAC"].ToString());
                     PeakPoint.Peak2_2NDAC = sbyte.Parse(reader1["Peak2_YNDAC"].ToString());
 
-                    if ((TPLProcess.TPLCatagory == "ILI2315") || (TPLProcess.TPLCatagory == "ILI2312"))
+                    if ((TPLProcess.TPLCatagory == "IXBENIX2315") || (TPLProcess.TPLCatagory == "IXBENIX2312"))
                     {
                         Global_Variable.SendCommandResult = WriteProtocol.Set_Self_DAC(ref UsbHid);
                     }
@@ -294,7 +294,7 @@ namespace SOP
                         int RX_Offset, P2Y_Offset;
                         RX_Offset = PeakPoint.Peak1.Y;
                         P2Y_Offset = PeakPoint.Peak2.Y;
-                        // On controllers other than ILI2315 and ILI2312, each peak's Y is mirrored
+                        // On controllers other than IXBENIX2315 and IXBENIX2312, each peak's Y is mirrored
                         // across the TX range before Set_Self_DAC. With TX_StartCH 0, TX_EndCH 19
                         // and Y 5, the value written is 19 - 0 - 5 = 14.
                         PeakPoint.Peak1.Y = Global_Struct.ParameterBuffer.u16TX_EndCH - Global_Struct.ParameterBuffer.u16TX_StartCH - RX_Offset;
@@ -341,9 +341,9 @@ namespace SOP
                                 return Global_Variable.SendCommandResult;
                             }
 
-                            if ((TPLProcess.TPLCatagory == "ILI2315") || (TPLProcess.TPLCatagory == "ILI2312"))
+                            if ((TPLProcess.TPLCatagory == "IXBENIX2315") || (TPLProcess.TPLCatagory == "IXBENIX2312"))
                             {
-                                // On ILI2315 and ILI2312 the self delta is stored as touched minus
+                                // On IXBENIX2315 and IXBENIX2312 the self delta is stored as touched minus
                                 // untouched. The else branch stores untouched minus touched, so
                                 // the two families have opposite signs in Peak1DeltaC and
                                 // Peak2DeltaC.
@@ -406,7 +406,7 @@ namespace SOP
                     ControlVariable.u16SCY_Gain_RF = ushort.Parse(reader1["GAIN_RF"].ToString());
                     ControlVariable.u16SCY_Gain_RINT = ushort.Parse(reader1["GAIN_RINT"].ToString());
 
-                    if ((TPLProcess.TPLCatagory == "ILI2315") || (TPLProcess.TPLCatagory == "ILI2312"))
+                    if ((TPLProcess.TPLCatagory == "IXBENIX2315") || (TPLProcess.TPLCatagory == "IXBENIX2312"))
                     {
                         ControlVariable.u16SCY_BK_Cnt = ushort.Parse(reader1["BK_CNT"].ToString());
 
@@ -449,7 +449,7 @@ namespace SOP
                     PeakPoint.Peak2_2PDAC = sbyte.Parse(reader1["Peak2_YPDAC"].ToString());
                     PeakPoint.Peak2_2NDAC = sbyte.Parse(reader1["Peak2_YNDAC"].ToString());
 
-                    if ((TPLProcess.TPLCatagory == "ILI2315") || (TPLProcess.TPLCatagory == "ILI2312"))
+                    if ((TPLProcess.TPLCatagory == "IXBENIX2315") || (TPLProcess.TPLCatagory == "IXBENIX2312"))
                     {
                         Global_Variable.SendCommandResult = WriteProtocol.Set_Self_DAC(ref UsbHid);
                     }
@@ -499,10 +499,10 @@ namespace SOP
                                 return Global_Variable.SendCommandResult;
                             }
 
-                            if ((TPLProcess.TPLCatagory == "ILI2315") || (TPLProcess.TPLCatagory == "ILI2312"))
+                            if ((TPLProcess.TPLCatagory == "IXBENIX2315") || (TPLProcess.TPLCatagory == "IXBENIX2312"))
                             {
                                 // The sign convention matches the SCX pass: touched minus
-                                // untouched on ILI2315 and ILI2312, untouched minus touched on
+                                // untouched on IXBENIX2315 and IXBENIX2312, untouched minus touched on
                                 // other controllers.
                                 szSQLComand = string.Format("UPDATE SCYPeakTable SET Peak1UnTouch = {0}, Peak2UnTouch = {1}, Peak1DeltaC = {2}, Peak2DeltaC = {3} WHERE Number = {4} AND DataCount = {5};",
                                                             Global_Variable.gai32SC_XY[Global_Struct.ParameterBuffer.u16RX_EndCH - Global_Struct.ParameterBuffer.u16RX_StartCH + 1 + PeakPoint.Peak1.Y],

@@ -319,7 +319,7 @@ namespace SOP
             }
             // These two categories get one shared SC gain pair and a single BK_INTERNAL_STEP. All
             // other categories get per-axis SC gains, per-channel BK counts and MC_TDF.
-            if (TPLProcess.TPLCatagory == "ILI2312" || TPLProcess.TPLCatagory == "ILI2315")
+            if (TPLProcess.TPLCatagory == "IXBENIX2312" || TPLProcess.TPLCatagory == "IXBENIX2315")
             {
                 // Without self support every value, including the operating ones, comes from the
                 // mutual suggestion.

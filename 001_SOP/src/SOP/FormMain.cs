@@ -177,7 +177,7 @@ namespace SOP
             // Only these two family names use the shorter check list below. Any other name,
             // including an unexpected one, gets the longer list with separate X and Y gains and
             // background counts.
-            if (TPLProcess.TPLCatagory == "ILI2312" || TPLProcess.TPLCatagory == "ILI2315")
+            if (TPLProcess.TPLCatagory == "IXBENIX2312" || TPLProcess.TPLCatagory == "IXBENIX2315")
             {
                 #region --Parameter Check for 2312--
                 // TSVD New SQLite

@@ -357,10 +357,10 @@ namespace SOP
 
             SQLDB3.CommitTransaction();
 
-            // ISCE TDF Spec is | Peak1 - Peak2 | < 120 , but ILI2315 and 2312 can't satisify it
-            if ((TPLProcess.TPLCatagory == "ILI2315") || (TPLProcess.TPLCatagory == "2312"))
+            // ISCE TDF Spec is | Peak1 - Peak2 | < 120 , but IXBENIX2315 and IXBENIX2312 can't satisify it
+            if ((TPLProcess.TPLCatagory == "IXBENIX2315") || (TPLProcess.TPLCatagory == "IXBENIX2312"))
             {
-                // For ILI2315 and "2312", any Number with at least one peak-table row whose
+                // For IXBENIX2315 and IXBENIX2312, any Number with at least one peak-table row whose
                 // Peak1DeltaC or Peak2DeltaC is above 120 is rejected, whether or not it is still
                 // a candidate. The reader is opened before the transaction begins.
                 sqR = SQLDB1.ExecuteSQLCommandWithQuery("SELECT number FROM MutualPeakTable WHERE Peak1DeltaC > 120 OR Peak2DeltaC > 120;");

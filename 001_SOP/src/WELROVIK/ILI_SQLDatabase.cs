@@ -118,6 +118,21 @@ namespace WELROVIK
             SQL_Cmd.ExecuteNonQuery();
         }
 
+        /// <summary>
+        /// Runs SQL_Command with Values bound in order to the parameters @p0, @p1, ...
+        /// </summary>
+        public void ExecuteSQLCommandNonQuery(string SQL_Command, params object[] Values)
+        {
+            SQL_Cmd.CommandText = SQL_Command;
+            SQL_Cmd.Parameters.Clear();
+            for (int i = 0; i < Values.Length; i++)
+            {
+                SQL_Cmd.Parameters.AddWithValue("@p" + i, Values[i]);
+            }
+            SQL_Cmd.ExecuteNonQuery();
+            SQL_Cmd.Parameters.Clear();
+        }
+
         public SQLiteDataReader ExecuteSQLCommandWithQuery(string SQL_Command)
         {
             // All queries share one command object, so the returned reader must be closed before
