@@ -60,10 +60,10 @@ namespace Auto_Tuning.Tests
 
         /// <summary>
         /// Runs Start (a click) and pumps the window's messages, as its message loop would, until
-        /// the worker thread in the field ThreadName ends; a timer on the window's thread answers
+        /// the worker thread that Start returns ends; a timer on the window's thread answers
         /// each box that offers Answer with it, and any other with OK (they run loops of their own).
         /// </summary>
-        protected void RunWorker(Action Start, string ThreadName, DialogResult Answer, int TimeoutMs = 120000)
+        protected void RunWorker(Func<Thread> Start, DialogResult Answer, int TimeoutMs = 120000)
         {
             int i32Start = Environment.TickCount;
             using (System.Windows.Forms.Timer Answering = new System.Windows.Forms.Timer() { Interval = 50 })
@@ -76,8 +76,7 @@ namespace Auto_Tuning.Tests
                     }
                 };
                 Answering.Start();
-                Start();
-                Thread Worker = Field<Thread>(Form, ThreadName);
+                Thread Worker = Start();
                 while (Worker != null && Worker.IsAlive)
                 {
                     Assert.True(Environment.TickCount - i32Start < TimeoutMs, "the run did not end");
@@ -85,6 +84,15 @@ namespace Auto_Tuning.Tests
                     Thread.Sleep(10);
                 }
             }
+        }
+
+        /// <summary>
+        /// Clicks a button through its handler and gives the worker thread in the field ThreadName.
+        /// </summary>
+        protected Thread Click(string Handler, string ThreadName)
+        {
+            Call(Form, Handler, Form, EventArgs.Empty);
+            return Field<Thread>(Form, ThreadName);
         }
 
         protected int DecodedValue(string Group, string Name)

@@ -23,7 +23,7 @@ namespace Auto_Tuning.Tests
         {
             File.Delete(Path.Combine(ProgramFolder, "no-device"));
             Call(Form, "ThreadFunc_UsbConnect");
-            RunWorker(() => Call(Form, "btnScanChStart_Click", Form, EventArgs.Empty), "thdScanChannel", DialogResult.Yes);
+            RunWorker(() => Click("btnScanChStart_Click", "thdScanChannel"), DialogResult.Yes);
 
             Assert.Equal(new ushort[] { 4, 23, 3, 17 }, new[] { ScanCh("u16RX_StartCh"), ScanCh("u16RX_EndCh"), ScanCh("u16TX_StartCh"), ScanCh("u16TX_EndCh") });
             Assert.Equal("FINISH", Field<object>(Form, "genumScanChAICoreStatus").ToString());
@@ -41,8 +41,8 @@ namespace Auto_Tuning.Tests
             RunWorker(() =>
             {
                 Call(Form, "btnScanChStart_Click", Form, EventArgs.Empty);
-                Call(Form, "btnStopRecord_Click", Form, EventArgs.Empty);
-            }, "thdScanChannel", DialogResult.Yes);
+                return Click("btnStopRecord_Click", "thdScanChannel");
+            }, DialogResult.Yes);
 
             Assert.Equal("USER_STOP", Field<object>(Form, "genumScanChAICoreStatus").ToString());
             Assert.Equal(29, DecodedValue("ADC", "TX_END_CH"));

@@ -270,15 +270,7 @@ namespace SOP
                             ControlVariable.u16SCX_Gain_RINT = ControlVariable.u16SCY_Gain_RINT = u16Gain_RINT;
                         }
 
-                        Global_Variable.SendCommandResult = CDCProtocol.CDC_Initial(ref UsbHid, TPLProcess.TPLCatagory, true);
-                        if (Global_Variable.SendCommandResult)
-                        {
-                            Global_Variable.SendCommandResult = (Global_Variable.gs16UsbDevicePID == 3) ? CDCProtocol.Get_One_Frame_MC_DAC_I2C(ref UsbHid, DalnoLix.TP_Data_State.MC_PDAC) : CDCProtocol.Get_One_Frame_MC_DAC_USB(ref UsbHid, DalnoLix.TP_Data_State.MC_PDAC);
-                        }
-                        if (Global_Variable.SendCommandResult)
-                        {
-                            Global_Variable.SendCommandResult = (Global_Variable.gs16UsbDevicePID == 3) ? CDCProtocol.Get_One_Frame_MC_DAC_I2C(ref UsbHid, DalnoLix.TP_Data_State.MC_NDAC) : CDCProtocol.Get_One_Frame_MC_DAC_USB(ref UsbHid, DalnoLix.TP_Data_State.MC_NDAC);
-                        }
+                        Global_Variable.SendCommandResult = AI_Get_DAC_Frames(true);
                         if (!Global_Variable.SendCommandResult)
                         {
                             SQLDB1.CommitTransaction();
@@ -336,6 +328,27 @@ namespace SOP
             }
             SQLDB1.CommitTransaction();
             return Global_Variable.SendCommandResult;
+        }
+
+        /// <summary>
+        /// Sends the control variables (CDC_Initial), then reads the positive and the negative
+        /// mutual or self DAC frame.
+        /// </summary>
+        private bool AI_Get_DAC_Frames(bool IsMutual)
+        {
+            bool re = CDCProtocol.CDC_Initial(ref UsbHid, TPLProcess.TPLCatagory, true);
+            foreach (byte u8Mode in IsMutual ? new[] { DalnoLix.TP_Data_State.MC_PDAC, DalnoLix.TP_Data_State.MC_NDAC } : new[] { DalnoLix.TP_Data_State.SC_PDAC, DalnoLix.TP_Data_State.SC_NDAC })
+            {
+                if (re && IsMutual)
+                {
+                    re = (Global_Variable.gs16UsbDevicePID == 3) ? CDCProtocol.Get_One_Frame_MC_DAC_I2C(ref UsbHid, u8Mode) : CDCProtocol.Get_One_Frame_MC_DAC_USB(ref UsbHid, u8Mode);
+                }
+                else if (re)
+                {
+                    re = (Global_Variable.gs16UsbDevicePID == 3) ? CDCProtocol.Get_One_Frame_SC_DAC_I2C(ref UsbHid, u8Mode) : CDCProtocol.Get_One_Frame_SC_DAC_USB(ref UsbHid, u8Mode);
+                }
+            }
+            return re;
         }
 
         private bool Find_Candidate_SCX_DAC_Touch()
@@ -404,15 +417,7 @@ namespace SOP
                             ControlVariable.u16SCY_Gain_RINT = u16Gain_RINT;
                         }
 
-                        Global_Variable.SendCommandResult = CDCProtocol.CDC_Initial(ref UsbHid, TPLProcess.TPLCatagory, true);
-                        if (Global_Variable.SendCommandResult)
-                        {
-                            Global_Variable.SendCommandResult = (Global_Variable.gs16UsbDevicePID == 3) ? CDCProtocol.Get_One_Frame_SC_DAC_I2C(ref UsbHid, DalnoLix.TP_Data_State.SC_PDAC) : CDCProtocol.Get_One_Frame_SC_DAC_USB(ref UsbHid, DalnoLix.TP_Data_State.SC_PDAC);
-                        }
-                        if (Global_Variable.SendCommandResult)
-                        {
-                            Global_Variable.SendCommandResult = (Global_Variable.gs16UsbDevicePID == 3) ? CDCProtocol.Get_One_Frame_SC_DAC_I2C(ref UsbHid, DalnoLix.TP_Data_State.SC_NDAC) : CDCProtocol.Get_One_Frame_SC_DAC_USB(ref UsbHid, DalnoLix.TP_Data_State.SC_NDAC);
-                        }
+                        Global_Variable.SendCommandResult = AI_Get_DAC_Frames(false);
                         if (!Global_Variable.SendCommandResult)
                         {
                             SQLDB1.CommitTransaction();
