@@ -84,20 +84,11 @@ namespace Auto_Tuning.Tests
         }
 
         [Fact]
-        public void DecodeIntelHex_BadChecksum_ReturnsFalse()
+        public void DecodeIntelHex_RefusesABadChecksumAndOverlappingRecords()
         {
             String strGood = Record(0x00, 0, new Byte[32]);
-            String strPath = HexFile(strGood.Substring(0, strGood.Length - 2) + "00", ":00000001FF");
-
-            Assert.False(new Hex_Processor().DecodeIntelHex(strPath));
-        }
-
-        [Fact]
-        public void DecodeIntelHex_OverlappingRecords_ReturnsFalse()
-        {
-            String strPath = HexFile(Record(0x00, 0, new Byte[32]), Record(0x00, 0x08, 0x01, 0x02), ":00000001FF");
-
-            Assert.False(new Hex_Processor().DecodeIntelHex(strPath));
+            Assert.False(new Hex_Processor().DecodeIntelHex(HexFile(strGood.Substring(0, strGood.Length - 2) + "00", ":00000001FF")));
+            Assert.False(new Hex_Processor().DecodeIntelHex(HexFile(strGood, Record(0x00, 0x08, 0x01, 0x02), ":00000001FF")));
         }
 
         #endregion
