@@ -57,6 +57,16 @@ namespace Auto_Tuning.Tests
             Assert.Equal(new System.Drawing.Point(5, 3), PeakPoint.Peak2);
         }
 
+        [Fact]
+        public void SweepLevel_TakesTheLargestPulseNumberForAnUnboundedScanTime()
+        {
+            // An empty report rate leaves the scan time at 1000 / 0.
+            Global_Struct.ParameterBuffer.dScanTime = 1000.0 / 0;
+            Call(Form, "AI_Sweep_Level", true, 20);
+            Assert.NotEqual(0, Global_Struct.ParameterBuffer.u16NODP_Max);
+            Assert.Equal(Global_Struct.ParameterBuffer.u16NODP_Max, ControlVariable.u16NODP);
+        }
+
         /// <summary>
         /// Opens the window's databases on a fresh TuningData.db holding the mutual tables and
         /// the given candidate rows (Number, GAIN_RANK, GAIN_RF, GAIN_RINT, TXPW) with frames

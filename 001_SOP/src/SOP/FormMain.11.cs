@@ -210,7 +210,8 @@ namespace SOP
         }
 
         /// <summary>
-        /// Sets the TDF, pulse widths and pulse number (from the scan time) of one sweep level.
+        /// Sets the TDF, pulse widths and pulse number (from the scan time) of one sweep level. An
+        /// unbounded scan time (an empty report rate) takes the largest pulse number, NODP_MAX.
         /// </summary>
         private void AI_Sweep_Level(bool IsTDF, int Level)
         {
@@ -220,7 +221,7 @@ namespace SOP
             ControlVariable.u16SC_TDF = u16TDF;
             ControlVariable.u16MC_TXPW = u16TXPW;
             ControlVariable.u16SC_TXPW = u16TXPW;
-            ControlVariable.u16NODP = (ushort)Global_Function.NODP(TPLProcess.TPLCatagory, Global_Struct.ParameterBuffer.dScanTime, _SYS_OTHERS.gu8Drive_Ch_NUM, u16TXPW);
+            ControlVariable.u16NODP = double.IsPositiveInfinity(Global_Struct.ParameterBuffer.dScanTime) ? Global_Struct.ParameterBuffer.u16NODP_Max : (ushort)Global_Function.NODP(TPLProcess.TPLCatagory, Global_Struct.ParameterBuffer.dScanTime, _SYS_OTHERS.gu8Drive_Ch_NUM, u16TXPW);
         }
 
         /// <summary>
