@@ -102,6 +102,17 @@ namespace Auto_Tuning.Tests
             return Tpl.XMLContent.Single(x => x.strTypeName == Group).lsTuningVar.Single(x => x.strName == Name).alValue[0];
         }
 
+        /// <summary>
+        /// Offers Text to the grid's own validation as an edit of Row's value; true if accepted.
+        /// </summary>
+        protected bool Validate(DataGridViewRow Row, string Text)
+        {
+            DataGridViewCellValidatingEventArgs Args = (DataGridViewCellValidatingEventArgs)Activator.CreateInstance(typeof(DataGridViewCellValidatingEventArgs),
+                BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { 1, Row.Index, Text }, null);
+            Call(Form, "DGV_CellValidating", Row.DataGridView, Args);
+            return !Args.Cancel;
+        }
+
         protected DataGridViewRow AdcRow(string Name)
         {
             DataGridView Grid = Field<System.Collections.Generic.List<DataGridView>>(Form, "ValueDataGridView").Single(x => x.Name == "ADC");
@@ -111,14 +122,6 @@ namespace Auto_Tuning.Tests
 
     public class FormMainTests : WindowTestBase
     {
-        private bool Validate(DataGridViewRow Row, string Text)
-        {
-            DataGridViewCellValidatingEventArgs Args = (DataGridViewCellValidatingEventArgs)Activator.CreateInstance(typeof(DataGridViewCellValidatingEventArgs),
-                BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { 1, Row.Index, Text }, null);
-            Call(Form, "DGV_CellValidating", Row.DataGridView, Args);
-            return !Args.Cancel;
-        }
-
         [Fact]
         public void Start_ShowsICNameAndOneTabPerGroup()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Global;
 using Xunit;
@@ -23,12 +24,20 @@ namespace Auto_Tuning.Tests
         {
             File.Delete(Path.Combine(ProgramFolder, "no-device"));
             Call(Form, "ThreadFunc_UsbConnect");
+            // The max ranges edited in "Setting" since the window opened bound the scan.
+            DataGridView Setting = Field<System.Collections.Generic.List<DataGridView>>(Form, "ValueDataGridView").Single(x => x.Name == "Setting");
+            foreach (string[] Edit in new[] { new[] { "RX_START_CH_RXMAXRANGE", "6" }, new[] { "TX_END_CH_TXMAXRANGE", "12" } })
+            {
+                DataGridViewRow Row = Setting.Rows.Cast<DataGridViewRow>().Single(x => (string)x.Cells[0].Value == Edit[0]);
+                Assert.True(Validate(Row, Edit[1]));
+                Row.Cells[1].Value = Convert.ToInt32(Edit[1]);
+            }
             RunWorker(() => Click("btnScanChStart_Click", "thdScanChannel"), DialogResult.Yes);
 
-            Assert.Equal(new ushort[] { 4, 23, 3, 17 }, new[] { ScanCh("u16RX_StartCh"), ScanCh("u16RX_EndCh"), ScanCh("u16TX_StartCh"), ScanCh("u16TX_EndCh") });
+            Assert.Equal(new ushort[] { 6, 23, 3, 12 }, new[] { ScanCh("u16RX_StartCh"), ScanCh("u16RX_EndCh"), ScanCh("u16TX_StartCh"), ScanCh("u16TX_EndCh") });
             Assert.Equal("FINISH", Field<object>(Form, "genumScanChAICoreStatus").ToString());
-            Assert.Equal(4, Convert.ToInt32(AdcRow("RX_START_CH").Cells[1].Value));
-            Assert.Equal(17, DecodedValue("ADC", "TX_END_CH"));
+            Assert.Equal(6, Convert.ToInt32(AdcRow("RX_START_CH").Cells[1].Value));
+            Assert.Equal(12, DecodedValue("ADC", "TX_END_CH"));
             Assert.True(File.Exists(SignalFile));
             Assert.True(Field<Button>(Form, "btnScanChStart").Enabled);
         }

@@ -612,6 +612,8 @@ namespace SOP
 
         private void btnScanChStart_Click(object sender, EventArgs e)
         {
+            // Get Setting Value, as Start does, so the scan uses the max ranges edited since.
+            LoadParametersFromTPL();
             // Parameters must have come from the tuning tool (u16ReceivedFrom == 1). Otherwise the
             // app exits, and Application.Exit runs FormClosing for the shutdown steps.
             if (Global_Struct.ParameterBuffer.u16ReceivedFrom != 1)
