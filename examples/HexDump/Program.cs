@@ -4,16 +4,17 @@ using TuningCompareTool;
 namespace HexDump
 {
     /// <summary>
-    /// HexDump in.hex out.hex: decodes in.hex with DecodeIntelHex, prints DecodeHexInfo and writes
-    /// the byte image back to out.hex with ByteArray2Hex.
+    /// HexDump in.hex out.hex [template.tpl]: decodes in.hex with DecodeIntelHex, prints DecodeHexInfo
+    /// and writes the byte image back to out.hex with ByteArray2Hex. A template, when given, is decoded
+    /// with TPL_Processor.DecodeTPL and each parameter is printed as Group/NAME = alValue[0].
     /// </summary>
     class Program
     {
         static Int32 Main(String[] args)
         {
-            if (args.Length != 2)
+            if (args.Length != 2 && args.Length != 3)
             {
-                Console.Error.WriteLine("usage: HexDump in.hex out.hex");
+                Console.Error.WriteLine("usage: HexDump in.hex out.hex [template.tpl]");
                 return 2;
             }
 
@@ -34,6 +35,25 @@ namespace HexDump
 
             hex.ByteArray2Hex(hex.DecodeHexInfo.HexBuffer.ToArray(), args[1]);
             Console.WriteLine("Wrote " + args[1]);
+            if (args.Length == 2)
+            {
+                return 0;
+            }
+
+            TPL_Processor tpl = new TPL_Processor();
+            if (!tpl.DecodeTPL(args[2]))
+            {
+                Console.Error.WriteLine("cannot decode " + args[2]);
+                return 1;
+            }
+
+            foreach (TPL_Processor.XML_DATA xml in tpl.XMLContent)
+            {
+                foreach (TPL_Processor.TuningParameter para in xml.lsTuningVar)
+                {
+                    Console.WriteLine("{0}/{1} = {2}", xml.strTypeName, para.strName, para.alValue[0]);
+                }
+            }
             return 0;
         }
     }
