@@ -54,9 +54,9 @@ namespace TuningCompareTool
         /// <summary>
         /// Returns false on an empty path, a missing file, a bad line checksum or a malformed
         /// mapping entry. It also returns false when a byte is written twice. Non-hex characters
-        /// make Byte.Parse throw instead. Only StartAddress and CodeSize are reset here, so
-        /// CodeCheckSum, TagAddress and TuningAdd carry over from an earlier call on the same
-        /// instance.
+        /// make Byte.Parse throw instead; the file is read whole first, so it is closed by then.
+        /// CodeCheckSum, TuningAdd and TagAddress are reset with StartAddress and CodeSize, so
+        /// nothing carries over from an earlier call on the same instance.
         /// </summary>
         public Boolean DecodeIntelHex(String strHexPath)
         {
@@ -77,6 +77,9 @@ namespace TuningCompareTool
 
             DecodeHexInfo.StartAddress = int.MaxValue;
             DecodeHexInfo.CodeSize = 0;
+            DecodeHexInfo.CodeCheckSum = 0;
+            DecodeHexInfo.TuningAdd = 0;
+            DecodeHexInfo.TagAddress = 0;
 
             if (strHexPath == "")
             {
@@ -90,8 +93,8 @@ namespace TuningCompareTool
                 return boIsDecodeSuccess;
             }
 
-            StreamReader spr = new StreamReader(strHexPath);//讀取指定檔名的档案
-            while (spr.EndOfStream == false)//当资料未读取到档案最后一行时
+            StringReader spr = new StringReader(File.ReadAllText(strHexPath));//讀取指定檔名的档案
+            while (spr.Peek() >= 0)//当资料未读取到档案最后一行时
             {
                 bCheckSumTemp = 0;
 

@@ -207,7 +207,7 @@ namespace TuningCompareTool
                 for (Int32 i = 0; i < xnlTPLModel.Count; i++)//只用位于ParameterGroup下的nodes解析
                 {
                     XmlNodeList xnGroup = xnlTPLModel.Item(i).ChildNodes;   //放进Node[i]子节点
-                    if (xnGroup.Count != 1)//当XML档小于1时表示非为属性，进入判断
+                    if (xnGroup.Count > 1)//More than one child node: a parameter (an empty element or a comment is not one)
                     {
                         // Stays equal to the current group's lsTuningVar.Count - 1, because each
                         // ID resets it to -1.
