@@ -720,7 +720,8 @@ namespace DalnoLix
         /// Polls the shared read buffer, which this method never fills. It needs another path to
         /// store the device's reply in InBuffer and set gbolProcessedData while the loop runs. A
         /// reply matches when its byte 2 echoes the command byte at OutBuffer[4]. Returns false on
-        /// timeout, on a mismatched echo, or when byte 1 is 0xF0.
+        /// timeout, on a mismatched echo, or when byte 1 is 0xF0; true takes the reply, clearing
+        /// gbolProcessedData.
         /// </summary>
         private bool WaitforRightReturn()
         {
@@ -748,10 +749,15 @@ namespace DalnoLix
             if (InBuffer[1] == 0xF0)
                 return (false);
 
-            if (OutBuffer[4] != InBuffer[2])
+            // A reply counts once: the flag is cleared when it is taken, so a repeated command
+            // with no new reply times out instead of taking the old one.
+            if ((OutBuffer[4] != InBuffer[2]) || (Global.Global_Variable.gbolProcessedData == false))
                 return (false);
             else
+            {
+                Global.Global_Variable.gbolProcessedData = false;
                 return (true);
+            }
         }
     }
 }

@@ -104,14 +104,15 @@ namespace LanneZo
                 s32TempValue2 += (int)(Math.Pow(s32TempValue, 2));
              }
 
-            u32Result += Math.Sqrt(s32TempValue2 / u16FrameNumber);
+            u32Result += Math.Sqrt((double)s32TempValue2 / u16FrameNumber);
 
             return u32Result;
         }
 
         /// <summary>
-        /// Signal-to-noise in dB, truncated by the uint cast. Example: strength 1000 with noise 10
-        /// gives 20·log10(100) = 40.
+        /// Signal-to-noise in dB, truncated toward zero by the int cast, so a strength below the
+        /// noise gives a negative value. Example: strength 1000 with noise 10 gives
+        /// 20·log10(100) = 40.
         /// </summary>
         public double SNR(uint u32TouchStrength, double d16Noise_RMS)
         {
@@ -119,7 +120,7 @@ namespace LanneZo
 
             u32Result = 20 * (Math.Log10((u32TouchStrength / d16Noise_RMS)));
 
-            return (uint)u32Result;
+            return (int)u32Result;
         }
 
 

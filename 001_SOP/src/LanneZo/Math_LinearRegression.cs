@@ -197,7 +197,7 @@ namespace LanneZo
                 au64SigmaYSquare[j] = 0;
                 for (int i = 0; i < s32DataNumber; i++)
                 {
-                    u32Result = au32Y[j, i] * au32Y[j, i];
+                    u32Result = (UInt64)au32Y[j, i] * au32Y[j, i];
                     au64SigmaYSquare[j] = au64SigmaYSquare[j] + u32Result;
                 }
 
@@ -213,7 +213,7 @@ namespace LanneZo
                 au64SigmaYSquare[j] = 0;
                 for (int i = 0; i < as32DataNumber[j]; i++)
                 {
-                    u32Result = au32Y[j, i] * au32Y[j, i];
+                    u32Result = (UInt64)au32Y[j, i] * au32Y[j, i];
                     au64SigmaYSquare[j] = au64SigmaYSquare[j] + u32Result;
                 }
 
@@ -316,20 +316,20 @@ namespace LanneZo
 
             for (UInt32 j = 0; j < s32GainNumber; j++)
             {
-                s32MaxValue = -999;
-                s32MinValue = 999;
+                s32MaxValue = Int32.MinValue;
+                s32MinValue = Int32.MaxValue;
                 bolRetValue = true;
 
                 for (UInt32 i = 0; i < s32DataNumber; i++)
                 {
                     if (as32DeltaC[j, i] <= s32MinValue)
                     {
-                        s32MinValue = Math.Abs(as32DeltaC[j, i]);
+                        s32MinValue = as32DeltaC[j, i];
                     }
 
                     if (as32DeltaC[j, i] >= s32MaxValue)
                     {
-                        s32MaxValue = Math.Abs(as32DeltaC[j, i]);
+                        s32MaxValue = as32DeltaC[j, i];
                     }
                 }
 

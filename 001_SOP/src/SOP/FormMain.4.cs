@@ -74,7 +74,7 @@ namespace SOP
 
             // All UPDATEs go through SQLDB3 inside one transaction, while reader1 and reader2 stay
             // open on SQLDB1 and SQLDB2. The transaction is committed once, after every candidate
-            // has been processed.
+            // has been processed or when a stop or a failed command ends the pass early.
             SQLDB3.BeginTransaction();
 
             SQLiteDataReader reader1 = SQLDB1.ExecuteSQLCommandWithQuery("SELECT * FROM FindMaxTouchMutualTable;");
@@ -86,10 +86,11 @@ namespace SOP
                 if (int.Parse(reader1["Candidate"].ToString()) == 1)
                 {
                     // A user stop is checked once per candidate and once per frame. The current
-                    // result is returned after closing reader1.
+                    // result is returned after closing reader1 and committing the updates so far.
                     if (IsUserStopTest == true)
                     {
                         reader1.Close();
+                        SQLDB3.CommitTransaction();
                         return Global_Variable.SendCommandResult;
                     }
 
@@ -126,6 +127,8 @@ namespace SOP
                     Global_Variable.SendCommandResult = CDCProtocol.CDC_Initial(ref UsbHid, TPLProcess.TPLCatagory, true);
                     if (Global_Variable.SendCommandResult == false)
                     {
+                        reader1.Close();
+                        SQLDB3.CommitTransaction();
                         return Global_Variable.SendCommandResult;
                     }
 
@@ -152,6 +155,8 @@ namespace SOP
                     Global_Variable.SendCommandResult = WriteProtocol.Set_Mutual_DAC(ref UsbHid);
                     if (Global_Variable.SendCommandResult == false)
                     {
+                        reader1.Close();
+                        SQLDB3.CommitTransaction();
                         return Global_Variable.SendCommandResult;
                     }
 
@@ -159,6 +164,8 @@ namespace SOP
                     Global_Variable.SendCommandResult = CDCProtocol.CheckBusy(ref UsbHid);
                     if (Global_Variable.SendCommandResult == false)
                     {
+                        reader1.Close();
+                        SQLDB3.CommitTransaction();
                         return Global_Variable.SendCommandResult;
                     }
 
@@ -171,6 +178,7 @@ namespace SOP
                         if (IsUserStopTest == true)
                         {
                             reader1.Close();
+                            SQLDB3.CommitTransaction();
                             return Global_Variable.SendCommandResult;
                         }
 
@@ -185,6 +193,9 @@ namespace SOP
                             Global_Variable.SendCommandResult = CDCProtocol.Get_FarNear_Node(ref UsbHid);
                             if (Global_Variable.SendCommandResult == false)
                             {
+                                reader2.Close();
+                                reader1.Close();
+                                SQLDB3.CommitTransaction();
                                 return Global_Variable.SendCommandResult;
                             }
 
@@ -234,6 +245,7 @@ namespace SOP
                     if (IsUserStopTest == true)
                     {
                         reader1.Close();
+                        SQLDB3.CommitTransaction();
                         return Global_Variable.SendCommandResult;
                     }
 
@@ -272,6 +284,8 @@ namespace SOP
                     Global_Variable.SendCommandResult = CDCProtocol.CDC_Initial(ref UsbHid, TPLProcess.TPLCatagory, true);
                     if (Global_Variable.SendCommandResult == false)
                     {
+                        reader1.Close();
+                        SQLDB3.CommitTransaction();
                         return Global_Variable.SendCommandResult;
                     }
                     // The X DACs go to the _1 fields and the Y DACs to the _2 fields. The _3 and
@@ -308,12 +322,16 @@ namespace SOP
                     }
                     if (Global_Variable.SendCommandResult == false)
                     {
+                        reader1.Close();
+                        SQLDB3.CommitTransaction();
                         return Global_Variable.SendCommandResult;
                     }
 
                     Global_Variable.SendCommandResult = CDCProtocol.CheckBusy(ref UsbHid);
                     if (Global_Variable.SendCommandResult == false)
                     {
+                        reader1.Close();
+                        SQLDB3.CommitTransaction();
                         return Global_Variable.SendCommandResult;
                     }
 
@@ -324,6 +342,7 @@ namespace SOP
                         if (IsUserStopTest == true)
                         {
                             reader1.Close();
+                            SQLDB3.CommitTransaction();
                             return Global_Variable.SendCommandResult;
                         }
 
@@ -338,6 +357,9 @@ namespace SOP
                             Global_Variable.SendCommandResult = Record_SC_RawData();
                             if (Global_Variable.SendCommandResult == false)
                             {
+                                reader2.Close();
+                                reader1.Close();
+                                SQLDB3.CommitTransaction();
                                 return Global_Variable.SendCommandResult;
                             }
 
@@ -400,6 +422,7 @@ namespace SOP
                     if (IsUserStopTest == true)
                     {
                         reader1.Close();
+                        SQLDB3.CommitTransaction();
                         return Global_Variable.SendCommandResult;
                     }
 
@@ -438,6 +461,8 @@ namespace SOP
                     Global_Variable.SendCommandResult = CDCProtocol.CDC_Initial(ref UsbHid, TPLProcess.TPLCatagory, true);
                     if (Global_Variable.SendCommandResult == false)
                     {
+                        reader1.Close();
+                        SQLDB3.CommitTransaction();
                         return Global_Variable.SendCommandResult;
                     }
                     PeakPoint.Peak1_1PDAC = sbyte.Parse(reader1["Peak1_XPDAC"].ToString());
@@ -468,12 +493,16 @@ namespace SOP
                     }
                     if (Global_Variable.SendCommandResult == false)
                     {
+                        reader1.Close();
+                        SQLDB3.CommitTransaction();
                         return Global_Variable.SendCommandResult;
                     }
 
                     Global_Variable.SendCommandResult = CDCProtocol.CheckBusy(ref UsbHid);
                     if (Global_Variable.SendCommandResult == false)
                     {
+                        reader1.Close();
+                        SQLDB3.CommitTransaction();
                         return Global_Variable.SendCommandResult;
                     }
 
@@ -484,6 +513,7 @@ namespace SOP
                         if (IsUserStopTest == true)
                         {
                             reader1.Close();
+                            SQLDB3.CommitTransaction();
                             return Global_Variable.SendCommandResult;
                         }
 
@@ -496,6 +526,9 @@ namespace SOP
                             Global_Variable.SendCommandResult = Record_SC_RawData();
                             if (Global_Variable.SendCommandResult == false)
                             {
+                                reader2.Close();
+                                reader1.Close();
+                                SQLDB3.CommitTransaction();
                                 return Global_Variable.SendCommandResult;
                             }
 

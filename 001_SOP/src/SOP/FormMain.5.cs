@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using System.Data.SQLite;
+using System.Globalization;
 
 namespace SOP
 {
@@ -61,7 +62,7 @@ namespace SOP
                                 ErrorMessage += "SNR value is lower than criterion.\n";
                             else
                             {
-                                strQuery = string.Format("SELECT COUNT(*) FROM FindMaxTouchMutualTable WHERE DeltaC75 > {0};", 0.75);
+                                strQuery = string.Format(CultureInfo.InvariantCulture, "SELECT COUNT(*) FROM FindMaxTouchMutualTable WHERE DeltaC75 > {0};", 0.75);
                                 if (SQLDB1.ExecuteSQLCommandWithQueryScalarINT(strQuery) == 0)
                                     ErrorMessage += "Delta C value is lower than criterion.\n";
                             }
@@ -80,7 +81,7 @@ namespace SOP
                                 ErrorMessage += "SNR value is lower than criterion.\n";
                             else
                             {
-                                strQuery = string.Format("SELECT COUNT(*) FROM FindMaxTouchSCXTable WHERE DeltaC75 > {0};", 0.75);
+                                strQuery = string.Format(CultureInfo.InvariantCulture, "SELECT COUNT(*) FROM FindMaxTouchSCXTable WHERE DeltaC75 > {0};", 0.75);
                                 if (SQLDB1.ExecuteSQLCommandWithQueryScalarINT(strQuery) == 0)
                                     ErrorMessage += "Delta C value is lower than criterion.\n";
                             }
@@ -99,7 +100,7 @@ namespace SOP
                                 ErrorMessage += "SNR value is lower than criterion.\n";
                             else
                             {
-                                strQuery = string.Format("SELECT COUNT(*) FROM FindMaxTouchSCYTable WHERE DeltaC75 > {0};", 0.75);
+                                strQuery = string.Format(CultureInfo.InvariantCulture, "SELECT COUNT(*) FROM FindMaxTouchSCYTable WHERE DeltaC75 > {0};", 0.75);
                                 if (SQLDB1.ExecuteSQLCommandWithQueryScalarINT(strQuery) == 0)
                                     ErrorMessage += "Delta C value is lower than criterion.\n";
                             }
@@ -141,7 +142,7 @@ namespace SOP
                                 ErrorMessage += "SNR value is lower than criterion.\n";
                             else
                             {
-                                strQuery = string.Format("SELECT COUNT(*) FROM FindMaxTouchMutualTable WHERE DeltaC75 > {0};", 0.75);
+                                strQuery = string.Format(CultureInfo.InvariantCulture, "SELECT COUNT(*) FROM FindMaxTouchMutualTable WHERE DeltaC75 > {0};", 0.75);
                                 if (SQLDB1.ExecuteSQLCommandWithQueryScalarINT(strQuery) == 0)
                                     ErrorMessage += "Delta C value is lower than criterion.\n";
                             }
@@ -358,13 +359,11 @@ namespace SOP
                 }
                 else
                 {
-                    // The operating values come from whichever channel has the strictly highest
-                    // SNR. With SNR MC = 30, SCX = 25 and SCY = 25, MC wins. On a tie for the top,
-                    // for example MC = 30, SCX = 30 and SCY = 10, no branch matches. TXPW, NODP,
-                    // BK_CNT and TDF_TDB then keep their initial 0, and 0 is what gets shown and
-                    // written.
-                    if (Global.Global_Struct.SugesstionParameter.MC.SNR > Global.Global_Struct.SugesstionParameter.SCX.SNR &&
-                        Global.Global_Struct.SugesstionParameter.MC.SNR > Global.Global_Struct.SugesstionParameter.SCY.SNR)
+                    // The operating values come from whichever channel has the highest SNR. With
+                    // SNR MC = 30, SCX = 25 and SCY = 25, MC wins. A tie for the top goes to MC,
+                    // then SCX: MC = 30, SCX = 30 and SCY = 10 take MC's values.
+                    if (Global.Global_Struct.SugesstionParameter.MC.SNR >= Global.Global_Struct.SugesstionParameter.SCX.SNR &&
+                        Global.Global_Struct.SugesstionParameter.MC.SNR >= Global.Global_Struct.SugesstionParameter.SCY.SNR)
                     {
                         TXPW = Global.Global_Struct.SugesstionParameter.MC.u16TXPW;
                         NODP = Global.Global_Struct.SugesstionParameter.MC.u16NODP;
@@ -372,7 +371,7 @@ namespace SOP
                         TDF_TDB = Global.Global_Struct.SugesstionParameter.MC.u16TDF_TDB;
                     }
                     else if (Global.Global_Struct.SugesstionParameter.SCX.SNR > Global.Global_Struct.SugesstionParameter.MC.SNR &&
-                            Global.Global_Struct.SugesstionParameter.SCX.SNR > Global.Global_Struct.SugesstionParameter.SCY.SNR)
+                            Global.Global_Struct.SugesstionParameter.SCX.SNR >= Global.Global_Struct.SugesstionParameter.SCY.SNR)
                     {
                         TXPW = Global.Global_Struct.SugesstionParameter.SCX.u16TXPW;
                         NODP = Global.Global_Struct.SugesstionParameter.SCX.u16NODP;
@@ -427,18 +426,17 @@ namespace SOP
             }
             else
             {
-                // This uses the same strict highest-SNR choice as above, so a tie for the top
-                // leaves NODP, TDF_TDB and TXPW at 0. BK_CNT is not chosen here; each channel's
-                // own count is written separately below.
-                if (Global.Global_Struct.SugesstionParameter.MC.SNR > Global.Global_Struct.SugesstionParameter.SCX.SNR &&
-                    Global.Global_Struct.SugesstionParameter.MC.SNR > Global.Global_Struct.SugesstionParameter.SCY.SNR)
+                // This uses the same highest-SNR choice as above, ties included. BK_CNT is not
+                // chosen here; each channel's own count is written separately below.
+                if (Global.Global_Struct.SugesstionParameter.MC.SNR >= Global.Global_Struct.SugesstionParameter.SCX.SNR &&
+                    Global.Global_Struct.SugesstionParameter.MC.SNR >= Global.Global_Struct.SugesstionParameter.SCY.SNR)
                 {
                     NODP = Global.Global_Struct.SugesstionParameter.MC.u16NODP;
                     TDF_TDB = Global.Global_Struct.SugesstionParameter.MC.u16TDF_TDB;
                     TXPW = Global.Global_Struct.SugesstionParameter.MC.u16TXPW;
                 }
                 else if (Global.Global_Struct.SugesstionParameter.SCX.SNR > Global.Global_Struct.SugesstionParameter.MC.SNR &&
-                        Global.Global_Struct.SugesstionParameter.SCX.SNR > Global.Global_Struct.SugesstionParameter.SCY.SNR)
+                        Global.Global_Struct.SugesstionParameter.SCX.SNR >= Global.Global_Struct.SugesstionParameter.SCY.SNR)
                 {
                     NODP = Global.Global_Struct.SugesstionParameter.SCX.u16NODP;
                     TDF_TDB = Global.Global_Struct.SugesstionParameter.SCX.u16TDF_TDB;

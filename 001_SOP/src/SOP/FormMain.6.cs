@@ -29,6 +29,8 @@ namespace SOP
             // the first row that passes, so the suggestion is the highest-ranked passing candidate
             // and lower rows are never measured.
             string SqlCommand = string.Format("SELECT * FROM FindMaxTouchMutualTable WHERE Candidate = 1 ORDER BY GAIN_RANK DESC");  //GAIN_RANK DESC
+            // A failing candidate is followed by the next-step prompt only while rows remain.
+            int Count = SQLDB1.ExecuteSQLCommandWithQueryScalarINT("SELECT COUNT(*) FROM FindMaxTouchMutualTable WHERE Candidate = 1;");
             SQLiteDataReader sqlDataReader = SQLDB1.ExecuteSQLCommandWithQuery(SqlCommand);
 
             // Rows are read through SQLDB1 while results are written through SQLDB2, so the reader
@@ -78,10 +80,12 @@ namespace SOP
                 Global.ControlVariable.u16NODP = UInt16.Parse(sqlDataReader["NODP"].ToString());
 
                 // Runs once per candidate, after the row's values are in ControlVariable. A
-                // failure returns false at once.
+                // failure commits the updates so far and returns false.
                 Global.Global_Variable.SendCommandResult = CDCProtocol.CDC_Initial(ref UsbHid, TPLProcess.TPLCatagory, true);
                 if (!Global.Global_Variable.SendCommandResult)
                 {
+                    SQLDB2.CommitTransaction();
+                    sqlDataReader.Close();
                     return Global.Global_Variable.SendCommandResult;
                 }
 
@@ -91,6 +95,8 @@ namespace SOP
                 Global.Global_Variable.SendCommandResult = CDCProtocol.Get_Smallest_DeltaC(ref UsbHid, Global.Global_Struct.ParameterBuffer.u16Min_DeltaC_Frame_CNT);
                 if (!Global.Global_Variable.SendCommandResult)
                 {
+                    SQLDB2.CommitTransaction();
+                    sqlDataReader.Close();
                     return Global.Global_Variable.SendCommandResult;
                 }
 
@@ -121,7 +127,7 @@ namespace SOP
                 }
                 else
                 {
-                    if (sqlDataReader.Depth != sqlDataReader.StepCount)
+                    if (sqlDataReader.StepCount != Count)
                     {
                         //Next Step
                         Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1029, 2, 0);
@@ -144,6 +150,7 @@ namespace SOP
             Global.ControlVariable.Clear();
 
             string SqlCommand = string.Format("SELECT * FROM FindMaxTouchSCXTable WHERE Candidate = 1 ORDER BY GAIN_RANK DESC");  //GAIN_RANK DESC
+            int Count = SQLDB1.ExecuteSQLCommandWithQueryScalarINT("SELECT COUNT(*) FROM FindMaxTouchSCXTable WHERE Candidate = 1;");
             SQLiteDataReader sqlDataReader = SQLDB1.ExecuteSQLCommandWithQuery(SqlCommand);
 
             SQLDB2.BeginTransaction();
@@ -199,6 +206,8 @@ namespace SOP
                 Global.Global_Variable.SendCommandResult = CDCProtocol.CDC_Initial(ref UsbHid, TPLProcess.TPLCatagory, true);
                 if (!Global.Global_Variable.SendCommandResult)
                 {
+                    SQLDB2.CommitTransaction();
+                    sqlDataReader.Close();
                     return Global.Global_Variable.SendCommandResult;
                 }
 
@@ -208,6 +217,8 @@ namespace SOP
                 Global.Global_Variable.SendCommandResult = CDCProtocol.Get_Smallest_DeltaC(ref UsbHid, Global.Global_Struct.ParameterBuffer.u16Min_DeltaC_Frame_CNT);
                 if (!Global.Global_Variable.SendCommandResult)
                 {
+                    SQLDB2.CommitTransaction();
+                    sqlDataReader.Close();
                     return Global.Global_Variable.SendCommandResult;
                 }
 
@@ -233,7 +244,7 @@ namespace SOP
                 }
                 else
                 {
-                    if (sqlDataReader.Depth != sqlDataReader.StepCount)
+                    if (sqlDataReader.StepCount != Count)
                     {
                         //Next Step
                         Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1029, 2, 0);
@@ -254,6 +265,7 @@ namespace SOP
             Global.ControlVariable.Clear();
 
             string SqlCommand = string.Format("SELECT * FROM FindMaxTouchSCYTable WHERE Candidate = 1 ORDER BY GAIN_RANK DESC");  //GAIN_RANK DESC
+            int Count = SQLDB1.ExecuteSQLCommandWithQueryScalarINT("SELECT COUNT(*) FROM FindMaxTouchSCYTable WHERE Candidate = 1;");
             SQLiteDataReader sqlDataReader = SQLDB1.ExecuteSQLCommandWithQuery(SqlCommand);
 
             SQLDB2.BeginTransaction();
@@ -304,6 +316,8 @@ namespace SOP
                 Global.Global_Variable.SendCommandResult = CDCProtocol.CDC_Initial(ref UsbHid, TPLProcess.TPLCatagory, true);
                 if (!Global.Global_Variable.SendCommandResult)
                 {
+                    SQLDB2.CommitTransaction();
+                    sqlDataReader.Close();
                     return Global.Global_Variable.SendCommandResult;
                 }
 
@@ -313,6 +327,8 @@ namespace SOP
                 Global.Global_Variable.SendCommandResult = CDCProtocol.Get_Smallest_DeltaC(ref UsbHid, Global.Global_Struct.ParameterBuffer.u16Min_DeltaC_Frame_CNT);
                 if (!Global.Global_Variable.SendCommandResult)
                 {
+                    SQLDB2.CommitTransaction();
+                    sqlDataReader.Close();
                     return Global.Global_Variable.SendCommandResult;
                 }
 
@@ -337,7 +353,7 @@ namespace SOP
                 }
                 else
                 {
-                    if (sqlDataReader.Depth != sqlDataReader.StepCount)
+                    if (sqlDataReader.StepCount != Count)
                     {
                         //Next Step
                         Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1029, 2, 0);

@@ -281,8 +281,11 @@ namespace SOP
                 
                         // Adding 0.5 before the int cast rounds to the nearest pixel: 123.5
                         // becomes 124 and 123.4 becomes 123.
-                        lbl_Result.Width = (int)(lbl_Result.CreateGraphics().MeasureString(lbl_Result.Text, lbl_Result.Font).Width + 0.5);
-                        lbl_Result.Height = (int)(lbl_Result.CreateGraphics().MeasureString(lbl_Result.Text, lbl_Result.Font).Height + 0.5);
+                        using (Graphics grResult = lbl_Result.CreateGraphics())
+                        {
+                            lbl_Result.Width = (int)(grResult.MeasureString(lbl_Result.Text, lbl_Result.Font).Width + 0.5);
+                            lbl_Result.Height = (int)(grResult.MeasureString(lbl_Result.Text, lbl_Result.Font).Height + 0.5);
+                        }
                         lbl_Result.Visible = true;
                         break;
                     }

@@ -465,6 +465,13 @@ namespace SOP
             {
                 ShowMessage(Err.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
+            finally
+            {
+                // LoadDataBase closes them itself unless a query throws.
+                AnalysisSQLDB3.CloseDataBase();
+                AnalysisSQLDB2.CloseDataBase();
+                AnalysisSQLDB1.CloseDataBase();
+            }
         }
 
         private void RadioButton_CheckedChanged(object sender, EventArgs e)

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using System.Data.SqlClient;
@@ -166,14 +167,14 @@ namespace SOP
                     // or more, for example 50 against a limit of 40.
                     if (AvgFarNear >= Global.Criterion.MC_NEAR_FAR_DELTA_C)
                     {
-                        script = String.Format("UPDATE FindMaxTouchMutualTable SET Candidate = 0, FarMinusNear = {0} WHERE Number = {1};",
+                        script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchMutualTable SET Candidate = 0, FarMinusNear = {0} WHERE Number = {1};",
                                                AvgFarNear, int.Parse(sqR["Number"].ToString()));
 
                         SQLDB5.ExecuteSQLCommandNonQuery(script);
                     }
                     else
                     {
-                        script = String.Format("UPDATE FindMaxTouchMutualTable SET FarMinusNear = {0} WHERE Number = {1};",
+                        script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchMutualTable SET FarMinusNear = {0} WHERE Number = {1};",
                                                AvgFarNear, int.Parse(sqR["Number"].ToString()));
 
                         SQLDB5.ExecuteSQLCommandNonQuery(script);
@@ -187,14 +188,14 @@ namespace SOP
                         // as 0 dB therefore fails whenever SNR_CRITERION is 0 or above.
                         if (SNR <= Global.Criterion.SNR_CRITERION)
                         {
-                            script = String.Format("UPDATE FindMaxTouchMutualTable SET Candidate = 0, SNR = {0} WHERE Number = {1};",
+                            script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchMutualTable SET Candidate = 0, SNR = {0} WHERE Number = {1};",
                                                    SNR, int.Parse(sqR["Number"].ToString()));
 
                             SQLDB5.ExecuteSQLCommandNonQuery(script);
                         }
                         else
                         {
-                            script = String.Format("UPDATE FindMaxTouchMutualTable SET SNR = {0} WHERE Number = {1};",
+                            script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchMutualTable SET SNR = {0} WHERE Number = {1};",
                                                    SNR, int.Parse(sqR["Number"].ToString()));
                             SQLDB5.ExecuteSQLCommandNonQuery(script);
 
@@ -258,10 +259,13 @@ namespace SOP
                                                        sqRInterleave_AFE_Dynamic["BK_CNT"].ToString());
 
                                 SQLiteDataReader sqR_Series_Found_Candidate1 = SQLDB3.ExecuteSQLCommandWithQuery(script);
-                                // For each remaining candidate in the group, this takes the larger
-                                // of its two average peak deltas.
+                                // For the outer row among the group's remaining candidates, this
+                                // takes the larger of its two average peak deltas.
                                 while (sqR_Series_Found_Candidate1.Read())
                                 {
+                                    if (sqR_Series_Found_Candidate1["Number"].ToString() != sqR["Number"].ToString())
+                                        continue;
+
                                     // For Peak1
                                     script = String.Format("SELECT AVG(Peak1DeltaC) FROM MutualPeakTable WHERE Number = {0};",
                                                             sqR_Series_Found_Candidate1["Number"].ToString());
@@ -291,14 +295,14 @@ namespace SOP
                                 {
                                     // Only the outer row is updated; the other rows in the group
                                     // are judged when the outer loop reaches them.
-                                    script = String.Format("UPDATE FindMaxTouchMutualTable SET Candidate = 0, DeltaC75 = {0} WHERE Number = {1};",
+                                    script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchMutualTable SET Candidate = 0, DeltaC75 = {0} WHERE Number = {1};",
                                                             Operation, int.Parse(sqR["Number"].ToString()));
 
                                     SQLDB5.ExecuteSQLCommandNonQuery(script);
                                 }
                                 else
                                 {
-                                    script = String.Format("UPDATE FindMaxTouchMutualTable SET DeltaC75 = {0} WHERE Number = {1};",
+                                    script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchMutualTable SET DeltaC75 = {0} WHERE Number = {1};",
                                                             Operation, int.Parse(sqR["Number"].ToString()));
 
                                     SQLDB5.ExecuteSQLCommandNonQuery(script);
@@ -497,14 +501,14 @@ namespace SOP
 
                     if (AvgFarNear >= Global.Criterion.SC_NEAR_FAR_DELTA_C)
                     {
-                        script = String.Format("UPDATE FindMaxTouchSCXTable SET Candidate = 0, FarMinusNear = {0} WHERE Number = {1};",
+                        script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchSCXTable SET Candidate = 0, FarMinusNear = {0} WHERE Number = {1};",
                                                AvgFarNear, int.Parse(sqR["Number"].ToString()));
 
                         SQLDB5.ExecuteSQLCommandNonQuery(script);
                     }
                     else
                     {
-                        script = String.Format("UPDATE FindMaxTouchSCXTable SET FarMinusNear = {0} WHERE Number = {1};",
+                        script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchSCXTable SET FarMinusNear = {0} WHERE Number = {1};",
                                                AvgFarNear, int.Parse(sqR["Number"].ToString()));
 
                         SQLDB5.ExecuteSQLCommandNonQuery(script);
@@ -516,14 +520,14 @@ namespace SOP
 
                         if (SNR <= Global.Criterion.SNR_CRITERION)
                         {
-                            script = String.Format("UPDATE FindMaxTouchSCXTable SET Candidate = 0, SNR = {0} WHERE Number = {1};",
+                            script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchSCXTable SET Candidate = 0, SNR = {0} WHERE Number = {1};",
                                                    SNR, int.Parse(sqR["Number"].ToString()));
 
                             SQLDB5.ExecuteSQLCommandNonQuery(script);
                         }
                         else
                         {
-                            script = String.Format("UPDATE FindMaxTouchSCXTable SET SNR = {0} WHERE Number = {1};",
+                            script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchSCXTable SET SNR = {0} WHERE Number = {1};",
                                                    SNR, int.Parse(sqR["Number"].ToString()));
                             SQLDB5.ExecuteSQLCommandNonQuery(script);
 
@@ -582,6 +586,9 @@ namespace SOP
                                 SQLiteDataReader sqR_Series_Found_Candidate1 = SQLDB3.ExecuteSQLCommandWithQuery(script);
                                 while (sqR_Series_Found_Candidate1.Read())
                                 {
+                                    if (sqR_Series_Found_Candidate1["Number"].ToString() != sqR["Number"].ToString())
+                                        continue;
+
                                     // For Peak1
                                     script = String.Format("SELECT AVG(Peak1DeltaC) FROM SCXPeakTable WHERE Number = {0};",
                                                             sqR_Series_Found_Candidate1["Number"].ToString());
@@ -604,14 +611,14 @@ namespace SOP
 
                                 if ((Operation <= 0.75) || (DeltaC75 >= 4000))
                                 {
-                                    script = String.Format("UPDATE FindMaxTouchSCXTable SET Candidate = 0, DeltaC75 = {0} WHERE Number = {1};",
+                                    script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchSCXTable SET Candidate = 0, DeltaC75 = {0} WHERE Number = {1};",
                                                             Operation, int.Parse(sqR["Number"].ToString()));
 
                                     SQLDB5.ExecuteSQLCommandNonQuery(script);
                                 }
                                 else
                                 {
-                                    script = String.Format("UPDATE FindMaxTouchSCXTable SET DeltaC75 = {0} WHERE Number = {1};",
+                                    script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchSCXTable SET DeltaC75 = {0} WHERE Number = {1};",
                                                             Operation, int.Parse(sqR["Number"].ToString()));
 
                                     SQLDB5.ExecuteSQLCommandNonQuery(script);
@@ -689,14 +696,14 @@ namespace SOP
 
                     if (AvgFarNear >= Global.Criterion.SC_NEAR_FAR_DELTA_C)
                     {
-                        script = String.Format("UPDATE FindMaxTouchSCYTable SET Candidate = 0, FarMinusNear = {0} WHERE Number = {1};",
+                        script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchSCYTable SET Candidate = 0, FarMinusNear = {0} WHERE Number = {1};",
                                                AvgFarNear, int.Parse(sqR["Number"].ToString()));
 
                         SQLDB5.ExecuteSQLCommandNonQuery(script);
                     }
                     else
                     {
-                        script = String.Format("UPDATE FindMaxTouchSCYTable SET FarMinusNear = {0} WHERE Number = {1};",
+                        script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchSCYTable SET FarMinusNear = {0} WHERE Number = {1};",
                                                AvgFarNear, int.Parse(sqR["Number"].ToString()));
 
                         SQLDB5.ExecuteSQLCommandNonQuery(script);
@@ -708,14 +715,14 @@ namespace SOP
 
                         if (SNR <= Global.Criterion.SNR_CRITERION)
                         {
-                            script = String.Format("UPDATE FindMaxTouchSCYTable SET Candidate = 0, SNR = {0} WHERE Number = {1};",
+                            script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchSCYTable SET Candidate = 0, SNR = {0} WHERE Number = {1};",
                                                    SNR, int.Parse(sqR["Number"].ToString()));
 
                             SQLDB5.ExecuteSQLCommandNonQuery(script);
                         }
                         else
                         {
-                            script = String.Format("UPDATE FindMaxTouchSCYTable SET SNR = {0} WHERE Number = {1};",
+                            script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchSCYTable SET SNR = {0} WHERE Number = {1};",
                                                    SNR, int.Parse(sqR["Number"].ToString()));
                             SQLDB5.ExecuteSQLCommandNonQuery(script);
 
@@ -773,6 +780,9 @@ namespace SOP
                                 SQLiteDataReader sqR_Series_Found_Candidate1 = SQLDB3.ExecuteSQLCommandWithQuery(script);
                                 while (sqR_Series_Found_Candidate1.Read())
                                 {
+                                    if (sqR_Series_Found_Candidate1["Number"].ToString() != sqR["Number"].ToString())
+                                        continue;
+
                                     // For Peak1
                                     script = String.Format("SELECT AVG(Peak1DeltaC) FROM SCYPeakTable WHERE Number = {0};",
                                                             sqR_Series_Found_Candidate1["Number"].ToString());
@@ -793,14 +803,14 @@ namespace SOP
 
                                 if ((Operation <= 0.75) || (DeltaC75 >= 4000))
                                 {
-                                    script = String.Format("UPDATE FindMaxTouchSCYTable SET Candidate = 0, DeltaC75 = {0} WHERE Number = {1};",
+                                    script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchSCYTable SET Candidate = 0, DeltaC75 = {0} WHERE Number = {1};",
                                                             Operation, int.Parse(sqR["Number"].ToString()));
 
                                     SQLDB5.ExecuteSQLCommandNonQuery(script);
                                 }
                                 else
                                 {
-                                    script = String.Format("UPDATE FindMaxTouchSCYTable SET DeltaC75 = {0} WHERE Number = {1};",
+                                    script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchSCYTable SET DeltaC75 = {0} WHERE Number = {1};",
                                                             Operation, int.Parse(sqR["Number"].ToString()));
 
                                     SQLDB5.ExecuteSQLCommandNonQuery(script);

@@ -71,7 +71,7 @@ namespace WELROVIK
             {
                 SQLiteConnection.CreateFile(AppDomain.CurrentDomain.BaseDirectory + "TuningData.db");
             }
-            SQL_Connect = new SQLiteConnection("Data source=SOPData.db;");
+            SQL_Connect = new SQLiteConnection("Data source=" + AppDomain.CurrentDomain.BaseDirectory + "TuningData.db;");
             SQL_Connect.Open();
             SQL_Cmd = SQL_Connect.CreateCommand();
         }
@@ -105,6 +105,8 @@ namespace WELROVIK
                     SQL_Cmd.Dispose();
                     SQL_Connect.Close();
                     SQL_Connect.Dispose();
+                    // A disposed connection throws on State, so it is dropped.
+                    SQL_Connect = null;
 
                     GC.Collect();
                     GC.WaitForPendingFinalizers();

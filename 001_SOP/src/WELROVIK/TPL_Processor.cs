@@ -183,9 +183,9 @@ namespace WELROVIK
         }
 
         /// <summary>
-        /// Reads a flat list of elements under the root. An element with exactly one child node
-        /// (its text) is a header field; any other element is a var row attached to the latest ID
-        /// group.
+        /// Reads a flat list of elements under the root. An element with more than one child node
+        /// is a var row attached to the latest ID group; any other element, an empty one included,
+        /// is a header field.
         /// </summary>
         private bool LoadXml(string XMLPath)
         {
@@ -220,10 +220,8 @@ namespace WELROVIK
                 {
                     XmlNodeList cChildList = xmlChildList.Item(i).ChildNodes;
 
-                    // An empty element has no child nodes and also lands here as a row, adding an
-                    // empty TuningParameter to the current group. A var before the first ID
-                    // indexes -1 and throws.
-                    if (cChildList.Count != 1)
+                    // A var before the first ID indexes -1 and throws.
+                    if (cChildList.Count > 1)
                     {
                         inTuningCount++;
                         XMLContent[inXmlCount].lsTuningVar.Add(new TuningParameter());
@@ -235,6 +233,7 @@ namespace WELROVIK
                         struTuning.alValue = new List<int>();
                         struTuning.boOutputable = true;
                         struTuning.strOutputString = "";
+                        struTuning.strHint = "";
 
                         XMLContent[inXmlCount].lsTuningVar[inTuningCount] = struTuning;
 
@@ -451,7 +450,7 @@ namespace WELROVIK
         /// </summary>
         private bool SaveXml(string XMLPath)
         {
-            StreamWriter writer = new StreamWriter(XMLPath, false, new UnicodeEncoding(false, true));
+            StringWriter writer = new StringWriter();
 
             writer.Write("<?xml version=\"1.0\"?>\n");
 
@@ -501,6 +500,7 @@ namespace WELROVIK
 
             writer.Flush();
 			writer.Close();
+            File.WriteAllText(XMLPath, writer.ToString(), new UnicodeEncoding(false, true));
             return true;
         }
 
