@@ -28,5 +28,29 @@ namespace Auto_Tuning.Tests
             Assert.True(Field<Button>(Form, "btnScanChStart").Enabled);
             Assert.False(Field<Button>(Form, "btnStopRecord").Enabled);
         }
+
+        [Fact]
+        public void RepeatedCommand_TakesNoOldReply()
+        {
+            File.Delete(Path.Combine(ProgramFolder, "no-device"));
+            KK_USB.USBHID UsbHid = new KK_USB.USBHID();
+            Assert.True(UsbHid.FindTheHid(IntPtr.Zero));
+            DalnoLix.Write_Protocol WriteProtocol = new DalnoLix.Write_Protocol(ref Global_Variable.gabWriteBuffer, ref Global_Variable.gabReadBuffer);
+            int s32ReadTimeOut = Global_Variable.ReadTimeOut;
+            Global_Variable.ReadTimeOut = 200;
+            try
+            {
+                // A status reply has just been decoded; no reader takes the next one.
+                Global_Variable.gabReadBuffer[1] = 0xA3;
+                Global_Variable.gabReadBuffer[2] = 0x80;
+                Global_Variable.gbolProcessedData = true;
+                Assert.True(WriteProtocol.Get_System_Status(ref UsbHid));
+                Assert.False(WriteProtocol.Get_System_Status(ref UsbHid));
+            }
+            finally
+            {
+                Global_Variable.ReadTimeOut = s32ReadTimeOut;
+            }
+        }
     }
 }

@@ -163,5 +163,22 @@ namespace Auto_Tuning.Tests
             Assert.Equal(90, DecodedValue("ADC", "TX_PULSE_WIDTH"));
             Assert.Equal(12, DecodedValue("ADC", "PULSE_NUMBER"));
         }
+
+        [Fact]
+        public void Template_WithAnEmptyHeaderAndARowWithoutHint_DecodesAndEncodes()
+        {
+            string[] Xml =
+            {
+                "<Label>", "<Filename></Filename>", "<ID>1</ID>", "<Catagory>IXBENIX2510</Catagory>", "<TypeName>ADC</TypeName>",
+                "<ParameterLen>1</ParameterLen>", "<StartAddr>0x10</StartAddr>",
+                "<var><Name>PULSE_NUMBER</Name><Format>1</Format><Len>1</Len><Offset>0</Offset><ShowType>2</ShowType><Max>40</Max><Min>4</Min><Hide>0</Hide><Value>12</Value><ShowUI>1</ShowUI></var>",
+                "</Label>",
+            };
+            File.WriteAllText(TemplateFile, string.Join("\r\n", Xml.Select(x => new string(x.Select(c => (char)(c ^ 0x13)).ToArray()))), System.Text.Encoding.Unicode);
+            WELROVIK.TPL_Processor Tpl = new WELROVIK.TPL_Processor();
+            Assert.True(Tpl.DecodeTPL(TemplateFile));
+            Assert.True(Tpl.EncodeTPL(TemplateFile));
+            Assert.Equal(12, DecodedValue("ADC", "PULSE_NUMBER"));
+        }
     }
 }

@@ -69,6 +69,8 @@ namespace Auto_Tuning.Tests
             Hex_Processor hex = new Hex_Processor();
 
             Assert.True(hex.DecodeIntelHex(strPath));
+            // A reload on the same reader gives the same results.
+            Assert.True(hex.DecodeIntelHex(strPath));
 
             Hex_Processor.HexInfo info = hex.DecodeHexInfo;
             Assert.Equal(0x42, info.HexBuffer.Count);

@@ -113,15 +113,65 @@ namespace Auto_Tuning.Tests
         public void SettleTDF_RejectsFarNearSnrAndKeepsTheShortestPulsePerGain()
         {
             // 1: the peaks differ by 100 (criterion 30); 2: touched noise as large as the delta;
-            // 3 to 5: good, one gain, pulse widths 93, 83, 73; 6: good, another gain.
+            // 3 to 5: good, one gain, pulse widths 93, 83, 73, where 3 touches half as deep as
+            // the others; 6: good, another gain.
             MutualRun(new[] { new[] { 1, 12, 3, 3, 93 }, new[] { 2, 12, 3, 3, 83 }, new[] { 3, 11, 1, 2, 93 }, new[] { 4, 11, 1, 2, 83 }, new[] { 5, 11, 1, 2, 73 }, new[] { 6, 10, 4, 3, 73 } },
-                      (Number, Frame) => new[] { Number == 2 ? 2000 + ((Frame % 2 == 0) ? 600 : -600) : 2000 + Frame % 3, 2000 + Frame % 2, 2600, Number == 1 ? 2500 : 2595 });
+                      (Number, Frame) => new[] { Number == 2 ? 2000 + ((Frame % 2 == 0) ? 600 : -600) : 2000 + Frame % 3, 2000 + Frame % 2, Number == 3 ? 2300 : 2600, Number == 1 ? 2500 : Number == 3 ? 2295 : 2595 });
             Form.Find_Mutual_Settle_TDF();
 
             Assert.Equal(new[] { "0", "0", "0", "0", "1", "1" }, Column("Candidate"));
+            // Each row of a gain is judged on its own average delta against the gain's largest.
+            Assert.True(double.Parse(Column("DeltaC75")[2]) <= 0.75);
+            Assert.True(double.Parse(Column("DeltaC75")[3]) > 0.75);
             Assert.True(double.Parse(Column("FarMinusNear")[0]) >= Criterion.MC_NEAR_FAR_DELTA_C);
             Assert.True(double.Parse(Column("SNR")[1]) <= Criterion.SNR_CRITERION);
             Assert.True(double.Parse(Column("SNR")[4]) > Criterion.SNR_CRITERION);
+        }
+
+        [Fact]
+        public void Passes_EndTheirTransactionOnAStopOrAFailedCommand()
+        {
+            MutualRun(new[] { new[] { 1, 1, 7, 2, 73 } }, (Number, Frame) => new[] { 2000, 2000, 2600, 2600 });
+            SetField(Form, "IsUserStopTest", true);
+            Call(Form, "Find_Candidate_Mutual_DAC_UnTouch");
+            Writable();
+            SetField(Form, "IsUserStopTest", false);
+            Field<KK_USB.USBHID>(Form, "UsbHid").MyDeviceDetected = false;
+            Assert.False((bool)Call(Form, "Find_Candidate_Mutual_DAC_UnTouch"));
+            Writable();
+            Assert.False((bool)Call(Form, "Find_MC_Minimum_Touch"));
+            Writable();
+        }
+
+        /// <summary>
+        /// Another of the window's connections can write the run's database: no pass left a
+        /// reader or a transaction open.
+        /// </summary>
+        private void Writable()
+        {
+            Field<ILI_SQLDatabase>(Form, "SQLDB4").ExecuteSQLCommandNonQuery("UPDATE FindMaxTouchMutualTable SET SNR = 0;");
+        }
+
+        /// <summary>
+        /// Runs the window's method Name on a worker thread with the device connected, its reader
+        /// running and the panel touched, answering Yes; gives its result.
+        /// </summary>
+        private object TouchedRun(string Name)
+        {
+            File.WriteAllText(Path.Combine(ProgramFolder, "panel-touched"), "");
+            object[] Reader = { (byte)1, null, new ThreadStart(Form.ThreadFunc_UsbRead) };
+            Call(Form, "Thread_Setting", Reader);
+            object Result = null;
+            RunWorker(() =>
+            {
+                Thread Worker = new Thread(() => Result = Call(Form, Name));
+                Worker.Start();
+                return Worker;
+            }, DialogResult.Yes);
+            Reader[0] = (byte)2;
+            Call(Form, "Thread_Setting", Reader);
+            File.Delete(Path.Combine(ProgramFolder, "panel-touched"));
+            return Result;
         }
 
         [Fact]
@@ -132,24 +182,30 @@ namespace Auto_Tuning.Tests
             // Rank 35 (RF 1, RINT 6) touches the panel too weakly for the criterion; rank 1 does not.
             MutualRun(new[] { new[] { 1, 1, 7, 2, 73 }, new[] { 2, 35, 1, 6, 73 } }, (Number, Frame) => new[] { 2000, 2000, 2600, 2600 });
             Criterion.MC_MIN_TOUCH = 50;
-            File.WriteAllText(Path.Combine(ProgramFolder, "panel-touched"), "");
-            object[] Reader = { (byte)1, null, new ThreadStart(Form.ThreadFunc_UsbRead) };
-            Call(Form, "Thread_Setting", Reader);
-            bool bolFound = false;
-            RunWorker(() =>
-            {
-                Thread Worker = new Thread(() => bolFound = (bool)Call(Form, "Find_MC_Minimum_Touch"));
-                Worker.Start();
-                return Worker;
-            }, DialogResult.OK);
-            Reader[0] = (byte)2;
-            Call(Form, "Thread_Setting", Reader);
-            File.Delete(Path.Combine(ProgramFolder, "panel-touched"));
+            bool bolFound = (bool)TouchedRun("Find_MC_Minimum_Touch");
 
             Assert.True(bolFound);
             Assert.Equal(new ushort[] { 7, 2 }, new[] { Global_Struct.SugesstionParameter.MC.u16GAIN_RF, Global_Struct.SugesstionParameter.MC.u16GAIN_RINT });
             List<string> MinimumTouch = Column("MinimumTouch");
             Assert.True(int.Parse(MinimumTouch[0]) > 50 && int.Parse(MinimumTouch[1]) < 50);
+        }
+
+        [Fact]
+        public void Suggestion_OnAnSnrTieTakesTheMutualTiming()
+        {
+            File.Delete(Path.Combine(ProgramFolder, "no-device"));
+            Call(Form, "ThreadFunc_UsbConnect");
+            Global_Variable.gbolSelf_Support = true;
+            // One candidate in each table, all with SNR 0.
+            MutualRun(new[] { new[] { 1, 1, 7, 2, 73 } }, (Number, Frame) => new[] { 2000, 2000, 2600, 2600 });
+            Field<ILI_SQLDatabase>(Form, "SQLDB1").ExecuteSQLCommandNonQuery("CREATE TABLE FindMaxTouchSCXTable AS SELECT * FROM FindMaxTouchMutualTable;");
+            Field<ILI_SQLDatabase>(Form, "SQLDB1").ExecuteSQLCommandNonQuery("CREATE TABLE FindMaxTouchSCYTable AS SELECT * FROM FindMaxTouchMutualTable;");
+            Criterion.MC_MIN_TOUCH = Criterion.SCX_MIN_TOUCH = Criterion.SCY_MIN_TOUCH = 10;
+            TouchedRun("AI_Process_Find_Minimum_Touch");
+
+            Assert.True(Global_Struct.SugesstionParameter.SCY.bFindParameter);
+            Assert.Equal(73, Convert.ToInt32(AdcRow("TX_PULSE_WIDTH").Cells[1].Value));
+            Assert.Equal(4, Convert.ToInt32(AdcRow("PULSE_NUMBER").Cells[1].Value));
         }
     }
 }

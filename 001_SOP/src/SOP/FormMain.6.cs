@@ -42,11 +42,12 @@ namespace SOP
                 //判斷是否中斷執行
                 if (IsUserStopTest)
                 {
-                    // On a user stop, the UPDATEs made so far are committed. The value returned is
-                    // the last device command result, not whether a suggestion was found, so true
-                    // here does not mean bFindParameter is set.
-                    SQLDB2.CommitTransaction();
+                    // On a user stop, the UPDATEs made so far are committed, once the reader that
+                    // would block the commit is closed. The value returned is the last device
+                    // command result, not whether a suggestion was found, so true here does not
+                    // mean bFindParameter is set.
                     sqlDataReader.Close();
+                    SQLDB2.CommitTransaction();
                     return Global.Global_Variable.SendCommandResult;
                 }
 
@@ -84,8 +85,8 @@ namespace SOP
                 Global.Global_Variable.SendCommandResult = CDCProtocol.CDC_Initial(ref UsbHid, TPLProcess.TPLCatagory, true);
                 if (!Global.Global_Variable.SendCommandResult)
                 {
-                    SQLDB2.CommitTransaction();
                     sqlDataReader.Close();
+                    SQLDB2.CommitTransaction();
                     return Global.Global_Variable.SendCommandResult;
                 }
 
@@ -95,8 +96,8 @@ namespace SOP
                 Global.Global_Variable.SendCommandResult = CDCProtocol.Get_Smallest_DeltaC(ref UsbHid, Global.Global_Struct.ParameterBuffer.u16Min_DeltaC_Frame_CNT);
                 if (!Global.Global_Variable.SendCommandResult)
                 {
-                    SQLDB2.CommitTransaction();
                     sqlDataReader.Close();
+                    SQLDB2.CommitTransaction();
                     return Global.Global_Variable.SendCommandResult;
                 }
 
@@ -159,8 +160,8 @@ namespace SOP
                 //判斷是否中斷執行
                 if (IsUserStopTest)
                 {
-                    SQLDB2.CommitTransaction();
                     sqlDataReader.Close();
+                    SQLDB2.CommitTransaction();
                     return Global.Global_Variable.SendCommandResult;
                 }
                 else
@@ -206,8 +207,8 @@ namespace SOP
                 Global.Global_Variable.SendCommandResult = CDCProtocol.CDC_Initial(ref UsbHid, TPLProcess.TPLCatagory, true);
                 if (!Global.Global_Variable.SendCommandResult)
                 {
-                    SQLDB2.CommitTransaction();
                     sqlDataReader.Close();
+                    SQLDB2.CommitTransaction();
                     return Global.Global_Variable.SendCommandResult;
                 }
 
@@ -217,8 +218,8 @@ namespace SOP
                 Global.Global_Variable.SendCommandResult = CDCProtocol.Get_Smallest_DeltaC(ref UsbHid, Global.Global_Struct.ParameterBuffer.u16Min_DeltaC_Frame_CNT);
                 if (!Global.Global_Variable.SendCommandResult)
                 {
-                    SQLDB2.CommitTransaction();
                     sqlDataReader.Close();
+                    SQLDB2.CommitTransaction();
                     return Global.Global_Variable.SendCommandResult;
                 }
 
@@ -274,8 +275,8 @@ namespace SOP
                 //判斷是否中斷執行
                 if (IsUserStopTest)
                 {
-                    SQLDB2.CommitTransaction();
                     sqlDataReader.Close();
+                    SQLDB2.CommitTransaction();
                     return Global.Global_Variable.SendCommandResult;
                 }
                 else
@@ -316,8 +317,8 @@ namespace SOP
                 Global.Global_Variable.SendCommandResult = CDCProtocol.CDC_Initial(ref UsbHid, TPLProcess.TPLCatagory, true);
                 if (!Global.Global_Variable.SendCommandResult)
                 {
-                    SQLDB2.CommitTransaction();
                     sqlDataReader.Close();
+                    SQLDB2.CommitTransaction();
                     return Global.Global_Variable.SendCommandResult;
                 }
 
@@ -327,8 +328,8 @@ namespace SOP
                 Global.Global_Variable.SendCommandResult = CDCProtocol.Get_Smallest_DeltaC(ref UsbHid, Global.Global_Struct.ParameterBuffer.u16Min_DeltaC_Frame_CNT);
                 if (!Global.Global_Variable.SendCommandResult)
                 {
-                    SQLDB2.CommitTransaction();
                     sqlDataReader.Close();
+                    SQLDB2.CommitTransaction();
                     return Global.Global_Variable.SendCommandResult;
                 }
 
