@@ -450,6 +450,7 @@ namespace WELROVIK
         /// </summary>
         private bool SaveXml(string XMLPath)
         {
+            // Built in memory and written in one step, so a failure leaves no file open.
             StringWriter writer = new StringWriter();
 
             writer.Write("<?xml version=\"1.0\"?>\n");
