@@ -10,7 +10,7 @@ using Xunit;
 namespace Auto_Tuning.Tests
 {
     /// <summary>
-    /// J5, J6 and J7: the tuning state machine against the stand-in panel. The operator answers
+    /// The tuning state machine against the stand-in panel. The operator answers
     /// every prompt and puts the rods on (file panel-touched) while the touch steps ask for them.
     /// </summary>
     public class AutoTuneTests : WindowTestBase

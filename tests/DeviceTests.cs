@@ -7,7 +7,7 @@ using Xunit;
 namespace Auto_Tuning.Tests
 {
     /// <summary>
-    /// J2: the window's own connect sequence against the stand-in controller.
+    /// The window's own connect sequence against the stand-in controller.
     /// </summary>
     public class DeviceTests : WindowTestBase
     {

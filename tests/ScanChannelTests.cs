@@ -8,7 +8,7 @@ using Xunit;
 namespace Auto_Tuning.Tests
 {
     /// <summary>
-    /// J4 and J6: the scan-channel state machine against the stand-in panel (RX pins 4..23, TX
+    /// The scan-channel state machine against the stand-in panel (RX pins 4..23, TX
     /// pins 3..17 of the template's 40 x 30).
     /// </summary>
     public class ScanChannelTests : WindowTestBase

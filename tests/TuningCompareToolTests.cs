@@ -9,7 +9,7 @@ using Xunit;
 namespace Auto_Tuning.Tests
 {
     /// <summary>
-    /// J9 to J11: the Intel HEX reader and writer and the second TPL reader of 002_TuningCompareTool.
+    /// The Intel HEX reader and writer and the second TPL reader of TuningCompareTool.
     /// </summary>
     public class TuningCompareToolTests : IDisposable
     {

@@ -1,5 +1,5 @@
 /* Stand-in for the Windows user32/kernel32 functions the program calls
-   (001_SOP/src/Global/Declare.cs), for running under Mono on Linux.
+   (Global/Declare.cs), for running under Mono on Linux.
    Auto_Tuning.exe.config maps kernel32/user32 to this library with <dllmap>. */
 #include <ctype.h>
 #include <dlfcn.h>

@@ -19,7 +19,7 @@ namespace SOP
         /// One call per loop of ThreadFunc_StartTest. A notify state shows its prompt and moves on.
         /// A step state not yet run hands its step to AI_Process (status 1) and is marked in
         /// AICoreState; once run, the core moves to the next state (status 2). A step that clears
-        /// its mark (FormMain.5) runs again. The end states stop the reader and free the buttons.
+        /// its mark (AI_Process_Find_Minimum_Touch) runs again. The end states stop the reader and free the buttons.
         /// </summary>
         private void AI_Core()
         {
