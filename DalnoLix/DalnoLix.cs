@@ -185,7 +185,7 @@ namespace DalnoLix {
 		{
 			bool bRet = true;
 
-			Global.Global_Variable.bCDC_DataState = 0x04;
+			Global.Global_Variable.bCDC_DataState = TP_Data_State.SC_AD_RAW;
 			Global.Global_Variable.bolSC_SelX = true;
 
 			if (u8ScDAC_Mode == TP_Data_State.SC_PDAC) {
@@ -248,9 +248,9 @@ namespace DalnoLix {
 			bool bRet = true;
 			
 			// 清除掉Buffer的数据
-			Array.Clear(Global.Global_Variable.gai32RawData, 0, (int)Global.Global_Variable.gai32RawData.Length);
+			Array.Clear(Global.Global_Variable.gai32RawData, 0, Global.Global_Variable.gai32RawData.Length);
 
-			Global.Global_Variable.bCDC_DataState = 0x0C;
+			Global.Global_Variable.bCDC_DataState = TP_Data_State.MC_OPEN;
 			// No OPEN Mode定义 5402: 偏压 5502: MGM/IRAM/5e08 (Filter 6)/5e58 (OPEN CDC No Filter 1/ 20)
 			bRet = WriteProtocol.Set_AllNode_Initial_Parameter(ref UsbHid, Global.Global_Variable.bCDC_DataState, 6);
 			// Each step stops at the first failure. On failure gai32RawData may hold a cleared or
@@ -292,10 +292,10 @@ namespace DalnoLix {
 				return bRet;
 
 			// 复制Buffer的数据至gai32RawData1
-			Array.Copy(Global.Global_Variable.gai32RawData, Global.Global_Variable.gai32RawData1, (int)Global.Global_Variable.gai32RawData.Length);
+			Array.Copy(Global.Global_Variable.gai32RawData, Global.Global_Variable.gai32RawData1, Global.Global_Variable.gai32RawData.Length);
 
 			// 清除掉Buffer的数据
-			Array.Clear(Global.Global_Variable.gai32RawData, 0, (int)Global.Global_Variable.gai32RawData.Length);
+			Array.Clear(Global.Global_Variable.gai32RawData, 0, Global.Global_Variable.gai32RawData.Length);
 
 			// No OPEN Mode定义 5402: 偏压 5502: MGM/IRAM/5e08 (Filter 6)/5e58 (OPEN CDC No Filter 1/ 20)
 			bRet = WriteProtocol.Set_AllNode_Initial_Parameter(ref UsbHid, Global.Global_Variable.bCDC_DataState, 20);
@@ -357,9 +357,9 @@ namespace DalnoLix {
 			bool bRet = true;
 			
 			// 清除掉Buffer的数据
-			Array.Clear(Global.Global_Variable.gai32RawData, 0, (int)Global.Global_Variable.gai32RawData.Length);
+			Array.Clear(Global.Global_Variable.gai32RawData, 0, Global.Global_Variable.gai32RawData.Length);
 
-			Global.Global_Variable.bCDC_DataState = 0x0C;
+			Global.Global_Variable.bCDC_DataState = TP_Data_State.MC_OPEN;
 			// No OPEN Mode定义 5402: 偏压 5502: MGM/IRAM/5e08 (Filter 6)/5e58 (OPEN CDC No Filter 1/ 20)
 			bRet = WriteProtocol.Set_AllNode_Initial_Parameter(ref UsbHid, Global.Global_Variable.bCDC_DataState, 6);
 			if (!bRet)
@@ -383,14 +383,14 @@ namespace DalnoLix {
 				return bRet;
 
 			// 复制Buffer的数据至gai32RawData1
-			Array.Copy(Global.Global_Variable.gai32RawData, Global.Global_Variable.gai32RawData1, (int)Global.Global_Variable.gai32RawData.Length);
+			Array.Copy(Global.Global_Variable.gai32RawData, Global.Global_Variable.gai32RawData1, Global.Global_Variable.gai32RawData.Length);
 
 			// 清除掉Buffer的数据
-			Array.Clear(Global.Global_Variable.gai32RawData, 0, (int)Global.Global_Variable.gai32RawData.Length);
+			Array.Clear(Global.Global_Variable.gai32RawData, 0, Global.Global_Variable.gai32RawData.Length);
 
 			// This repeats the mode that was already set, so the second capture does not depend on
 			// bCDC_DataState being left unchanged after the first.
-			Global.Global_Variable.bCDC_DataState = 0x0C;
+			Global.Global_Variable.bCDC_DataState = TP_Data_State.MC_OPEN;
 			// No OPEN Mode定义 5402: 偏压 5502: MGM/IRAM/5e08 (Filter 6)/5e58 (OPEN CDC No Filter 1/ 20)
 			bRet = WriteProtocol.Set_AllNode_Initial_Parameter(ref UsbHid, Global.Global_Variable.bCDC_DataState, 20);
 			if (!bRet)
@@ -432,7 +432,7 @@ namespace DalnoLix {
 		{
 			bool bRet = true;
 
-			Global.Global_Variable.bCDC_DataState = 0x01;
+			Global.Global_Variable.bCDC_DataState = TP_Data_State.MC_AD_RAW;
 			bRet = WriteProtocol.Set_AllNode_Initial(ref UsbHid, Global.Global_Variable.bCDC_DataState);
 			if (!bRet)
 				return bRet;
@@ -466,7 +466,7 @@ namespace DalnoLix {
 		{
 			bool bRet = true;
 
-			Global.Global_Variable.bCDC_DataState = 0x01;
+			Global.Global_Variable.bCDC_DataState = TP_Data_State.MC_AD_RAW;
 			bRet = WriteProtocol.Set_AllNode_Initial(ref UsbHid, Global.Global_Variable.bCDC_DataState);
 			if (!bRet)
 				return false;
@@ -529,7 +529,7 @@ namespace DalnoLix {
 			// 5601 / 5603 增加下面语句; 
 			//continuous self-cap和 multi-frequency self-cap是在同一个架构下，multi-frequency self cap在做sc前要将rx2020设成全都都回原位
 			if (Catagory == "IXBENIX2511" || Catagory == "IXBENIX2510") {
-				Global.Global_Variable.bCDC_DataState = 0x01;
+				Global.Global_Variable.bCDC_DataState = TP_Data_State.MC_AD_RAW;
 				bRet = WriteProtocol.Set_AllNode_Initial(ref UsbHid, Global.Global_Variable.bCDC_DataState);
 				if (!bRet)
 					return bRet;
@@ -540,7 +540,7 @@ namespace DalnoLix {
 					return bRet;
 			}
 
-			Global.Global_Variable.bCDC_DataState = 0x04;
+			Global.Global_Variable.bCDC_DataState = TP_Data_State.SC_AD_RAW;
 			// bolSC_SelX is set before the self-cap initial command is sent, and every self-cap
 			// path in this class does the same.
 			Global.Global_Variable.bolSC_SelX = true;
@@ -581,7 +581,7 @@ namespace DalnoLix {
 			// 5601 / 5603 增加下面语句; 
 			//continuous self-cap和 multi-frequency self-cap是在同一个架构下，multi-frequency self cap在做sc前要将rx2020设成全都都回原位
 			if (Catagory == "IXBENIX2511" || Catagory == "IXBENIX2510") {
-				Global.Global_Variable.bCDC_DataState = 0x01;
+				Global.Global_Variable.bCDC_DataState = TP_Data_State.MC_AD_RAW;
 				bRet = WriteProtocol.Set_AllNode_Initial(ref UsbHid, Global.Global_Variable.bCDC_DataState);
 				if (!bRet)
 					return bRet;
@@ -592,7 +592,7 @@ namespace DalnoLix {
 					return bRet;
 			}
 
-			Global.Global_Variable.bCDC_DataState = 0x04;
+			Global.Global_Variable.bCDC_DataState = TP_Data_State.SC_AD_RAW;
 			Global.Global_Variable.bolSC_SelX = true;
 			bRet = WriteProtocol.Set_AllNode_Initial(ref UsbHid, Global.Global_Variable.bCDC_DataState);
 			if (!bRet)
@@ -643,14 +643,14 @@ namespace DalnoLix {
 		/// <summary>
 		/// Get One Complete Frame -I2C
 		/// </summary>
-		/// <param name="enDataState"></param>
+		/// <param name="u8DataState"></param>
 		/// <returns></returns>
-		public bool Get_One_Frame_I2C(ref KK_USB.USBHID UsbHid, byte enDataState)
+		public bool Get_One_Frame_I2C(ref KK_USB.USBHID UsbHid, byte u8DataState)
 		{
 			bool bRet = true;
 
 			Global.Global_Variable.bolSC_SelX = true;
-			Global.Global_Variable.bCDC_DataState = enDataState;
+			Global.Global_Variable.bCDC_DataState = u8DataState;
 			bRet = WriteProtocol.Set_AllNode_Initial(ref UsbHid, Global.Global_Variable.bCDC_DataState);
 			if (!bRet)
 				return bRet;
@@ -663,7 +663,7 @@ namespace DalnoLix {
 			// 刚开始时，不能读取数据
 			Global.Global_Variable.gbolHaveGetOneFrame = false;
 
-			// The count here is sense + drive, whatever enDataState is passed in.
+			// The count here is sense + drive, whatever u8DataState is passed in.
 			int maxCount = (Global._SYS_OTHERS.gu8Sense_Ch_NUM + Global._SYS_OTHERS.gu8Drive_Ch_NUM);
 			for (int i = maxCount; i > 0; i -= 30) {
 				Global.Global_Variable.gbolHaveGetOnePackage = false;
@@ -695,14 +695,14 @@ namespace DalnoLix {
 		/// <summary>
 		/// Get One Complete Frame - USB
 		/// </summary>
-		/// <param name="enDataState"></param>
+		/// <param name="u8DataState"></param>
 		/// <returns></returns>
-		public bool Get_One_Frame_USB(ref KK_USB.USBHID UsbHid, byte enDataState)
+		public bool Get_One_Frame_USB(ref KK_USB.USBHID UsbHid, byte u8DataState)
 		{
 			bool bRet = true;
 
 			Global.Global_Variable.bolSC_SelX = true;
-			Global.Global_Variable.bCDC_DataState = enDataState;
+			Global.Global_Variable.bCDC_DataState = u8DataState;
 			bRet = WriteProtocol.Set_AllNode_Initial(ref UsbHid, Global.Global_Variable.bCDC_DataState);
 			if (!bRet)
 				return bRet;
@@ -730,13 +730,13 @@ namespace DalnoLix {
 		/// <summary>
 		///  Get One Complete Frame - USB
 		/// </summary>
-		/// <param name="enDataState"></param>
+		/// <param name="u8DataState"></param>
 		/// <returns></returns>
-		public bool Get_One_Frame_MC_USB(ref KK_USB.USBHID UsbHid, byte enDataState)
+		public bool Get_One_Frame_MC_USB(ref KK_USB.USBHID UsbHid, byte u8DataState)
 		{
 			bool bRet = true;
 
-			Global.Global_Variable.bCDC_DataState = enDataState;
+			Global.Global_Variable.bCDC_DataState = u8DataState;
 			bRet = WriteProtocol.Set_AllNode_Initial(ref UsbHid, Global.Global_Variable.bCDC_DataState);
 			if (!bRet)
 				return bRet;
@@ -764,13 +764,13 @@ namespace DalnoLix {
 		/// <summary>
 		/// Get One Complete Frame - I2C
 		/// </summary>
-		/// <param name="enDataState"></param>
+		/// <param name="u8DataState"></param>
 		/// <returns></returns>
-		public bool Get_One_Frame_MC_I2C(ref KK_USB.USBHID UsbHid, byte enDataState)
+		public bool Get_One_Frame_MC_I2C(ref KK_USB.USBHID UsbHid, byte u8DataState)
 		{
 			bool bRet = true;
 
-			Global.Global_Variable.bCDC_DataState = enDataState;
+			Global.Global_Variable.bCDC_DataState = u8DataState;
 			bRet = WriteProtocol.Set_AllNode_Initial(ref UsbHid, Global.Global_Variable.bCDC_DataState);
 			if (!bRet)
 				return false;
@@ -783,7 +783,7 @@ namespace DalnoLix {
 			// 刚开始时，不能读取数据
 			Global.Global_Variable.gbolHaveGetOneFrame = false;
 
-			// The count is sense x drive, not x2, whatever enDataState is passed in.
+			// The count is sense x drive, not x2, whatever u8DataState is passed in.
 			for (int i = ((Global._SYS_OTHERS.gu8Sense_Ch_NUM) * (Global._SYS_OTHERS.gu8Drive_Ch_NUM)); i > 0; i -= 30) {
 				Global.Global_Variable.gbolHaveGetOnePackage = false;
 				if (i == (Global._SYS_OTHERS.gu8Sense_Ch_NUM) * (Global._SYS_OTHERS.gu8Drive_Ch_NUM)) {
@@ -893,7 +893,7 @@ namespace DalnoLix {
             // pass. Any other status counts as busy. It returns false if a status read fails or if
             // the timeout is reached. Every capture calls this after its initial command and
             // before it requests data.
-            int uxEnterCheckBusyTime = System.Environment.TickCount;
+            int s32EnterCheckBusyTime = System.Environment.TickCount;
 			do {
                 // The status is reset before each poll so that a 0x50 left from an earlier call
                 // cannot end the loop unless Get_System_Status actually reports it.
@@ -908,7 +908,7 @@ namespace DalnoLix {
                         Global.Global_Function.Delay_us(5000);
                     }
 				}
-            } while (Global.Global_Variable.gbSystemBusyCheck != 0x50 && (System.Environment.TickCount - uxEnterCheckBusyTime) < Global.Global_Variable.SystemBusyTimeOut);
+            } while (Global.Global_Variable.gbSystemBusyCheck != 0x50 && (System.Environment.TickCount - s32EnterCheckBusyTime) < Global.Global_Variable.SystemBusyTimeOut);
 
             // This check is needed because the loop also ends on timeout. In that case bRet can
             // still be true from the last successful status read, so it is forced to false here.
@@ -925,26 +925,20 @@ namespace DalnoLix {
 		/// <returns></returns>
 		private bool WaitforSpecifiedFlag(ref bool flag)
 		{
-			bool bRet = true;
-
-            // TickCount is in milliseconds. With C#'s default unchecked arithmetic, the
+			            // TickCount is in milliseconds. With C#'s default unchecked arithmetic, the
             // subtraction stays correct even when TickCount wraps past int.MaxValue.
-            int uxEnterCheckStatusTime = System.Environment.TickCount;
+            int s32EnterCheckStatusTime = System.Environment.TickCount;
 
 			// The flag is passed by ref to a global field and changes outside this loop, so each
 			// pass reads its current value. The loop always delays at least once (10 us), even if
 			// the flag is already true.
 			do {
 				Global.Global_Function.Delay_us(10);
-            } while (flag != true && (System.Environment.TickCount - uxEnterCheckStatusTime) < Global.Global_Variable.ReadTimeOut);
+            } while (flag != true && (System.Environment.TickCount - s32EnterCheckStatusTime) < Global.Global_Variable.ReadTimeOut);
 
 			// Returns the flag itself, so the result is false only when ReadTimeOut expired with
 			// the flag still unset.
-			bRet = flag;
-			if (!bRet)
-				return bRet;
-
-			return bRet;
+			return flag;
 		}
 
 		private Read_Protocol ReadProtocol = new Read_Protocol();
@@ -998,13 +992,10 @@ namespace DalnoLix {
 		public static byte SC_PDAC = 0x22;    // Positive DAC
 		public static byte SC_NDAC = 0x23;    // Negative DAC
 
-		/// <summary>
-		/// Same value as the 0x0C written directly by both open-frame methods.
-		/// </summary>
 		public const byte MC_OPEN = 0x0C;
 		public const byte MC_OPEN_RAW = 0x0C;
 		public const byte MC_AD_RAW = 0x01;
-		public const byte MC_AD_DAC = 0x04;
+		public const byte SC_AD_RAW = 0x04;
 
 		public const byte MC_RAW_BIT = 0x01;
 		public const byte MC_BG_BIT = 0x02;

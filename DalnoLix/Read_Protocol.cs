@@ -24,10 +24,10 @@ namespace DalnoLix
             }
             byte u8MainCMD = Global_Variable.gabReadBuffer[1];
             byte u8SubCMD = Global_Variable.gabReadBuffer[2];
-            byte sub_sub_cmd = Global_Variable.gabReadBuffer[3];
+            byte u8SubSubCMD = Global_Variable.gabReadBuffer[3];
             switch (u8MainCMD)
             {
-                case 0xF0:
+                case CommandHeader.I2CError:
                     // 0xF0 reports clear SendCommandResult and leave gbolProcessedData unchanged.
                     Global_Variable.SendCommandResult = false; //For I2C
                     break;
@@ -39,8 +39,8 @@ namespace DalnoLix
                                 // Resolution is little-endian, so bytes 0x38 0x04 give 0x0438 =
                                 // 1080. Shift binds tighter than |, so the high byte is shifted
                                 // before the OR.
-                                Global_Variable.gu16Resolution_X=(ushort)((ushort)Global_Variable.gabReadBuffer[4] | (ushort)Global_Variable.gabReadBuffer[5] << 8);
-                                Global_Variable.gu16Resolution_Y = (ushort)((ushort)Global_Variable.gabReadBuffer[6] | (ushort)Global_Variable.gabReadBuffer[7] << 8);
+                                Global_Variable.gu16Resolution_X=(ushort)(Global_Variable.gabReadBuffer[4] | Global_Variable.gabReadBuffer[5] << 8);
+                                Global_Variable.gu16Resolution_Y = (ushort)(Global_Variable.gabReadBuffer[6] | Global_Variable.gabReadBuffer[7] << 8);
                                 // These counts size the raw, DAC and self-cap readers below, so
                                 // this report must arrive before any frame that relies on them.
                                 Global._SYS_OTHERS.gu8Sense_Ch_NUM=Global_Variable.gabReadBuffer[8];
@@ -59,21 +59,21 @@ namespace DalnoLix
                             case (byte)CDC_INIT.GET_SPECIAL_DATA:
                                 Get_Panel_DataState();
                                 break;
-                            case 0x61:
-                                Global_Variable.gu16MCU_Version = (ushort)((ushort)Global_Variable.gabReadBuffer[4] | (ushort)Global_Variable.gabReadBuffer[5] << 8);
+                            case TPCommandCode.MCU_Kernel_Ver:
+                                Global_Variable.gu16MCU_Version = (ushort)(Global_Variable.gabReadBuffer[4] | Global_Variable.gabReadBuffer[5] << 8);
                                 break;
-                            case 0xE6:
+                            case TPCommandCode.ReadAllNode:
                                 {
                                     // Which table an 0xE6 report fills depends on bCDC_DataState,
                                     // not on anything in the report, so the state must be set
                                     // before the matching request is sent. A state not listed here
                                     // leaves all buffers untouched.
-                                    if (Global_Variable.bCDC_DataState == (byte)TP_Data_State.MC_OPEN_RAW)
+                                    if (Global_Variable.bCDC_DataState == TP_Data_State.MC_OPEN_RAW)
                                     {
-                                        // A device PID equal to Parameters.Protocol selects the
+                                        // A device PID equal to IXBENIX_I2C_PID selects the
                                         // I2C layout with its smaller packets; any other PID uses
                                         // the USB layout.
-                                        if (Global_Variable.gs16UsbDevicePID == (short)Parameters.Protocol)
+                                        if (Global_Variable.gs16UsbDevicePID == IXBENIX_USB_Parameters.IXBENIX_I2C_PID)
                                         {
                                             Read_MC_OpenRaw_I2C(stScanCh.u16SensingNb, stScanCh.u16DrivingNb);
                                         }
@@ -83,9 +83,9 @@ namespace DalnoLix
                                         }
 
                                     }
-                                    else if (Global_Variable.bCDC_DataState == ((byte)TP_Data_State.MC_AD_RAW))
+                                    else if (Global_Variable.bCDC_DataState == TP_Data_State.MC_AD_RAW)
                                     {
-                                        if (Global_Variable.gs16UsbDevicePID == (short)Parameters.Protocol)
+                                        if (Global_Variable.gs16UsbDevicePID == IXBENIX_USB_Parameters.IXBENIX_I2C_PID)
                                         {
                                             Read_X_All_Point_I2C();
                                         }
@@ -94,9 +94,9 @@ namespace DalnoLix
                                             Read_X_All_Point_USB();
                                         }
                                     }
-                                    else if (Global_Variable.bCDC_DataState == ((byte)TP_Data_State.MC_AD_DAC))
+                                    else if (Global_Variable.bCDC_DataState == TP_Data_State.SC_AD_RAW)
                                     {
-                                        if (Global_Variable.gs16UsbDevicePID == (short)Parameters.Protocol)
+                                        if (Global_Variable.gs16UsbDevicePID == IXBENIX_USB_Parameters.IXBENIX_I2C_PID)
                                         {
                                             Read_SC_All_Point_I2C();
                                         }
@@ -106,9 +106,9 @@ namespace DalnoLix
                                         }
 
                                     }
-                                    else if (Global_Variable.bCDC_DataState == (byte)TP_Data_State.MC_PDAC)
+                                    else if (Global_Variable.bCDC_DataState == TP_Data_State.MC_PDAC)
                                     {
-                                        if (Global_Variable.gs16UsbDevicePID == (short)Parameters.Protocol)
+                                        if (Global_Variable.gs16UsbDevicePID == IXBENIX_USB_Parameters.IXBENIX_I2C_PID)
                                         {
                                             Read_MC_DAC_I2C(TP_Data_State.MC_PDAC);
                                         }
@@ -118,9 +118,9 @@ namespace DalnoLix
                                         }
 
                                     }
-                                    else if (Global_Variable.bCDC_DataState == (byte)TP_Data_State.MC_NDAC)
+                                    else if (Global_Variable.bCDC_DataState == TP_Data_State.MC_NDAC)
                                     {
-                                        if (Global_Variable.gs16UsbDevicePID == (short)Parameters.Protocol)
+                                        if (Global_Variable.gs16UsbDevicePID == IXBENIX_USB_Parameters.IXBENIX_I2C_PID)
                                         {
                                             Read_MC_DAC_I2C(TP_Data_State.MC_NDAC);
                                         }
@@ -129,9 +129,9 @@ namespace DalnoLix
                                             Read_MC_DAC_USB(TP_Data_State.MC_NDAC);
                                         }
                                     }
-                                    else if (Global_Variable.bCDC_DataState == (byte)TP_Data_State.SC_PDAC)
+                                    else if (Global_Variable.bCDC_DataState == TP_Data_State.SC_PDAC)
                                     {
-                                        if (Global_Variable.gs16UsbDevicePID == (short)Parameters.Protocol)
+                                        if (Global_Variable.gs16UsbDevicePID == IXBENIX_USB_Parameters.IXBENIX_I2C_PID)
                                         {
                                             Read_SC_DACP_I2C();
                                         }
@@ -140,9 +140,9 @@ namespace DalnoLix
                                             Read_SC_DAC_USB();
                                         }
                                     }
-                                    else if (Global_Variable.bCDC_DataState == (byte)TP_Data_State.SC_NDAC)
+                                    else if (Global_Variable.bCDC_DataState == TP_Data_State.SC_NDAC)
                                     {
-                                        if (Global_Variable.gs16UsbDevicePID == (short)Parameters.Protocol)
+                                        if (Global_Variable.gs16UsbDevicePID == IXBENIX_USB_Parameters.IXBENIX_I2C_PID)
                                         {
                                             Read_SC_DACN_I2C();
                                         }
@@ -151,15 +151,15 @@ namespace DalnoLix
                                             Read_SC_DAC_USB();
                                         }
                                     }
-                                    else if (Global_Variable.bCDC_DataState == (byte)TP_Data_State.Far_Near_Nodes)
+                                    else if (Global_Variable.bCDC_DataState == TP_Data_State.Far_Near_Nodes)
                                     {
                                         // Two 16-bit little-endian peaks, so 0x10 0x27 gives
                                         // 10000.
-                                        Global_Variable.gai32PeakRaw[0] = (int)Global_Variable.gabReadBuffer[4] + ((int)Global_Variable.gabReadBuffer[5] << 8);
-                                        Global_Variable.gai32PeakRaw[1] = (int)Global_Variable.gabReadBuffer[6] + ((int)Global_Variable.gabReadBuffer[7] << 8);
+                                        Global_Variable.gai32PeakRaw[0] = Global_Variable.gabReadBuffer[4] + (Global_Variable.gabReadBuffer[5] << 8);
+                                        Global_Variable.gai32PeakRaw[1] = Global_Variable.gabReadBuffer[6] + (Global_Variable.gabReadBuffer[7] << 8);
                                         Global_Variable.gbolHaveGetOneFrame = true;
                                     }
-                                    else if (Global_Variable.bCDC_DataState == (byte)TP_Data_State.Min_DeltaC)
+                                    else if (Global_Variable.bCDC_DataState == TP_Data_State.Min_DeltaC)
                                     {
                                         // Each smallest delta is one unsigned byte, 0 to 255.
                                         Global_Variable.gi32MC_SmallestDeltaC = Global_Variable.gabReadBuffer[4];
@@ -175,30 +175,30 @@ namespace DalnoLix
                             case (byte)CDC_INIT.GET_MC_PW:
                                 // A sub-sub command of zero leaves every parameter at its previous
                                 // value, though the report is still marked processed.
-                                if (sub_sub_cmd > 0)
+                                if (u8SubSubCMD > 0)
                                 {
                                     // Two-byte fields at offsets 4, 6, 18 and 20 are
                                     // little-endian; the rest are single bytes widened to ushort.
                                     // The last field is byte 25, so the report must be at least 26
                                     // bytes long.
-                                    Global.INITIAL_PARAMETER.u16MC_TXPW = (ushort)((ushort)Global_Variable.gabReadBuffer[4] | (ushort)Global_Variable.gabReadBuffer[5] << 8);
-                                    Global.INITIAL_PARAMETER.u16SC_TXPW = (ushort)((ushort)Global_Variable.gabReadBuffer[6] | (ushort)Global_Variable.gabReadBuffer[7] << 8);
-                                    Global.INITIAL_PARAMETER.u16NODP = (ushort)Global_Variable.gabReadBuffer[8];
-                                    Global.INITIAL_PARAMETER.u16MC_Gain_RF = (ushort)Global_Variable.gabReadBuffer[9];
-                                    Global.INITIAL_PARAMETER.u16MC_Gain_RINT = (ushort)Global_Variable.gabReadBuffer[10];
-                                    Global.INITIAL_PARAMETER.u16SC_X_Gain_RF = (ushort)Global_Variable.gabReadBuffer[11];
-                                    Global.INITIAL_PARAMETER.u16SC_X_Gain_RINT = (ushort)Global_Variable.gabReadBuffer[12];
-                                    Global.INITIAL_PARAMETER.u16SC_Y_Gain_RF = (ushort)Global_Variable.gabReadBuffer[13];
-                                    Global.INITIAL_PARAMETER.u16SC_Y_Gain_RINT = (ushort)Global_Variable.gabReadBuffer[14];
-                                    Global.INITIAL_PARAMETER.u16MC_BK_Cnt = (ushort)Global_Variable.gabReadBuffer[15];
-                                    Global.INITIAL_PARAMETER.u16SC_X_BK_Cnt = (ushort)Global_Variable.gabReadBuffer[16];
-                                    Global.INITIAL_PARAMETER.u16SC_Y_BK_Cnt = (ushort)Global_Variable.gabReadBuffer[17];
-                                    Global.INITIAL_PARAMETER.u16MC_TDF_TDB = (ushort)((ushort)Global_Variable.gabReadBuffer[18] | (ushort)Global_Variable.gabReadBuffer[19] << 8);
-                                    Global.INITIAL_PARAMETER.u16SC_TDF = (ushort)((ushort)Global_Variable.gabReadBuffer[20] | (ushort)Global_Variable.gabReadBuffer[21] << 8);
-                                    Global.INITIAL_PARAMETER.u16TX_StartCh = (ushort)Global_Variable.gabReadBuffer[22];
-                                    Global.INITIAL_PARAMETER.u16TX_EndCh = (ushort)Global_Variable.gabReadBuffer[23];
-                                    Global.INITIAL_PARAMETER.u16RX_StartCh = (ushort)Global_Variable.gabReadBuffer[24];
-                                    Global.INITIAL_PARAMETER.u16RX_EndCh = (ushort)Global_Variable.gabReadBuffer[25];
+                                    Global.INITIAL_PARAMETER.u16MC_TXPW = (ushort)(Global_Variable.gabReadBuffer[4] | Global_Variable.gabReadBuffer[5] << 8);
+                                    Global.INITIAL_PARAMETER.u16SC_TXPW = (ushort)(Global_Variable.gabReadBuffer[6] | Global_Variable.gabReadBuffer[7] << 8);
+                                    Global.INITIAL_PARAMETER.u16NODP = Global_Variable.gabReadBuffer[8];
+                                    Global.INITIAL_PARAMETER.u16MC_Gain_RF = Global_Variable.gabReadBuffer[9];
+                                    Global.INITIAL_PARAMETER.u16MC_Gain_RINT = Global_Variable.gabReadBuffer[10];
+                                    Global.INITIAL_PARAMETER.u16SC_X_Gain_RF = Global_Variable.gabReadBuffer[11];
+                                    Global.INITIAL_PARAMETER.u16SC_X_Gain_RINT = Global_Variable.gabReadBuffer[12];
+                                    Global.INITIAL_PARAMETER.u16SC_Y_Gain_RF = Global_Variable.gabReadBuffer[13];
+                                    Global.INITIAL_PARAMETER.u16SC_Y_Gain_RINT = Global_Variable.gabReadBuffer[14];
+                                    Global.INITIAL_PARAMETER.u16MC_BK_Cnt = Global_Variable.gabReadBuffer[15];
+                                    Global.INITIAL_PARAMETER.u16SC_X_BK_Cnt = Global_Variable.gabReadBuffer[16];
+                                    Global.INITIAL_PARAMETER.u16SC_Y_BK_Cnt = Global_Variable.gabReadBuffer[17];
+                                    Global.INITIAL_PARAMETER.u16MC_TDF_TDB = (ushort)(Global_Variable.gabReadBuffer[18] | Global_Variable.gabReadBuffer[19] << 8);
+                                    Global.INITIAL_PARAMETER.u16SC_TDF = (ushort)(Global_Variable.gabReadBuffer[20] | Global_Variable.gabReadBuffer[21] << 8);
+                                    Global.INITIAL_PARAMETER.u16TX_StartCh = Global_Variable.gabReadBuffer[22];
+                                    Global.INITIAL_PARAMETER.u16TX_EndCh = Global_Variable.gabReadBuffer[23];
+                                    Global.INITIAL_PARAMETER.u16RX_StartCh = Global_Variable.gabReadBuffer[24];
+                                    Global.INITIAL_PARAMETER.u16RX_EndCh = Global_Variable.gabReadBuffer[25];
                                 }
                                 break;
                             default:
@@ -231,7 +231,7 @@ namespace DalnoLix
                 // Each cell is two bytes, low byte first, starting at offset 6, so bytes 0x34 0x12
                 // give 0x1234 = 4660. Since i steps by 2 and stops at 30, one I2C packet carries
                 // at most 15 cells, bytes 6 to 35.
-                Global_Variable.gai32RawData[gu8MC_Y, gu8MC_X] = (int)Global_Variable.gabReadBuffer[i + 6] | (int)Global_Variable.gabReadBuffer[i + 7] << 8;
+                Global_Variable.gai32RawData[gu8MC_Y, gu8MC_X] = Global_Variable.gabReadBuffer[i + 6] | Global_Variable.gabReadBuffer[i + 7] << 8;
                 gu8MC_X++;
                 i += 2;
                 // Cells fill row by row: X runs across the sensing channels and wraps to 0 on the
@@ -268,7 +268,7 @@ namespace DalnoLix
             }
             while (true)
             {
-                Global_Variable.gai32RawData[gu8MC_Y, gu8MC_X] = (int)Global_Variable.gabReadBuffer[i + 6] | (int)Global_Variable.gabReadBuffer[i + 7] << 8;
+                Global_Variable.gai32RawData[gu8MC_Y, gu8MC_X] = Global_Variable.gabReadBuffer[i + 6] | Global_Variable.gabReadBuffer[i + 7] << 8;
                 gu8MC_X++;
                 i += 2;
                 // Unlike the open-raw reader, frame dimensions come from the counts of the
@@ -306,7 +306,7 @@ namespace DalnoLix
             }
             while (true)
             {
-                Global_Variable.gai32RawData[gu8MC_Y, gu8MC_X] = (int)Global_Variable.gabReadBuffer[i + 6] | (int)Global_Variable.gabReadBuffer[i + 7] << 8;
+                Global_Variable.gai32RawData[gu8MC_Y, gu8MC_X] = Global_Variable.gabReadBuffer[i + 6] | Global_Variable.gabReadBuffer[i + 7] << 8;
                 gu8MC_X++;
                 i += 2;
                 if (gu8MC_X == u32SensingNumber)
@@ -337,7 +337,7 @@ namespace DalnoLix
             }
             while (true)
             {
-                Global_Variable.gai32RawData[gu8MC_Y, gu8MC_X] = (int)Global_Variable.gabReadBuffer[i + 6] | (int)Global_Variable.gabReadBuffer[i + 7] << 8;
+                Global_Variable.gai32RawData[gu8MC_Y, gu8MC_X] = Global_Variable.gabReadBuffer[i + 6] | Global_Variable.gabReadBuffer[i + 7] << 8;
                 gu8MC_X++;
                 i += 2;
                 if (gu8MC_X == Global._SYS_OTHERS.gu8Sense_Ch_NUM)
@@ -374,11 +374,11 @@ namespace DalnoLix
                 // back.
                 if (Global_Variable.bolSC_SelX)
                 {
-                    Global_Variable.gai32SC_XY[gu8MC_X] = ((int)Global_Variable.gabReadBuffer[i + 6] | (int)Global_Variable.gabReadBuffer[i + 7] << 8);
+                    Global_Variable.gai32SC_XY[gu8MC_X] = (Global_Variable.gabReadBuffer[i + 6] | Global_Variable.gabReadBuffer[i + 7] << 8);
                 }
                 else
                 {
-                    Global_Variable.gai32SC_XY[Global._SYS_OTHERS.gu8Sense_Ch_NUM+ gu8MC_X] = ((int)Global_Variable.gabReadBuffer[i + 6] | (int)Global_Variable.gabReadBuffer[i + 7] << 8);
+                    Global_Variable.gai32SC_XY[Global._SYS_OTHERS.gu8Sense_Ch_NUM+ gu8MC_X] = (Global_Variable.gabReadBuffer[i + 6] | Global_Variable.gabReadBuffer[i + 7] << 8);
                 }
                 gu8MC_X++;
                 i += 2;
@@ -417,11 +417,11 @@ namespace DalnoLix
             {
                 if (Global_Variable.bolSC_SelX)
                 {
-                    Global_Variable.gai32SC_XY[gu8MC_X] = ((int)Global_Variable.gabReadBuffer[i + 6] | (int)Global_Variable.gabReadBuffer[i + 7] << 8);
+                    Global_Variable.gai32SC_XY[gu8MC_X] = (Global_Variable.gabReadBuffer[i + 6] | Global_Variable.gabReadBuffer[i + 7] << 8);
                 }
                 else
                 {
-                    Global_Variable.gai32SC_XY[Global._SYS_OTHERS.gu8Sense_Ch_NUM + gu8MC_X] = ((int)Global_Variable.gabReadBuffer[i + 6] | (int)Global_Variable.gabReadBuffer[i + 7] << 8);
+                    Global_Variable.gai32SC_XY[Global._SYS_OTHERS.gu8Sense_Ch_NUM + gu8MC_X] = (Global_Variable.gabReadBuffer[i + 6] | Global_Variable.gabReadBuffer[i + 7] << 8);
                 }
                 gu8MC_X++;
                 i += 2;
@@ -622,7 +622,7 @@ namespace DalnoLix
             {
                 // The target table follows bCDC_DataState. In any other state the indices still
                 // advance but nothing is stored.
-                if (Global_Variable.bCDC_DataState == (byte)TP_Data_State.SC_PDAC)
+                if (Global_Variable.bCDC_DataState == TP_Data_State.SC_PDAC)
                 {
                     if (Global_Variable.bolSC_SelX)
                     {
@@ -633,7 +633,7 @@ namespace DalnoLix
                         Global_Variable.gas8SC_DAC_P[gu8MC_X + Global._SYS_OTHERS.gu8Sense_Ch_NUM] = unchecked((sbyte)(Global_Variable.gabReadBuffer[i + 6]));
                     }
                 }
-                else if (Global_Variable.bCDC_DataState == (byte)TP_Data_State.SC_NDAC)
+                else if (Global_Variable.bCDC_DataState == TP_Data_State.SC_NDAC)
                 {
                     if (Global_Variable.bolSC_SelX)
                     {
@@ -668,8 +668,6 @@ namespace DalnoLix
         private void Get_Panel_DataState()
         {
             byte _u8DataFlag = Global_Variable.gabReadBuffer[4];
-            byte _u8Tuning_ByPass0 = Global_Variable.gabReadBuffer[5];
-            byte _u8Tuning_ByPass1 = Global_Variable.gabReadBuffer[6];
             byte _u8Self_ByPass0 = Global_Variable.gabReadBuffer[7];
 
             // The self-tuning flag is tested in byte 7, not in flag byte 4, which holds the

@@ -24,31 +24,31 @@ namespace DalnoLix
         }
 
         /**
-         * MCU Ketnael version
+         * MCU Kernel version
          */
-        public bool Get_MCU_Kernael_Version(ref KK_USB.USBHID UsbHid)
+        public bool Get_MCU_Kernel_Version(ref KK_USB.USBHID UsbHid)
         {
-            bool ErrorFlag = true;
+            bool bRet = true;
 
             // Byte 0 is the HID report ID. For 0xA3 packets, byte 2 equals the number of bytes
             // written from index 4 onward, and byte 3 is the reply length asked for. Clearing all
             // 64 bytes first keeps a longer earlier packet from leaving data in the tail.
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x01;
             OutBuffer[3] = 0x03;
-            OutBuffer[4] = 0x61;
+            OutBuffer[4] = TPCommandCode.MCU_Kernel_Ver;
 
-            ErrorFlag = UsbHid.WriteDevice(ref OutBuffer);
+            bRet = UsbHid.WriteDevice(ref OutBuffer);
 
-            if (ErrorFlag == false)
-                return (ErrorFlag);
+            if (bRet == false)
+                return (bRet);
 
             if (WaitforRightReturn() == false)
                 return (false);
 
-            return (ErrorFlag);
+            return (bRet);
         }
 
         /**
@@ -56,24 +56,24 @@ namespace DalnoLix
          */
         public bool Get_Protocol_Version(ref KK_USB.USBHID UsbHid)
         {
-            bool ErrorFlag = true;
+            bool bRet = true;
 
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x01;
             OutBuffer[3] = 0x03;
-            OutBuffer[4] = 0x42;
+            OutBuffer[4] = TPCommandCode.ProtocolVersion;
 
-            ErrorFlag = UsbHid.WriteDevice(ref OutBuffer);
+            bRet = UsbHid.WriteDevice(ref OutBuffer);
 
-            if (ErrorFlag == false)
-                return (ErrorFlag);
+            if (bRet == false)
+                return (bRet);
 
             if (WaitforRightReturn() == false)
                 return (false);
 
-            return (ErrorFlag);
+            return (bRet);
         }
 
         /**
@@ -81,24 +81,24 @@ namespace DalnoLix
          */
         public bool Get_Core_Version(ref KK_USB.USBHID UsbHid)
         {
-            bool ErrorFlag = true;
+            bool bRet = true;
 
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x01;
             OutBuffer[3] = 0x07;
-            OutBuffer[4] = 0x43;
+            OutBuffer[4] = TPCommandCode.CoreVersion;
 
-            ErrorFlag = UsbHid.WriteDevice(ref OutBuffer);
+            bRet = UsbHid.WriteDevice(ref OutBuffer);
 
-            if (ErrorFlag == false)
-                return (ErrorFlag);
+            if (bRet == false)
+                return (bRet);
 
             if (WaitforRightReturn() == false)
                 return (false);
 
-            return (ErrorFlag);
+            return (bRet);
         }
 
         /**
@@ -106,24 +106,24 @@ namespace DalnoLix
          */
         public bool Get_System_Status(ref KK_USB.USBHID UsbHid)
         {
-            bool ErrorFlag = true;
+            bool bRet = true;
 
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x01;
             OutBuffer[3] = 0x01;
-            OutBuffer[4] = 0x80;
+            OutBuffer[4] = TPCommandCode.SystemBusy;
 
-            ErrorFlag = UsbHid.WriteDevice(ref OutBuffer);
+            bRet = UsbHid.WriteDevice(ref OutBuffer);
 
-            if (ErrorFlag == false)
-                return (ErrorFlag);
+            if (bRet == false)
+                return (bRet);
 
             if (WaitforRightReturn() == false)
                 return (false);
 
-            return (ErrorFlag);
+            return (bRet);
         }
 
         /**
@@ -131,24 +131,24 @@ namespace DalnoLix
          */
         public bool Get_Panel_Information(ref KK_USB.USBHID UsbHid)
         {
-            bool ErrorFlag = true;
+            bool bRet = true;
 
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x01;
             OutBuffer[3] = 0x06;
-            OutBuffer[4] = 0x20;
+            OutBuffer[4] = TPCommandCode.PanelInformation;
 
-            ErrorFlag = UsbHid.WriteDevice(ref OutBuffer);
+            bRet = UsbHid.WriteDevice(ref OutBuffer);
 
-            if (ErrorFlag == false)
-                return (ErrorFlag);
+            if (bRet == false)
+                return (bRet);
 
             if (WaitforRightReturn() == false)
                 return (false);
 
-            return (ErrorFlag);
+            return (bRet);
         }
 
         /**
@@ -190,7 +190,7 @@ namespace DalnoLix
         {
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             // The same 0xF2 command that Set_Test_Mode_USB puts at byte 1 is carried here inside
             // an 0xA3 packet at byte 4, with the on/off flag at byte 5.
             OutBuffer[2] = 0x02;
@@ -211,15 +211,15 @@ namespace DalnoLix
         {
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x04;
             OutBuffer[3] = 0x00;
-            OutBuffer[4] = 0xF3;
+            OutBuffer[4] = TPCommandCode.CDCInitial;
             // Byte 2 is 0x04 because four bytes (4 to 7) follow. The overload with Parameter uses
             // 0x05 to take in byte 8.
             OutBuffer[5] = bDataState;
             OutBuffer[6] = 0x00;
-            OutBuffer[7] = 0xE6;
+            OutBuffer[7] = TPCommandCode.ReadAllNode;
 
             return (UsbHid.WriteDevice(ref OutBuffer));
         }
@@ -231,13 +231,13 @@ namespace DalnoLix
         {
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x05;
             OutBuffer[3] = 0x00;
-            OutBuffer[4] = 0xF3;
+            OutBuffer[4] = TPCommandCode.CDCInitial;
             OutBuffer[5] = bDataState;
             OutBuffer[6] = 0x00;
-            OutBuffer[7] = 0xE6;
+            OutBuffer[7] = TPCommandCode.ReadAllNode;
             OutBuffer[8] = Parameter;
 
             return (UsbHid.WriteDevice(ref OutBuffer));
@@ -249,13 +249,13 @@ namespace DalnoLix
         {
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x08;
             OutBuffer[3] = 0x00;
-            OutBuffer[4] = 0xF3;
+            OutBuffer[4] = TPCommandCode.CDCInitial;
             OutBuffer[5] = TP_Data_State.Far_Near_Nodes;
             OutBuffer[6] = 0x00;
-            OutBuffer[7] = 0xE6;
+            OutBuffer[7] = TPCommandCode.ReadAllNode;
             // Peak coordinates are cut to their low 8 bits.
             OutBuffer[8] = (byte)Global.PeakPoint.Peak1.X;
             OutBuffer[9] = (byte)Global.PeakPoint.Peak1.Y;
@@ -272,13 +272,13 @@ namespace DalnoLix
         {
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x06;
             OutBuffer[3] = 0x00;
-            OutBuffer[4] = 0xF3;
+            OutBuffer[4] = TPCommandCode.CDCInitial;
             OutBuffer[5] = TP_Data_State.Min_DeltaC;
             OutBuffer[6] = 0x00;
-            OutBuffer[7] = 0xE6;
+            OutBuffer[7] = TPCommandCode.ReadAllNode;
             // FrameCount is sent little-endian as 16 bits. For example, 300 (0x012C) gives
             // [8]=0x2C and [9]=0x01. Values above 65535 lose their upper bits.
             OutBuffer[8] = (byte)(FrameCount & 0xFF);
@@ -296,10 +296,10 @@ namespace DalnoLix
             // awaited here.
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x01;
             OutBuffer[3] = 0x3C;
-            OutBuffer[4] = 0xE6;
+            OutBuffer[4] = TPCommandCode.ReadAllNode;
 
             return (UsbHid.WriteDevice(ref OutBuffer));
         }
@@ -311,10 +311,10 @@ namespace DalnoLix
         {
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x01;
             OutBuffer[3] = 0x04;
-            OutBuffer[4] = 0xE6;
+            OutBuffer[4] = TPCommandCode.ReadAllNode;
 
             return (UsbHid.WriteDevice(ref OutBuffer));
         }
@@ -326,10 +326,10 @@ namespace DalnoLix
         {
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x01;
             OutBuffer[3] = 0x03;
-            OutBuffer[4] = 0xE6;
+            OutBuffer[4] = TPCommandCode.ReadAllNode;
 
             return (UsbHid.WriteDevice(ref OutBuffer));
         }
@@ -339,11 +339,9 @@ namespace DalnoLix
         /// </summary>
         public bool Read_X_AllPoint_I2C(ref KK_USB.USBHID UsbHid, bool bolFirstData, Byte ReturnLength = 0x20)
         {
-            bool ErrorFlag = true;
-
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             // On the first call the write length is 1, so the command byte is counted. On later
             // calls it is 0, so byte 4 lies outside the counted payload while ReturnLength still
             // asks for more data.
@@ -352,11 +350,9 @@ namespace DalnoLix
             else
                 OutBuffer[2] = 0x00;
             OutBuffer[3] = ReturnLength;
-            OutBuffer[4] = 0xE6;
+            OutBuffer[4] = TPCommandCode.ReadAllNode;
 
-            ErrorFlag = UsbHid.WriteDevice(ref OutBuffer);
-
-            return (ErrorFlag);
+            return (UsbHid.WriteDevice(ref OutBuffer));
         }
 
         /**
@@ -366,10 +362,10 @@ namespace DalnoLix
         {
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x01;
             OutBuffer[3] = 0x00;
-            OutBuffer[4] = 0xE6;
+            OutBuffer[4] = TPCommandCode.ReadAllNode;
 
             return (UsbHid.WriteDevice(ref OutBuffer));
         }
@@ -379,24 +375,24 @@ namespace DalnoLix
          */
         public bool Read_Data_State(ref KK_USB.USBHID UsbHid)
         {
-            bool ErrorFlag = true;
+            bool bRet = true;
 
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x01;
             OutBuffer[3] = 0x04;
-            OutBuffer[4] = 0x25;
+            OutBuffer[4] = TPCommandCode.DataInfo;
 
-            ErrorFlag = UsbHid.WriteDevice(ref OutBuffer);
+            bRet = UsbHid.WriteDevice(ref OutBuffer);
 
-            if (ErrorFlag == false)
-                return (ErrorFlag);
+            if (bRet == false)
+                return (bRet);
 
             if (WaitforRightReturn() == false)
                 return (false);
 
-            return (ErrorFlag);
+            return (bRet);
         }
 
         /**
@@ -404,11 +400,11 @@ namespace DalnoLix
          */
         public bool Set_HW_SOP_Initial(ref KK_USB.USBHID UsbHid, string TPLCatagory, bool bolBKEnable, bool bolReadEnable)
         {
-            bool ErrorFlag = true;
+            bool bRet = true;
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
-            OutBuffer[4] = 0xFA;
+            OutBuffer[1] = CommandHeader.TP_Command;
+            OutBuffer[4] = TPCommandCode.HWTuning;
             // In read mode byte 2 counts only bytes 4 and 5, and byte 3 asks for 0x16 (22) bytes
             // back. Bytes 6 to 29 are still filled but fall outside the counted length. In write
             // mode 0x1A (26) covers bytes 4 through 29.
@@ -470,18 +466,18 @@ namespace DalnoLix
             // does.
             if (bolReadEnable == true)
             {
-                ErrorFlag = UsbHid.WriteDevice(ref OutBuffer);
+                bRet = UsbHid.WriteDevice(ref OutBuffer);
 
-                if (ErrorFlag == false)
-                    return (ErrorFlag);
+                if (bRet == false)
+                    return (bRet);
 
                 if (WaitforRightReturn() == false)
                     return (false);
             }
             else
-                ErrorFlag = UsbHid.WriteDevice(ref OutBuffer);
+                bRet = UsbHid.WriteDevice(ref OutBuffer);
 
-            return (ErrorFlag);
+            return (bRet);
         }
 
         /**
@@ -490,18 +486,14 @@ namespace DalnoLix
         public bool Get_DummyCommand(ref KK_USB.USBHID UsbHid)
         {
             // No reply is awaited for this command.
-            bool ErrorFlag = true;
-
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x01;
             OutBuffer[3] = 0x04;
             OutBuffer[4] = 0x40;
 
-            ErrorFlag = UsbHid.WriteDevice(ref OutBuffer);
-
-            return (ErrorFlag);
+            return (UsbHid.WriteDevice(ref OutBuffer));
         }
 
         /**
@@ -509,14 +501,12 @@ namespace DalnoLix
          */
         public bool Set_Mutual_DAC(ref KK_USB.USBHID UsbHid)
         {
-            bool ErrorFlag = true;
-
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x16;
             OutBuffer[3] = 0x00;
-            OutBuffer[4] = 0xFB;
+            OutBuffer[4] = TPCommandCode.Set_DAC;
 
             // Byte 5 is 0x03 here and 0x02 in Set_Self_DAC. This selector and the length in byte 2
             // (0x16 = 22, covering bytes 4 to 25) must change together with the payload.
@@ -543,9 +533,7 @@ namespace DalnoLix
             OutBuffer[24] = (byte)Global.PeakPoint.Peak2_4PDAC;
             OutBuffer[25] = (byte)Global.PeakPoint.Peak2_4NDAC;
 
-            ErrorFlag = UsbHid.WriteDevice(ref OutBuffer);
-
-            return (ErrorFlag);
+            return (UsbHid.WriteDevice(ref OutBuffer));
         }
 
         /**
@@ -553,14 +541,12 @@ namespace DalnoLix
          */
         public bool Set_Self_DAC(ref KK_USB.USBHID UsbHid)
         {
-            bool ErrorFlag = true;
-
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x0E;
             OutBuffer[3] = 0x00;
-            OutBuffer[4] = 0xFB;
+            OutBuffer[4] = TPCommandCode.Set_DAC;
 
             OutBuffer[5] = 0x02;
             // The order is X for both peaks first, then Y for both peaks. Each coordinate is
@@ -579,9 +565,7 @@ namespace DalnoLix
             OutBuffer[16] = (byte)Global.PeakPoint.Peak2_2PDAC;
             OutBuffer[17] = (byte)Global.PeakPoint.Peak2_2NDAC;
 
-            ErrorFlag = UsbHid.WriteDevice(ref OutBuffer);
-
-            return (ErrorFlag);
+            return (UsbHid.WriteDevice(ref OutBuffer));
         }
 
 
@@ -707,7 +691,7 @@ namespace DalnoLix
         {
             Array.Clear(OutBuffer, 0, 64);
             OutBuffer[0] = Global.Global_Variable.gu8ReportID;
-            OutBuffer[1] = 0xA3;
+            OutBuffer[1] = CommandHeader.TP_Command;
             OutBuffer[2] = 0x02;
             OutBuffer[3] = 0x00;
             OutBuffer[4] = 0xF4;
@@ -734,7 +718,7 @@ namespace DalnoLix
                 Global.Global_Function.Delay_us(10);
 
                 // Add BL busy protocol
-                if (InBuffer[1] == 0xF0)
+                if (InBuffer[1] == CommandHeader.I2CError)
                     break;
 
                 // The echo alone is not enough inside the loop. gbolProcessedData must also be
@@ -746,7 +730,7 @@ namespace DalnoLix
             
 
             // Add BL busy protocol
-            if (InBuffer[1] == 0xF0)
+            if (InBuffer[1] == CommandHeader.I2CError)
                 return (false);
 
             // A reply counts once: the flag is cleared when it is taken, so a repeated command

@@ -53,7 +53,7 @@ namespace SOP
 				global::Global.Global_Variable.SendCommandResult = this.CDCProtocol.CheckBusy(ref this.UsbHid);
 				if (global::Global.Global_Variable.SendCommandResult)
 				{
-					global::Global.Global_Variable.SendCommandResult = this.WriteProtocol.Get_MCU_Kernael_Version(ref this.UsbHid);
+					global::Global.Global_Variable.SendCommandResult = this.WriteProtocol.Get_MCU_Kernel_Version(ref this.UsbHid);
 					if (global::Global.Global_Variable.SendCommandResult)
 					{
 						global::Global.Global_Variable.SendCommandResult = this.CDCProtocol.CheckBusy(ref this.UsbHid);

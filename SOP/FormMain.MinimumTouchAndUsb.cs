@@ -646,7 +646,7 @@ namespace SOP
                 return re;
             }
 
-            re = WriteProtocol.Get_MCU_Kernael_Version(ref UsbHid);
+            re = WriteProtocol.Get_MCU_Kernel_Version(ref UsbHid);
             if (!re)
             {
                 return re;

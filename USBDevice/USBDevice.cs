@@ -4,7 +4,8 @@ namespace USBDevice
 {
     /// <summary>
     /// Codes of the device's replies that Read_Protocol decodes. A reply echoes the request's
-    /// command byte, so these equal the request codes of DalnoLix.TPCommandCode.
+    /// header and command bytes, so these equal DalnoLix.CommandHeader.TP_Command and the
+    /// request codes of DalnoLix.TPCommandCode.
     /// </summary>
     public enum CDC_DATA : byte
     {
@@ -19,14 +20,6 @@ namespace USBDevice
         GET_FW_VER = 0x43,
         CHECK_BUSY = 0x80,
         GET_MC_PW = 0xFA,
-    }
-
-    /// <summary>
-    /// Protocol is the product ID of the I2C bridge.
-    /// </summary>
-    public enum Parameters : short
-    {
-        Protocol = 3,
     }
 
     /// <summary>
