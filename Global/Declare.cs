@@ -119,41 +119,41 @@ namespace Global
         #region Calcute Number For Define GPIO Delay Time In Signal State
         /// <summary>
         /// Busy-waits delay_Time microseconds on the performance counter. For example, at
-        /// 10,000,000 ticks per second a delay of 50 gives 500 ticks. delay_Time * gTf must fit in
+        /// 10,000,000 ticks per second a delay of 50 gives 500 ticks. delay_Time * s64Frequency must fit in
         /// a long. A delay of zero or less still reads the counter once before returning.
         /// </summary>
         public static void Delay_us(long delay_Time)
         {
-            long gTa = 0;
-            long gTe = 0;
-            long gTf = 0;
-            long Tout = 0;
+            long s64CounterNow = 0;
+            long s64CounterStart = 0;
+            long s64Frequency = 0;
+            long s64ElapsedTicks = 0;
 
-            QueryPerformanceFrequency(ref gTf);
-            long TT = delay_Time * gTf / 1000000;
-            QueryPerformanceCounter(ref gTe);
+            QueryPerformanceFrequency(ref s64Frequency);
+            long s64DelayTicks = delay_Time * s64Frequency / 1000000;
+            QueryPerformanceCounter(ref s64CounterStart);
 
             do
             {
-                QueryPerformanceCounter(ref gTa);
-                Tout = gTa - gTe;
+                QueryPerformanceCounter(ref s64CounterNow);
+                s64ElapsedTicks = s64CounterNow - s64CounterStart;
                 // Sleep(0) gives the rest of the time slice to other ready threads while the loop
                 // keeps measuring elapsed ticks.
                 System.Threading.Thread.Sleep(0);
-            } while (Tout < TT);
+            } while (s64ElapsedTicks < s64DelayTicks);
         }
         #endregion
 
         #region GetGainWeight
         /// <summary>
-        /// Returns the gain rank for an RF/RINT pair and throws GainOutOffRangeException for values
+        /// Returns the gain rank for an RF/RINT pair and throws GainOutOfRangeException for values
         /// outside 1..7 or 2..6. For example, RF 4 with RINT 3 reads row 3, column 1, which is 10.
         /// </summary>
         public static int GetGainWeight(UInt16 Gain_RF, UInt16 Gain_RINT)
         {
             if ((Gain_RF > Gain_RF_End) || (Gain_RF < Gain_RF_Start) || (Gain_RINT > Gain_RINT_End) || (Gain_RINT < Gain_RINT_Start))
             {
-                throw new CustomException.GainOutOffRangeException(); 
+                throw new CustomException.GainOutOfRangeException(); 
             }
 
             return ai32GainSortTable[Gain_RF - Gain_RF_Start, Gain_RINT - Gain_RINT_Start];
@@ -168,7 +168,7 @@ namespace Global
         {
             if ((Gain_Weight > GainRankMax) || (Gain_Weight < GainRankMin))
             {
-                throw new CustomException.GainOutOffRangeException();
+                throw new CustomException.GainOutOfRangeException();
             }
 
             for (UInt16 i = 0; i <= (Gain_RF_End - Gain_RF_Start); ++i)
@@ -210,14 +210,14 @@ namespace Global
 
             // The maximum is applied before the minimum, so if u16NODP_Min exceeds u16NODP_Max the
             // minimum wins.
-            if (Value > (Int32)Global_Struct.ParameterBuffer.u16NODP_Max)
+            if (Value > Global_Struct.ParameterBuffer.u16NODP_Max)
             {
-                Value = (Int32)Global_Struct.ParameterBuffer.u16NODP_Max;
+                Value = Global_Struct.ParameterBuffer.u16NODP_Max;
             }
 
-            if (Value < (Int32)Global_Struct.ParameterBuffer.u16NODP_Min)
+            if (Value < Global_Struct.ParameterBuffer.u16NODP_Min)
             {
-                Value = (Int32)Global_Struct.ParameterBuffer.u16NODP_Min;
+                Value = Global_Struct.ParameterBuffer.u16NODP_Min;
             }
 
             return Value;
@@ -253,7 +253,7 @@ namespace Global
         {
             List<int> listDistinct = new List<int>();
             List<int> listCount = new List<int>();
-            int MaxType = 0;
+            int i32DistinctCount = 0;
             int count;
             foreach (int value in listValue)
             {
@@ -273,21 +273,21 @@ namespace Global
                         }
                         listDistinct.Add(value);
                         listCount.Add(count);
-                        MaxType++;
+                        i32DistinctCount++;
                     }
                 }
             }
-            int MaxValue = 0;
+            int i32MaxCount = 0;
             int i = 0;
-            for (int j = 0; j < MaxType; j++)
+            for (int j = 0; j < i32DistinctCount; j++)
             {
-                MaxValue = MaxValue > listCount[j] ? MaxValue : listCount[j];
+                i32MaxCount = i32MaxCount > listCount[j] ? i32MaxCount : listCount[j];
             }
             // Taking the first index that holds the maximum count is what makes ties go to the
             // earliest value.
-            for (int j = 0; j < MaxType; j++)
+            for (int j = 0; j < i32DistinctCount; j++)
             {
-                if (MaxValue == listCount[j])
+                if (i32MaxCount == listCount[j])
                 {
                     i = j;
                     break;
@@ -317,25 +317,25 @@ namespace Global
         public const int WM_COPYDATA = 0x004A;
         public const int WM_USER = 0x0400;
         // Follow default of custom message
-        public const int WM_GETRAWDATA_MYWINCONTROL = 0x400 + 2;
-        public const int WM_MESSAGE = 0x400 + 3;
-        public const int WM_TABCONTROL = 0x400 + 4;
-        public const int WM_SHOWINSTRUCTION = 0x400 + 5;
-        public const int WM_DAC = 0x400 + 6;
-        public const int WM_MESSAGE_PARAMETER = 0x400 + 7;
-        public const int WM_PROGRESSBARMAX = 0x400 + 8;
-        public const int WM_PROGRESSBARVALUE = 0x400 + 9;
+        public const int WM_GETRAWDATA_MYWINCONTROL = WM_USER + 2;
+        public const int WM_MESSAGE = WM_USER + 3;
+        public const int WM_TABCONTROL = WM_USER + 4;
+        public const int WM_SHOWINSTRUCTION = WM_USER + 5;
+        public const int WM_DAC = WM_USER + 6;
+        public const int WM_MESSAGE_PARAMETER = WM_USER + 7;
+        public const int WM_PROGRESSBARMAX = WM_USER + 8;
+        public const int WM_PROGRESSBARVALUE = WM_USER + 9;
         // Numbers handled by FormMain.WndProc
         public enum WM_User
         {
-            InitProgressBar = 1032,
-            SetPosProgressBar = 1033,
+            InitProgressBar = WM_PROGRESSBARMAX,
+            SetPosProgressBar = WM_PROGRESSBARVALUE,
         }
         public enum WNDMSG
         {
-            WM_LOGDISPLAY = 1029,
-            WM_PROGRESS_SETMAX = 1032,
-            WM_PROGRESS_SETPOS = 1033,
+            WM_LOGDISPLAY = WM_SHOWINSTRUCTION,
+            WM_PROGRESS_SETMAX = WM_PROGRESSBARMAX,
+            WM_PROGRESS_SETPOS = WM_PROGRESSBARVALUE,
         }
         public enum MessageType
         {
@@ -604,8 +604,8 @@ namespace Global
         /// <summary>
         ///  USB Receive/Send data complete...
         /// </summary>
-        #region bool gs32UsbReadState Declaration
-        public static bool gs32UsbReadState = true;
+        #region bool gbolUsbReadState Declaration
+        public static bool gbolUsbReadState = true;
         #endregion
         #region abolAllGainUsefulMark Declaration
         /// <summary>
@@ -929,7 +929,7 @@ namespace Global
 
 namespace CustomException
 {
-    public class GainOutOffRangeException : Exception
+    public class GainOutOfRangeException : Exception
     {
     }
 }

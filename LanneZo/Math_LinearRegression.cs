@@ -22,7 +22,6 @@ namespace LanneZo
             // and by 96 for 0x2510/0x2511. Any other version returns 0. Example: 10×100×2×4 = 8000
             // gives 111 or 83, truncated.
             Int32 s32ScanTimeOfAllPoint = 0;
-            s32ScanTimeOfAllPoint = 0;
 
 
             if ((Global.Global_Variable.gu16MCU_Version == 0x2315) || (Global.Global_Variable.gu16MCU_Version == 0x2312))
@@ -104,7 +103,7 @@ namespace LanneZo
                 adLogX[i-1] = dLogX;
                 
             }
-            dAvgX = ((Double)(dSigmaX / s32DataNumber));
+            dAvgX = dSigmaX / s32DataNumber;
 
         }
 
@@ -127,7 +126,7 @@ namespace LanneZo
                     adSigmaX[j] = adSigmaX[j] + dLogX;
 
                 }
-                adAvgX[j] = ((Double)(adSigmaX[j] / as32DataNumber[j]));
+                adAvgX[j] = adSigmaX[j] / as32DataNumber[j];
             }
 
         }
@@ -235,7 +234,7 @@ namespace LanneZo
             {
                 u32Temp = au32SigmaY[j];
                 u64SigmaYPow2 = u32Temp * u32Temp;
-                dFormula_B[j] = ((s32DataNumber * adSigmaXY[j] - dSigmaX * (double)au32SigmaY[j]) / (UInt64)(((UInt64)s32DataNumber * (UInt64)au64SigmaYSquare[j]) - (UInt64)(u64SigmaYPow2)));
+                dFormula_B[j] = ((s32DataNumber * adSigmaXY[j] - dSigmaX * (double)au32SigmaY[j]) / ((UInt64)s32DataNumber * au64SigmaYSquare[j] - u64SigmaYPow2));
             }
         }
 
@@ -249,7 +248,7 @@ namespace LanneZo
             {
                 u32Temp = au32SigmaY[j];
                 u64SigmaYPow2 = u32Temp * u32Temp;
-                dFormula_B[j] = ((as32DataNumber[j] * adSigmaXY[j] - adSigmaX[j] * (double)au32SigmaY[j]) / (UInt64)(((UInt64)as32DataNumber[j] * (UInt64)au64SigmaYSquare[j]) - (UInt64)(u64SigmaYPow2)));
+                dFormula_B[j] = ((as32DataNumber[j] * adSigmaXY[j] - adSigmaX[j] * (double)au32SigmaY[j]) / ((UInt64)as32DataNumber[j] * au64SigmaYSquare[j] - u64SigmaYPow2));
             }
         }
 

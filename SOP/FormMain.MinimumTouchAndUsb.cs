@@ -840,8 +840,8 @@ namespace SOP
             {
                 if (UsbHid.MyDeviceDetected == true)
                 {                  
-                    // Every read result is kept in gs32UsbReadState before Read_Cmd is called.
-                    Global.Global_Variable.gs32UsbReadState = UsbHid.ReadDevice();
+                    // Every read result is kept in gbolUsbReadState before Read_Cmd is called.
+                    Global.Global_Variable.gbolUsbReadState = UsbHid.ReadDevice();
                     ReadProtocol.Read_Cmd(ref gstScanCh);
                 }
             }

@@ -44,13 +44,13 @@ namespace WELROVIK
         public bool CheckBusy(ref KK_USB.USBHID UsbHid)
         {
             bool bolRetVlue = true;
-            int s32Count = 0;
+            int s32StartTick = 0;
             // Fixed 2 ms pause before the first poll, per the note that polling too soon causes
             // trouble.
             Global.Global_Function.Delay_us(2 * 1000); //需有兩個buaider, 若是太快會有問題
             // The elapsed time is a difference of TickCount values, so it stays correct even when
             // TickCount wraps around.
-            s32Count = System.Environment.TickCount;
+            s32StartTick = System.Environment.TickCount;
             
             do
             {
@@ -63,7 +63,7 @@ namespace WELROVIK
                 // Waits 5 ms between polls only while not ready.
                 if (Global.Global_Variable.gbSystemBusyCheck != 0x50)
                 { Global.Global_Function.Delay_us(5 * 1000); }
-            } while ((Global.Global_Variable.gbSystemBusyCheck != 0x50) && (System.Environment.TickCount - s32Count < Global.Global_Variable.ReadTimeOut));
+            } while ((Global.Global_Variable.gbSystemBusyCheck != 0x50) && (System.Environment.TickCount - s32StartTick < Global.Global_Variable.ReadTimeOut));
 
             if (Global.Global_Variable.gbSystemBusyCheck != 0x50)
             {
@@ -80,21 +80,13 @@ namespace WELROVIK
         /// </summary>
         private bool WaitforSpecifiedFlag(ref Boolean flag)
         {
-            bool bolRetVlue = true;
-            int s32Count = 0;
-            s32Count = System.Environment.TickCount;
+            int s32StartTick = System.Environment.TickCount;
             do
             {
                 Global.Global_Function.Delay_us(10);
-            } while ((flag == false) && (System.Environment.TickCount - s32Count < Global.Global_Variable.ReadTimeOut));
+            } while ((flag == false) && (System.Environment.TickCount - s32StartTick < Global.Global_Variable.ReadTimeOut));
 
-            bolRetVlue = flag;
-            if (bolRetVlue == false)
-            {
-                return bolRetVlue;
-            }
-
-            return bolRetVlue;
+            return flag;
         }  
 
 
@@ -253,7 +245,7 @@ namespace WELROVIK
             switch (enDataState)
             {
                 case enumCDC_DataState.MC_OPEN:
-                    bResult = 0x0C;
+                    bResult = DalnoLix.TP_Data_State.MC_OPEN;
                     break;
                 case enumCDC_DataState.MC_RAW:
                     bResult = 0x01;
@@ -274,16 +266,16 @@ namespace WELROVIK
                     bResult = 0x06;
                     break;
                 case enumCDC_DataState.MC_PDAC:
-                    bResult = 0x20;
+                    bResult = DalnoLix.TP_Data_State.MC_PDAC;
                     break;
                 case enumCDC_DataState.MC_NDAC:
-                    bResult = 0x21;
+                    bResult = DalnoLix.TP_Data_State.MC_NDAC;
                     break;
                 case enumCDC_DataState.SC_PDAC:
-                    bResult = 0x22;
+                    bResult = DalnoLix.TP_Data_State.SC_PDAC;
                     break;
                 case enumCDC_DataState.SC_NDAC:
-                    bResult = 0x23;
+                    bResult = DalnoLix.TP_Data_State.SC_NDAC;
                     break;
             }
 

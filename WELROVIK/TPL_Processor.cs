@@ -143,8 +143,7 @@ namespace WELROVIK
             reader.Close();
 
             int i, j;
-            short num1, num2;
-            string str;
+            short s16LowByte, s16HighByte;
             // Line breaks are not scrambled, so lines are split first and each line is unscrambled
             // on its own; the breaks are put back as CRLF.
             for (i = 0; i < strLines.Count; i++)
@@ -155,16 +154,15 @@ namespace WELROVIK
                     // Unscramble per character: the low byte is always XORed with 0x13, the high
                     // byte only when it is nonzero, so single-byte characters keep a zero high
                     // byte. For example, 0x0123 becomes 0x1230 and 0x0052 becomes 0x0041.
-                    num1 = Convert.ToInt16((c[j] & 0xFF) ^ 0x13);
-                    num2 = Convert.ToInt16((c[j] & 0xFF00) >> 8);
-                    if (num2 != 0)
+                    s16LowByte = Convert.ToInt16((c[j] & 0xFF) ^ 0x13);
+                    s16HighByte = Convert.ToInt16((c[j] & 0xFF00) >> 8);
+                    if (s16HighByte != 0)
                     {
-                        num2 = Convert.ToInt16((num2 ^ 0x13) << 8);
+                        s16HighByte = Convert.ToInt16((s16HighByte ^ 0x13) << 8);
                     }
-                    c[j] = Convert.ToChar(num1 + num2);
+                    c[j] = Convert.ToChar(s16LowByte + s16HighByte);
                 }
-                str = new string(c);
-                strFinalResult.Add(str);
+                strFinalResult.Add(new string(c));
             }
 
             // LoadXml only reads from a file, so the plain XML goes through the temp file, which
@@ -398,8 +396,8 @@ namespace WELROVIK
             // result is written as UTF-16 with CRLF between lines.
             bool boRet = true;
 
-            List<string> strLines = new List<string>();
-            List<string> strFinalResult = new List<string>();
+            List<string> strScrambledLines = new List<string>();
+            List<string> strPlainLines = new List<string>();
             char[] c = new char[512];
 
             this.XMLPath = System.Environment.GetEnvironmentVariable("temp") + "\\tpl.tmp";
@@ -410,30 +408,28 @@ namespace WELROVIK
             StreamReader reader = new StreamReader(XMLPath, Encoding.Unicode);
             while (reader.Peek() >= 0)
             {
-                strFinalResult.Add(reader.ReadLine());
+                strPlainLines.Add(reader.ReadLine());
             }
             reader.Close();
 
-            string str;
             int i, j;
-            for (i = 0; i < strFinalResult.Count; i++)
+            for (i = 0; i < strPlainLines.Count; i++)
             {
-                c = strFinalResult[i].ToCharArray();
-                for (j = 0; j < strFinalResult[i].Length; j++)
+                c = strPlainLines[i].ToCharArray();
+                for (j = 0; j < strPlainLines[i].Length; j++)
                 {
                     // Only the low byte is flipped. The line break written afterwards stays plain
                     // so DecodeTPL can split lines before unscrambling. A character 0x19 or 0x1E
                     // would scramble to LF or CR and split its line.
                     c[j] ^= (char)0x13;
                 }
-                str = new string(c);
-                strLines.Add(str);
+                strScrambledLines.Add(new string(c));
             }
 
             StreamWriter writer = new StreamWriter(FilePath, false, Encoding.Unicode);
-            for (int k = 0; k < strLines.Count; k++)
+            for (int k = 0; k < strScrambledLines.Count; k++)
             {
-                writer.Write(strLines[k] + "\r\n");
+                writer.Write(strScrambledLines[k] + "\r\n");
             }
             writer.Close();
 

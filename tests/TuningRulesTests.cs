@@ -28,8 +28,8 @@ namespace Auto_Tuning.Tests
             }
             Global_Function.GetActualGainValue(20, ref u16RF, ref u16RINT);
             Assert.Equal(new ushort[] { 7, 5 }, new[] { u16RF, u16RINT });
-            Assert.Throws<CustomException.GainOutOffRangeException>(() => Global_Function.GetActualGainValue(36, ref u16RF, ref u16RINT));
-            Assert.Throws<CustomException.GainOutOffRangeException>(() => Global_Function.GetGainWeight(8, 3));
+            Assert.Throws<CustomException.GainOutOfRangeException>(() => Global_Function.GetActualGainValue(36, ref u16RF, ref u16RINT));
+            Assert.Throws<CustomException.GainOutOfRangeException>(() => Global_Function.GetGainWeight(8, 3));
         }
 
         [Fact]
