@@ -30,7 +30,7 @@ namespace SOP
                 MessageDefine.SendMessage(Global_Variable.gs32pHandle, 1026, 0, 0);
                 return;
             }
-            Thread_Setting(1, ref thdUsbRead, ThreadFunc_UsbRead);
+            Thread_Setting(ThreadStatus.THREAD_RUN, ref thdUsbRead, ThreadFunc_UsbRead);
 
             // Single pass: any failed step breaks out, and the cleanup below still runs.
             do
@@ -106,7 +106,7 @@ namespace SOP
 
             // Runs after the command sequence whether it succeeded or broke out early, and before
             // CDC_Finish.
-            Thread_Setting(2, ref thdUsbRead, ThreadFunc_UsbRead);
+            Thread_Setting(ThreadStatus.THREAD_ABORT, ref thdUsbRead, ThreadFunc_UsbRead);
 
             CDCProtocol.CDC_Finish(ref UsbHid);
 
@@ -334,7 +334,7 @@ namespace SOP
         //---------------------------------------------------------------------
         private void Thread_Setting(byte ThreadState, ref Thread Thread, ThreadStart ThreadStart)
         {
-            if (ThreadState == 1)
+            if (ThreadState == ThreadStatus.THREAD_RUN)
             {
                 // This is a reference comparison. It matches when the caller passed thdUsbRead,
                 // and also when both references are null.
@@ -364,7 +364,7 @@ namespace SOP
                     Thread.Start();
                 }
             }
-            else if (ThreadState == 2)
+            else if (ThreadState == ThreadStatus.THREAD_ABORT)
             {
                 if (Thread == thdUsbRead)
                 {
@@ -441,17 +441,17 @@ namespace SOP
                         WindowsControlsEnableChanges();
                         break;
                     }
-                case 1029:
+                case MessageDefine.WM_SHOWINSTRUCTION:
                     {
                         OnShowTouchInstruction(ref m);
                         break;
                     }
-                case 1032:
+                case MessageDefine.WM_PROGRESSBARMAX:
                     {
                         OnSetProgressBarMax(ref m);
                         break;
                     }
-                case 1033:
+                case MessageDefine.WM_PROGRESSBARVALUE:
                     {
                         OnSetProgressBarValue(ref m);
                         break;
@@ -467,19 +467,19 @@ namespace SOP
         /// Change TableControl Index
         /// </summary>
         /// <param name="enumState"></param>
-        private void TabControl_Set_SelectIndex(enumTableControlState enumState)
+        private void TabControl_Set_SelectIndex(enumTabControlState enumState)
         {
             switch (enumState)
             {
                     #region //RawData
-                case enumTableControlState.RawData:
+                case enumTabControlState.RawData:
                     {
                         tabControlMain.SelectedIndex = 0;  //Raw data page is first tab
                         break;
                     }
                     #endregion
                     #region  diagram
-                case enumTableControlState.Diagram:
+                case enumTabControlState.Diagram:
                     {
                         tabControlMain.SelectedIndex = 1;  //Diagram page is second tab
                         break;
@@ -600,12 +600,12 @@ namespace SOP
         private void FormMain_FormClosing(object sender, FormClosingEventArgs e)
         {
             IsStopTest = true;
-            gus16RecordStatus = 3;
+            gus16RecordStatus = RecordStatus.RECORD_FINISH;
 
             Global_Function.Delay_us(100 * 1000);
 
-            Thread_Setting(2, ref thdStartTest, ThreadFunc_StartTest);
-            Thread_Setting(2, ref thdUsbRead, ThreadFunc_UsbRead);
+            Thread_Setting(ThreadStatus.THREAD_ABORT, ref thdStartTest, ThreadFunc_StartTest);
+            Thread_Setting(ThreadStatus.THREAD_ABORT, ref thdUsbRead, ThreadFunc_UsbRead);
             WriteProtocol.Set_Engineer_Mode(ref UsbHid, 0);
             TPLProcess.EncodeTPL(AppDomain.CurrentDomain.BaseDirectory + "tmp.tpl");
 
@@ -630,7 +630,7 @@ namespace SOP
             {
                 // On failure only the notification changes. Starting is still decided by
                 // MyDeviceDetected below.
-                MessageDefine.SendMessage(Global_Variable.gs32pHandle, 1029, (int)ParameterDefine.ChannelTouch.Busy, 0); //Panel is busy
+                MessageDefine.SendMessage(Global_Variable.gs32pHandle, MessageDefine.WM_SHOWINSTRUCTION, (int)ParameterDefine.ChannelTouch.Busy, 0); //Panel is busy
             }
             if (UsbHid.MyDeviceDetected)
             {
@@ -642,10 +642,10 @@ namespace SOP
                 IsUserStopTest = false;
 
                 // The read thread is started before the scan thread.
-                Thread_Setting(1, ref thdUsbRead, ThreadFunc_UsbRead);
-                Thread_Setting(1, ref thdScanChannel, ThreadFunc_ScanChannel);
+                Thread_Setting(ThreadStatus.THREAD_RUN, ref thdUsbRead, ThreadFunc_UsbRead);
+                Thread_Setting(ThreadStatus.THREAD_RUN, ref thdScanChannel, ThreadFunc_ScanChannel);
 
-                TabControl_Set_SelectIndex(enumTableControlState.RawData);
+                TabControl_Set_SelectIndex(enumTabControlState.RawData);
             }
         }
         /// <summary>
@@ -682,18 +682,15 @@ namespace SOP
             Global_Struct.ParameterBuffer.u16MC_TDF_TDB = INITIAL_PARAMETER.u16MC_TDF_TDB;
             Global_Struct.ParameterBuffer.u16SC_TDF = INITIAL_PARAMETER.u16SC_TDF;
 
-            DialogResult Res;
-
             string Msg = string.Format("Define the pin range:\nRX Pin Range = RX{0} to RX{1}\nTX Pin Range = TX{2} to TX{3}", gstScanCh.u16RX_StartCh, gstScanCh.u16RX_EndCh, gstScanCh.u16TX_StartCh, gstScanCh.u16TX_EndCh);
 
             // Shown on the main window before the question. SendMessage returns only after the
             // label is drawn.
-            MessageDefine.SendMessage(Global_Variable.gs32pHandle, 1029, (int)ParameterDefine.ChannelTouch.Result, Msg);
+            MessageDefine.SendMessage(Global_Variable.gs32pHandle, MessageDefine.WM_SHOWINSTRUCTION, (int)ParameterDefine.ChannelTouch.Result, Msg);
 
             // Appended after sending, so the label shows only the range and not the question.
             Msg = Msg + "\nOverwrite above settings into table \"ADC\"?";
-            Res = ShowMessage(Msg, this.Text, MessageBoxButtons.YesNo, MessageBoxIcon.Information);                       
-            if (Res == DialogResult.Yes)
+            if (ShowMessage(Msg, this.Text, MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
             {
                 Global_Struct.ScanChannelResult.u16RX_StartCH = gstScanCh.u16RX_StartCh;
                 Global_Struct.ScanChannelResult.u16RX_EndCH = gstScanCh.u16RX_EndCh;

@@ -107,8 +107,8 @@ namespace SOP
             _VALUE_ = 1,
             _MAX_ = 2,
             _MIN_ = 3,
-            _PAGECOUNT_ = 4,
-            _ITEMCOUNT_ = 5,
+            _PAGEINDEX_ = 4,
+            _ITEMINDEX_ = 5,
         }
         #endregion
 
@@ -120,8 +120,8 @@ namespace SOP
         }
         #endregion
 
-        #region Enum For 2 TableControl State
-        private enum enumTableControlState : byte
+        #region Enum For 2 TabControl State
+        private enum enumTabControlState : byte
         {
             RawData = 0,
             Diagram = 1

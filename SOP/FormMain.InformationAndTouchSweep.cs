@@ -22,63 +22,63 @@ namespace SOP
 			// The scanned channel range is applied only when both end channels are nonzero.
 			// Otherwise the buffer's current channel settings are kept and the method goes
 			// straight to the second initial write.
-			if (global::Global.Global_Struct.ScanChannelResult.u16RX_EndCH != 0 && global::Global.Global_Struct.ScanChannelResult.u16TX_EndCH != 0)
+			if (Global_Struct.ScanChannelResult.u16RX_EndCH != 0 && Global_Struct.ScanChannelResult.u16TX_EndCH != 0)
 			{
-				global::Global.Global_Struct.ParameterBuffer.u16SetChannel_Enable = 1;
-				global::Global.Global_Struct.ParameterBuffer.u16RX_StartCH = global::Global.Global_Struct.ScanChannelResult.u16RX_StartCH;
-				global::Global.Global_Struct.ParameterBuffer.u16RX_EndCH = global::Global.Global_Struct.ScanChannelResult.u16RX_EndCH;
-				global::Global.Global_Struct.ParameterBuffer.u16TX_StartCH = global::Global.Global_Struct.ScanChannelResult.u16TX_StartCH;
-				global::Global.Global_Struct.ParameterBuffer.u16TX_EndCH = global::Global.Global_Struct.ScanChannelResult.u16TX_EndCH;
-				global::Global.Global_Variable.SendCommandResult = this.WriteProtocol.Set_HW_SOP_Initial(ref this.UsbHid, this.TPLProcess.TPLCatagory, false, false);
-				if (!global::Global.Global_Variable.SendCommandResult)
+				Global_Struct.ParameterBuffer.u16SetChannel_Enable = 1;
+				Global_Struct.ParameterBuffer.u16RX_StartCH = Global_Struct.ScanChannelResult.u16RX_StartCH;
+				Global_Struct.ParameterBuffer.u16RX_EndCH = Global_Struct.ScanChannelResult.u16RX_EndCH;
+				Global_Struct.ParameterBuffer.u16TX_StartCH = Global_Struct.ScanChannelResult.u16TX_StartCH;
+				Global_Struct.ParameterBuffer.u16TX_EndCH = Global_Struct.ScanChannelResult.u16TX_EndCH;
+				Global_Variable.SendCommandResult = this.WriteProtocol.Set_HW_SOP_Initial(ref this.UsbHid, this.TPLProcess.TPLCatagory, false, false);
+				if (!Global_Variable.SendCommandResult)
 				{
 					return result;
 				}
-				global::Global.Global_Variable.SendCommandResult = this.CDCProtocol.CheckBusy(ref this.UsbHid);
-				if (!global::Global.Global_Variable.SendCommandResult)
+				Global_Variable.SendCommandResult = this.CDCProtocol.CheckBusy(ref this.UsbHid);
+				if (!Global_Variable.SendCommandResult)
 				{
 					return result;
 				}
-				global::Global.Global_Variable.SendCommandResult = this.WriteProtocol.Get_Panel_Information(ref this.UsbHid);
-				if (!global::Global.Global_Variable.SendCommandResult)
+				Global_Variable.SendCommandResult = this.WriteProtocol.Get_Panel_Information(ref this.UsbHid);
+				if (!Global_Variable.SendCommandResult)
 				{
 					return result;
 				}
 			}
 			// Every write is followed by CheckBusy before the next command is sent. A failure at
 			// any step skips all later steps.
-			global::Global.Global_Variable.SendCommandResult = this.WriteProtocol.Set_HW_SOP_Initial(ref this.UsbHid, this.TPLProcess.TPLCatagory, false, true);
-			if (global::Global.Global_Variable.SendCommandResult)
+			Global_Variable.SendCommandResult = this.WriteProtocol.Set_HW_SOP_Initial(ref this.UsbHid, this.TPLProcess.TPLCatagory, false, true);
+			if (Global_Variable.SendCommandResult)
 			{
-				global::Global.Global_Variable.SendCommandResult = this.CDCProtocol.CheckBusy(ref this.UsbHid);
-				if (global::Global.Global_Variable.SendCommandResult)
+				Global_Variable.SendCommandResult = this.CDCProtocol.CheckBusy(ref this.UsbHid);
+				if (Global_Variable.SendCommandResult)
 				{
-					global::Global.Global_Variable.SendCommandResult = this.WriteProtocol.Get_MCU_Kernel_Version(ref this.UsbHid);
-					if (global::Global.Global_Variable.SendCommandResult)
+					Global_Variable.SendCommandResult = this.WriteProtocol.Get_MCU_Kernel_Version(ref this.UsbHid);
+					if (Global_Variable.SendCommandResult)
 					{
-						global::Global.Global_Variable.SendCommandResult = this.CDCProtocol.CheckBusy(ref this.UsbHid);
-						if (global::Global.Global_Variable.SendCommandResult)
+						Global_Variable.SendCommandResult = this.CDCProtocol.CheckBusy(ref this.UsbHid);
+						if (Global_Variable.SendCommandResult)
 						{
 							this.Parameters_Global_Initial();
 							// Mutual and self TDF both start at the top of the TDF_TDB range.
-							global::Global.ControlVariable.u16MC_TDF_TDB = global::Global.Global_Struct.ParameterBuffer.u16TDF_TDB_End;
-							global::Global.ControlVariable.u16SC_TDF = global::Global.Global_Struct.ParameterBuffer.u16TDF_TDB_End;
+							ControlVariable.u16MC_TDF_TDB = Global_Struct.ParameterBuffer.u16TDF_TDB_End;
+							ControlVariable.u16SC_TDF = Global_Struct.ParameterBuffer.u16TDF_TDB_End;
 							if (this.TPLProcess.TPLCatagory == "IXBENIX2312" || this.TPLProcess.TPLCatagory == "IXBENIX2315")
 							{
-								global::Global.ControlVariable.u16MC_TXPW = global::Global.Global_Struct.ParameterBuffer.u16MC_TXPW_End;
-								global::Global.ControlVariable.u16SC_TXPW = global::Global.Global_Struct.ParameterBuffer.u16SC_TXPW_End;
+								ControlVariable.u16MC_TXPW = Global_Struct.ParameterBuffer.u16MC_TXPW_End;
+								ControlVariable.u16SC_TXPW = Global_Struct.ParameterBuffer.u16SC_TXPW_End;
 							}
 							else
 							{
 								// Self TXPW is also derived from the mutual TDF value, so both
 								// TXPW settings match.
-								global::Global.ControlVariable.u16MC_TXPW = (ushort)global::Global.Global_Function.TXPW(this.TPLProcess.TPLCatagory, global::Global.ControlVariable.u16MC_TDF_TDB);
-								global::Global.ControlVariable.u16SC_TXPW = (ushort)global::Global.Global_Function.TXPW(this.TPLProcess.TPLCatagory, global::Global.ControlVariable.u16MC_TDF_TDB);
+								ControlVariable.u16MC_TXPW = (ushort)Global_Function.TXPW(this.TPLProcess.TPLCatagory, ControlVariable.u16MC_TDF_TDB);
+								ControlVariable.u16SC_TXPW = (ushort)Global_Function.TXPW(this.TPLProcess.TPLCatagory, ControlVariable.u16MC_TDF_TDB);
 							}
-							global::Global.Global_Variable.SendCommandResult = this.WriteProtocol.Set_HW_SOP_Initial(ref this.UsbHid, this.TPLProcess.TPLCatagory, true, false);
-							if (global::Global.Global_Variable.SendCommandResult)
+							Global_Variable.SendCommandResult = this.WriteProtocol.Set_HW_SOP_Initial(ref this.UsbHid, this.TPLProcess.TPLCatagory, true, false);
+							if (Global_Variable.SendCommandResult)
 							{
-								global::Global.Global_Variable.SendCommandResult = this.CDCProtocol.CheckBusy(ref this.UsbHid);
+								Global_Variable.SendCommandResult = this.CDCProtocol.CheckBusy(ref this.UsbHid);
 							}
 						}
 					}
@@ -92,13 +92,7 @@ namespace SOP
 		/// </summary>
 		private bool AI_Process_Find_Peak_Get_RawData(bool IsTouchData)
 		{
-			bool result = true;
-			result = this.Record_MC_RawData(IsTouchData);
-			if (!result)
-			{
-				return result;
-			}
-			return result;
+			return this.Record_MC_RawData(IsTouchData);
 		}
 
 		/// <summary>
@@ -120,116 +114,116 @@ namespace SOP
 			// shared u16TXPW_STEP.
 			if (this.TPLProcess.TPLCatagory == "IXBENIX2510" || this.TPLProcess.TPLCatagory == "IXBENIX2511")
 			{
-				startValue = global::Global.Global_Struct.ParameterBuffer.u16TDF_TDB_Start;
-				endValue = global::Global.Global_Struct.ParameterBuffer.u16TDF_TDB_End;
-				stepValue = global::Global.Global_Struct.ParameterBuffer.u16TDF_TDB_Step;
+				startValue = Global_Struct.ParameterBuffer.u16TDF_TDB_Start;
+				endValue = Global_Struct.ParameterBuffer.u16TDF_TDB_End;
+				stepValue = Global_Struct.ParameterBuffer.u16TDF_TDB_Step;
 			}
 			else
 			{
-				startValue = global::Global.Global_Struct.ParameterBuffer.u16MC_TXPW_Start;
-				endValue = global::Global.Global_Struct.ParameterBuffer.u16MC_TXPW_End;
-				stepValue = global::Global.Global_Struct.ParameterBuffer.u16TXPW_STEP;
+				startValue = Global_Struct.ParameterBuffer.u16MC_TXPW_Start;
+				endValue = Global_Struct.ParameterBuffer.u16MC_TXPW_End;
+				stepValue = Global_Struct.ParameterBuffer.u16TXPW_STEP;
 			}
-			for (int i = (int)global::Global.Global_Struct.ParameterBuffer.u16MC_GAIN_RANK_END; i >= (int)global::Global.Global_Struct.ParameterBuffer.u16MC_GAIN_RANK_START; i--)
+			for (int i = Global_Struct.ParameterBuffer.u16MC_GAIN_RANK_END; i >= Global_Struct.ParameterBuffer.u16MC_GAIN_RANK_START; i--)
 			{
-				for (int j = (int)global::Global.Global_Struct.ParameterBuffer.u16MC_BK_CNT_End; j >= (int)global::Global.Global_Struct.ParameterBuffer.u16MC_BK_CNT_Start; j--)
+				for (int j = Global_Struct.ParameterBuffer.u16MC_BK_CNT_End; j >= Global_Struct.ParameterBuffer.u16MC_BK_CNT_Start; j--)
 				{
-					int k = (int)endValue;
+					int k = endValue;
 					// k is an int, so stepping below zero ends the loop instead of wrapping as a
 					// ushort would. stepValue must be nonzero or this loop never ends. If start is
 					// greater than end, the pair adds nothing.
-					while (k >= (int)startValue)
+					while (k >= startValue)
 					{
 						totalSteps++;
-						k -= (int)stepValue;
+						k -= stepValue;
 					}
 				}
 			}
 			// Self support adds an X pass and a Y pass. Both use the self gain ranks, but each has
 			// its own back count range.
-			if (global::Global.Global_Variable.gbolSelf_Support)
+			if (Global_Variable.gbolSelf_Support)
 			{
 				if (this.TPLProcess.TPLCatagory == "IXBENIX2510" || this.TPLProcess.TPLCatagory == "IXBENIX2511")
 				{
-					startValue = global::Global.Global_Struct.ParameterBuffer.u16TDF_TDB_Start;
-					endValue = global::Global.Global_Struct.ParameterBuffer.u16TDF_TDB_End;
-					stepValue = global::Global.Global_Struct.ParameterBuffer.u16TDF_TDB_Step;
+					startValue = Global_Struct.ParameterBuffer.u16TDF_TDB_Start;
+					endValue = Global_Struct.ParameterBuffer.u16TDF_TDB_End;
+					stepValue = Global_Struct.ParameterBuffer.u16TDF_TDB_Step;
 				}
 				else
 				{
-					startValue = global::Global.Global_Struct.ParameterBuffer.u16SC_TXPW_Start;
-					endValue = global::Global.Global_Struct.ParameterBuffer.u16SC_TXPW_End;
-					stepValue = global::Global.Global_Struct.ParameterBuffer.u16TXPW_STEP;
+					startValue = Global_Struct.ParameterBuffer.u16SC_TXPW_Start;
+					endValue = Global_Struct.ParameterBuffer.u16SC_TXPW_End;
+					stepValue = Global_Struct.ParameterBuffer.u16TXPW_STEP;
 				}
-				for (int l = (int)global::Global.Global_Struct.ParameterBuffer.u16SC_GAIN_RANK_END; l >= (int)global::Global.Global_Struct.ParameterBuffer.u16SC_GAIN_RANK_START; l--)
+				for (int l = Global_Struct.ParameterBuffer.u16SC_GAIN_RANK_END; l >= Global_Struct.ParameterBuffer.u16SC_GAIN_RANK_START; l--)
 				{
-					for (int m = (int)global::Global.Global_Struct.ParameterBuffer.u16SC_X_BK_CNT_End; m >= (int)global::Global.Global_Struct.ParameterBuffer.u16SC_X_BK_CNT_Start; m--)
+					for (int m = Global_Struct.ParameterBuffer.u16SC_X_BK_CNT_End; m >= Global_Struct.ParameterBuffer.u16SC_X_BK_CNT_Start; m--)
 					{
-						int n = (int)endValue;
-						while (n >= (int)startValue)
+						int n = endValue;
+						while (n >= startValue)
 						{
 							totalSteps++;
-							n -= (int)stepValue;
+							n -= stepValue;
 						}
 					}
 				}
 				if (this.TPLProcess.TPLCatagory == "IXBENIX2510" || this.TPLProcess.TPLCatagory == "IXBENIX2511")
 				{
-					startValue = global::Global.Global_Struct.ParameterBuffer.u16TDF_TDB_Start;
-					endValue = global::Global.Global_Struct.ParameterBuffer.u16TDF_TDB_End;
-					stepValue = global::Global.Global_Struct.ParameterBuffer.u16TDF_TDB_Step;
+					startValue = Global_Struct.ParameterBuffer.u16TDF_TDB_Start;
+					endValue = Global_Struct.ParameterBuffer.u16TDF_TDB_End;
+					stepValue = Global_Struct.ParameterBuffer.u16TDF_TDB_Step;
 				}
 				else
 				{
-					startValue = global::Global.Global_Struct.ParameterBuffer.u16SC_TXPW_Start;
-					endValue = global::Global.Global_Struct.ParameterBuffer.u16SC_TXPW_End;
-					stepValue = global::Global.Global_Struct.ParameterBuffer.u16TXPW_STEP;
+					startValue = Global_Struct.ParameterBuffer.u16SC_TXPW_Start;
+					endValue = Global_Struct.ParameterBuffer.u16SC_TXPW_End;
+					stepValue = Global_Struct.ParameterBuffer.u16TXPW_STEP;
 				}
-				for (int gainRank = (int)global::Global.Global_Struct.ParameterBuffer.u16SC_GAIN_RANK_END; gainRank >= (int)global::Global.Global_Struct.ParameterBuffer.u16SC_GAIN_RANK_START; gainRank--)
+				for (int gainRank = Global_Struct.ParameterBuffer.u16SC_GAIN_RANK_END; gainRank >= Global_Struct.ParameterBuffer.u16SC_GAIN_RANK_START; gainRank--)
 				{
-					for (int backCount = (int)global::Global.Global_Struct.ParameterBuffer.u16SC_Y_BK_CNT_End; backCount >= (int)global::Global.Global_Struct.ParameterBuffer.u16SC_Y_BK_CNT_Start; backCount--)
+					for (int backCount = Global_Struct.ParameterBuffer.u16SC_Y_BK_CNT_End; backCount >= Global_Struct.ParameterBuffer.u16SC_Y_BK_CNT_Start; backCount--)
 					{
-						int level = (int)endValue;
-						while (level >= (int)startValue)
+						int level = endValue;
+						while (level >= startValue)
 						{
 							totalSteps++;
-							level -= (int)stepValue;
+							level -= stepValue;
 						}
 					}
 				}
 			}
 			// totalSteps is posted before any candidate search. Application.DoEvents lets the
 			// window process pending messages before the long search runs on this thread.
-			global::Global.MessageDefine.SendMessage(global::Global.Global_Variable.gs32pHandle, 1032, totalSteps, 0);
-			global::Global.MessageDefine.SendMessage(global::Global.Global_Variable.gs32pHandle, 1033, 0, 0);
+			MessageDefine.SendMessage(Global_Variable.gs32pHandle, MessageDefine.WM_PROGRESSBARMAX, totalSteps, 0);
+			MessageDefine.SendMessage(Global_Variable.gs32pHandle, MessageDefine.WM_PROGRESSBARVALUE, 0, 0);
 			Application.DoEvents();
 			this.Find_Candidate_Mutual_DAC_Touch();
 			// Each search reports through SendCommandResult, and the method stops at the first one
 			// that fails.
-			if (!global::Global.Global_Variable.SendCommandResult)
+			if (!Global_Variable.SendCommandResult)
 			{
-				return global::Global.Global_Variable.SendCommandResult;
+				return Global_Variable.SendCommandResult;
 			}
-			if (global::Global.Global_Variable.gbolSelf_Support)
+			if (Global_Variable.gbolSelf_Support)
 			{
 				this.Find_Candidate_SCX_DAC_Touch();
-				if (!global::Global.Global_Variable.SendCommandResult)
+				if (!Global_Variable.SendCommandResult)
 				{
-					return global::Global.Global_Variable.SendCommandResult;
+					return Global_Variable.SendCommandResult;
 				}
 				this.Find_Candidate_SCY_DAC_Touch();
-				if (!global::Global.Global_Variable.SendCommandResult)
+				if (!Global_Variable.SendCommandResult)
 				{
-					return global::Global.Global_Variable.SendCommandResult;
+					return Global_Variable.SendCommandResult;
 				}
 			}
 			// After a user stop the method returns before counting candidates, so no "not found"
 			// message is shown.
 			if (this.IsUserStopTest)
 			{
-				return global::Global.Global_Variable.SendCommandResult;
+				return Global_Variable.SendCommandResult;
 			}
-			if (global::Global.Global_Variable.gbolSelf_Support)
+			if (Global_Variable.gbolSelf_Support)
 			{
 				mutualCandidateCount = this.SQLDB1.ExecuteSQLCommandWithQueryScalarINT("SELECT COUNT(*) FROM FindMaxTouchMutualTable WHERE Candidate = 1;");
 				selfXCandidateCount = this.SQLDB1.ExecuteSQLCommandWithQueryScalarINT("SELECT COUNT(*) FROM FindMaxTouchSCXTable WHERE Candidate = 1;");
@@ -252,12 +246,12 @@ namespace SOP
 						message += "Self Y DAC is greater than criterion.\n";
 					}
 					message = "Can not find useful parameters.\n[UnTouch step parameter check]\n" + message;
-					global::Global.MessageDefine.SendMessage(global::Global.Global_Variable.gs32pHandle, 1029, 9, message);
+					MessageDefine.SendMessage(Global_Variable.gs32pHandle, MessageDefine.WM_SHOWINSTRUCTION, (int)ParameterDefine.ChannelTouch.Result, message);
 					this.ShowMessage("Can not find useful parameters. ", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Question);
 					// The return value is not changed here. The end of the run is signalled only
 					// through genumAICoreStatus.
 					this.genumAICoreStatus = FormMain.enumAICoreState.FINISH;
-					return global::Global.Global_Variable.SendCommandResult;
+					return Global_Variable.SendCommandResult;
 				}
 			}
 			else
@@ -265,15 +259,14 @@ namespace SOP
 				mutualCandidateCount = this.SQLDB1.ExecuteSQLCommandWithQueryScalarINT("SELECT COUNT(*) FROM FindMaxTouchMutualTable WHERE Candidate = 1;");
 				if (mutualCandidateCount == 0)
 				{
-					string message2 = "";
-					message2 = "Can not find useful parameters.\nMutual DAC is greater than criterion.\n";
-					global::Global.MessageDefine.SendMessage(global::Global.Global_Variable.gs32pHandle, 1029, 9, message2);
+					string message2 = "Can not find useful parameters.\nMutual DAC is greater than criterion.\n";
+					MessageDefine.SendMessage(Global_Variable.gs32pHandle, MessageDefine.WM_SHOWINSTRUCTION, (int)ParameterDefine.ChannelTouch.Result, message2);
 					this.ShowMessage("Can not find useful parameters.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Question);
 					this.genumAICoreStatus = FormMain.enumAICoreState.FINISH;
-					return global::Global.Global_Variable.SendCommandResult;
+					return Global_Variable.SendCommandResult;
 				}
 			}
-			return global::Global.Global_Variable.SendCommandResult;
+			return Global_Variable.SendCommandResult;
 		}
 	}
 }

@@ -704,13 +704,13 @@ namespace SOP
         private void DGV_CellEnter(Object sender, DataGridViewCellEventArgs e)
         {
             // An edit is started only when both indexes point at a real cell.
-            bool RowColIndex = ((e.RowIndex != -1) && (e.ColumnIndex != -1));
+            bool bolCellIndexValid = ((e.RowIndex != -1) && (e.ColumnIndex != -1));
             // This handler is subscribed in SetDataGridView, so sender is the grid that raised the
             // event.
             DataGridView TmpDataGridView = sender as DataGridView;
             if (TmpDataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex] is DataGridViewComboBoxCell)
             {
-                if (RowColIndex)
+                if (bolCellIndexValid)
                 {
                     // EditingControl exists only after BeginEdit has started the edit, so this
                     // order is required. For a combo cell it is a ComboBox, and opening the
@@ -721,7 +721,7 @@ namespace SOP
             }
             else if (TmpDataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex] is DataGridViewTextBoxCell)
             {
-                if (RowColIndex)
+                if (bolCellIndexValid)
                 {
                     // BeginEdit(true) selects the whole cell text so typing replaces it. For
                     // read-only cells such as the Name column, BeginEdit returns false and nothing

@@ -90,7 +90,7 @@ namespace SOP
                     return Global.Global_Variable.SendCommandResult;
                 }
 
-                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1029, 8, 0);
+                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, Global.MessageDefine.WM_SHOWINSTRUCTION, (int)Global.ParameterDefine.ChannelTouch.NoCopperRod, 0);
 
                 //Calulation Parameter               
                 Global.Global_Variable.SendCommandResult = CDCProtocol.Get_Smallest_DeltaC(ref UsbHid, Global.Global_Struct.ParameterBuffer.u16Min_DeltaC_Frame_CNT);
@@ -106,7 +106,7 @@ namespace SOP
                 SqlCommand = string.Format("UPDATE FindMaxTouchMutualTable SET MinimumTouch = {0} WHERE Number = {1};", Global.Global_Variable.gi32MC_SmallestDeltaC, sqlDataReader["Number"].ToString());
                 SQLDB2.ExecuteSQLCommandNonQuery(SqlCommand);
 
-                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1033, InfoProgressBar.Value + 1, 0);
+                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, Global.MessageDefine.WM_PROGRESSBARVALUE, InfoProgressBar.Value + 1, 0);
 
                 // The test is strictly greater: with MC_MIN_TOUCH at 100, a smallest delta of 100
                 // is rejected and 101 is kept.
@@ -131,7 +131,7 @@ namespace SOP
                     if (sqlDataReader.StepCount != Count)
                     {
                         //Next Step
-                        Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1029, 2, 0);
+                        Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, Global.MessageDefine.WM_SHOWINSTRUCTION, (int)Global.ParameterDefine.ChannelTouch.TouchInstruction, 0);
                     }
                 }
             }
@@ -170,7 +170,7 @@ namespace SOP
                     // the first candidate is measured.
                     if (sqlDataReader.StepCount == 1)
                     {
-                        Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1029, 2, 0);
+                        Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, Global.MessageDefine.WM_SHOWINSTRUCTION, (int)Global.ParameterDefine.ChannelTouch.TouchInstruction, 0);
                     }
                 }
 
@@ -212,7 +212,7 @@ namespace SOP
                     return Global.Global_Variable.SendCommandResult;
                 }
 
-                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1029, 8, 0);
+                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, Global.MessageDefine.WM_SHOWINSTRUCTION, (int)Global.ParameterDefine.ChannelTouch.NoCopperRod, 0);
 
                 //Calulation Parameter              
                 Global.Global_Variable.SendCommandResult = CDCProtocol.Get_Smallest_DeltaC(ref UsbHid, Global.Global_Struct.ParameterBuffer.u16Min_DeltaC_Frame_CNT);
@@ -226,7 +226,7 @@ namespace SOP
                 SqlCommand = string.Format("UPDATE FindMaxTouchSCXTable SET MinimumTouch = {0} WHERE Number = {1};", Global.Global_Variable.gi32SCX_SmallestDeltaC, sqlDataReader["Number"].ToString());
                 SQLDB2.ExecuteSQLCommandNonQuery(SqlCommand);
 
-                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1033, InfoProgressBar.Value + 1, 0);
+                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, Global.MessageDefine.WM_PROGRESSBARVALUE, InfoProgressBar.Value + 1, 0);
 
                 if (Global.Global_Variable.gi32SCX_SmallestDeltaC > Global.Criterion.SCX_MIN_TOUCH)
                 {
@@ -248,7 +248,7 @@ namespace SOP
                     if (sqlDataReader.StepCount != Count)
                     {
                         //Next Step
-                        Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1029, 2, 0);
+                        Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, Global.MessageDefine.WM_SHOWINSTRUCTION, (int)Global.ParameterDefine.ChannelTouch.TouchInstruction, 0);
                     }
                 }
             }
@@ -283,7 +283,7 @@ namespace SOP
                 {
                     if (sqlDataReader.StepCount == 1)
                     {
-                        Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1029, 2, 0);
+                        Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, Global.MessageDefine.WM_SHOWINSTRUCTION, (int)Global.ParameterDefine.ChannelTouch.TouchInstruction, 0);
                     }
                 }
 
@@ -322,7 +322,7 @@ namespace SOP
                     return Global.Global_Variable.SendCommandResult;
                 }
 
-                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1029, 8, 0);
+                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, Global.MessageDefine.WM_SHOWINSTRUCTION, (int)Global.ParameterDefine.ChannelTouch.NoCopperRod, 0);
 
                 //Calulation Parameter              
                 Global.Global_Variable.SendCommandResult = CDCProtocol.Get_Smallest_DeltaC(ref UsbHid, Global.Global_Struct.ParameterBuffer.u16Min_DeltaC_Frame_CNT);
@@ -336,7 +336,7 @@ namespace SOP
                 SqlCommand = string.Format("UPDATE FindMaxTouchSCYTable SET MinimumTouch = {0} WHERE Number = {1};", Global.Global_Variable.gi32SCY_SmallestDeltaC, sqlDataReader["Number"].ToString());
                 SQLDB2.ExecuteSQLCommandNonQuery(SqlCommand);
 
-                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1033, InfoProgressBar.Value + 1, 0);
+                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, Global.MessageDefine.WM_PROGRESSBARVALUE, InfoProgressBar.Value + 1, 0);
 
                 if (Global.Global_Variable.gi32SCY_SmallestDeltaC > Global.Criterion.SCY_MIN_TOUCH)
                 {
@@ -357,7 +357,7 @@ namespace SOP
                     if (sqlDataReader.StepCount != Count)
                     {
                         //Next Step
-                        Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1029, 2, 0);
+                        Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, Global.MessageDefine.WM_SHOWINSTRUCTION, (int)Global.ParameterDefine.ChannelTouch.TouchInstruction, 0);
                     }
                 }
             }
@@ -451,12 +451,12 @@ namespace SOP
             {
                 // The whole frame is copied, so gai32RawData_Touch and gai32RawData_BG must each
                 // be at least as long as gai32RawData, or Array.Copy throws.
-                Array.Copy(Global.Global_Variable.gai32RawData, (int)(0), Global.Global_Variable.gai32RawData_Touch, 0, Global.Global_Variable.gai32RawData.Length);
+                Array.Copy(Global.Global_Variable.gai32RawData, 0, Global.Global_Variable.gai32RawData_Touch, 0, Global.Global_Variable.gai32RawData.Length);
             }
             // Copy data to selected table
             else
             {
-                Array.Copy(Global.Global_Variable.gai32RawData, (int)(0), Global.Global_Variable.gai32RawData_BG, 0, Global.Global_Variable.gai32RawData.Length);
+                Array.Copy(Global.Global_Variable.gai32RawData, 0, Global.Global_Variable.gai32RawData_BG, 0, Global.Global_Variable.gai32RawData.Length);
             }
 
             return re;
@@ -657,7 +657,7 @@ namespace SOP
             // upper case, so 0x231A gives "IXBENIX231A".
             if (String.Format("IXBENIX{0:X}", Global.Global_Variable.gu16MCU_Version) != TPLProcess.TPLCatagory)
             {
-                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1029, 10, 0);
+                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, Global.MessageDefine.WM_SHOWINSTRUCTION, (int)Global.ParameterDefine.ChannelTouch.Busy, 0);
                 ShowMessage("IC name is not match settings", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 re = false;
                 return re;
@@ -672,7 +672,7 @@ namespace SOP
             // Versions below 0x030100 are refused: 0x030100 itself passes, 0x0300FF does not.
             if (Global.Global_Variable.gu32Protocol_Version < 0x030100)
             {
-                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1029, 10, 0);
+                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, Global.MessageDefine.WM_SHOWINSTRUCTION, (int)Global.ParameterDefine.ChannelTouch.Busy, 0);
                 ShowMessage("FW protocol does not support auto tuning function", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 re = false;
                 return re;
@@ -688,7 +688,7 @@ namespace SOP
             // only after Read_Data_State has succeeded.
             if (!IsChannelScan && !Global.Global_Variable.gbolTuning_Support)
             {
-                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1029, 10, 0);
+                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, Global.MessageDefine.WM_SHOWINSTRUCTION, (int)Global.ParameterDefine.ChannelTouch.Busy, 0);
                 ShowMessage("FW does not support auto tuning function", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 re = false;
                 return re;
@@ -724,7 +724,7 @@ namespace SOP
                 }
             }
             // Get report Rate time
-            Global.Global_Struct.ParameterBuffer.dScanTime = (1000.0 / (double)i32TargetReportRate) - (double)Global.Global_Struct.ParameterBuffer.i32AlgoTime;
+            Global.Global_Struct.ParameterBuffer.dScanTime = (1000.0 / i32TargetReportRate) - Global.Global_Struct.ParameterBuffer.i32AlgoTime;
 
             #endregion
 
@@ -743,7 +743,7 @@ namespace SOP
             // MyDeviceDetected below.
             if (!UsbHid.FindTheHid(Global.Global_Variable.gs32pHandle))
             {
-                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, 1029, 10, 0);                
+                Global.MessageDefine.SendMessage(Global.Global_Variable.gs32pHandle, Global.MessageDefine.WM_SHOWINSTRUCTION, (int)Global.ParameterDefine.ChannelTouch.Busy, 0);                
             }
 
             if (UsbHid.MyDeviceDetected)
@@ -760,11 +760,11 @@ namespace SOP
                 /******************************/
 
                 // Start to read USB
-                Thread_Setting(1, ref thdUsbRead, new ThreadStart(ThreadFunc_UsbRead));
-                Thread_Setting(1, ref thdStartTest, new ThreadStart(ThreadFunc_StartTest));
+                Thread_Setting(Global.ThreadStatus.THREAD_RUN, ref thdUsbRead, new ThreadStart(ThreadFunc_UsbRead));
+                Thread_Setting(Global.ThreadStatus.THREAD_RUN, ref thdStartTest, new ThreadStart(ThreadFunc_StartTest));
 
                 //Change Display Table
-                TabControl_Set_SelectIndex(enumTableControlState.RawData);
+                TabControl_Set_SelectIndex(enumTabControlState.RawData);
             }
         }
         private void btnStopRecord_Click(object sender, EventArgs e)
@@ -782,19 +782,19 @@ namespace SOP
             while (!IsStopTest)
             {
                 ScanCh_AICore();
-                if (gus16RecordStatus == 1 && !IsUserStopTest)
+                if (gus16RecordStatus == Global.RecordStatus.RECORD_GETDATA && !IsUserStopTest)
                 {
                     // A failure only sets status 3 and the error state; no Thread_Setting or
                     // CDC_Finish call follows, unlike in ThreadFunc_StartTest.
                     if (ScanCh_AIProcess() == false)
                     {
-                        gus16RecordStatus = 3;
+                        gus16RecordStatus = Global.RecordStatus.RECORD_FINISH;
                         genumScanChAICoreStatus = enumScanChAICoreState.ERROR;
                     }
                 }
-                else if (gus16RecordStatus == 2)
+                else if (gus16RecordStatus == Global.RecordStatus.RECORD_SUSPENDING)
                 {
-                    gus16RecordStatus = 3;
+                    gus16RecordStatus = Global.RecordStatus.RECORD_FINISH;
                 }
                 else
                 {
@@ -809,25 +809,25 @@ namespace SOP
             while (!IsStopTest)
             {
                 AI_Core();
-                if (gus16RecordStatus == 1 && !IsUserStopTest)
+                if (gus16RecordStatus == Global.RecordStatus.RECORD_GETDATA && !IsUserStopTest)
                 {
                     // On failure, Thread_Setting is called with 2 for the USB read thread and
                     // CDC_Finish is sent, before status becomes 3 and the core is marked as error.
                     if (AI_Process() == false)
                     {
-                        Thread_Setting(2, ref thdUsbRead, new ThreadStart(ThreadFunc_UsbRead));
+                        Thread_Setting(Global.ThreadStatus.THREAD_ABORT, ref thdUsbRead, new ThreadStart(ThreadFunc_UsbRead));
                         CDCProtocol.CDC_Finish(ref UsbHid);
-                        gus16RecordStatus = 3;
+                        gus16RecordStatus = Global.RecordStatus.RECORD_FINISH;
                         genumAICoreStatus = enumAICoreState.ERROR;
                     }
                 }
-                else if (gus16RecordStatus == 2)
+                else if (gus16RecordStatus == Global.RecordStatus.RECORD_SUSPENDING)
                 {
-                    gus16RecordStatus = 3;
+                    gus16RecordStatus = Global.RecordStatus.RECORD_FINISH;
                 }
-                else if (gus16RecordStatus == 5)
+                else if (gus16RecordStatus == Global.RecordStatus.NON)
                 {
-                    gus16RecordStatus = 3;
+                    gus16RecordStatus = Global.RecordStatus.RECORD_FINISH;
                 }
             }
         }

@@ -25,32 +25,32 @@ namespace SOP
             // Half the channel count, rounded up for odd counts, is the quadrant boundary. For
             // example, 15 sense channels give 8 (indices 0-7 versus 8-14), and 16 also give 8. A
             // count of 1 gives 1, so every node lands in quadrant 0.
-            byte NewY = (byte)(1.0 * Global._SYS_OTHERS.gu8Sense_Ch_NUM / 2 + 0.5);
-            byte NewX = (byte)(1.0 * Global._SYS_OTHERS.gu8Drive_Ch_NUM / 2 + 0.5);
+            byte SenseHalf = (byte)(1.0 * Global._SYS_OTHERS.gu8Sense_Ch_NUM / 2 + 0.5);
+            byte DriveHalf = (byte)(1.0 * Global._SYS_OTHERS.gu8Drive_Ch_NUM / 2 + 0.5);
 
             // Search the peak nodes
-            Point tempPoint = new Point(0, 0);
-            int Max_Num;
+            Point PeakQuadrant = new Point(0, 0);
+            int PeakDelta;
             // Both arrays are indexed [drive half, sense half]. Maxima start at 0, so only
             // positive deltas count. A quadrant with no positive delta keeps point (0,0) and
             // maximum 0.
             int[,] Max_Array = { { 0, 0 }, { 0, 0 } };
             Point[,] PeakNodePoint = { { new Point(0, 0), new Point(0, 0) }, { new Point(0, 0), new Point(0, 0) } };
 
-            string ZZ, YY;
+            string DeltaLine;
             int X, Y;
-            byte NY, NX;
+            byte SenseQuadrant, DriveQuadrant;
 
             for (X = 0; X < Global._SYS_OTHERS.gu8Sense_Ch_NUM; X++)
             {
-                ZZ = String.Format("\t{0},", X);
+                DeltaLine = String.Format("\t{0},", X);
 
                 for (Y = 0; Y < Global._SYS_OTHERS.gu8Drive_Ch_NUM; Y++)
                 {
-                    // The quadrant index is always 0 or 1. For example, drive index 9 with NewX 8
+                    // The quadrant index is always 0 or 1. For example, drive index 9 with DriveHalf 8
                     // gives 1, and index 7 gives 0.
-                    NX = (byte)(Y / NewX);
-                    NY = (byte)(X / NewY);
+                    DriveQuadrant = (byte)(Y / DriveHalf);
+                    SenseQuadrant = (byte)(X / SenseHalf);
 
                     // Raw arrays are indexed [drive, sense], that is [Y, X]. The delta is
                     // background minus touch, so a touch that lowers the raw count shows as
@@ -59,66 +59,65 @@ namespace SOP
 
                     // Strict > keeps the first node scanned when two nodes in a quadrant share the
                     // maximum.
-                    if (Global.Global_Variable.gai32RawData_DeltaC[Y, X] > Max_Array[NX, NY])
+                    if (Global.Global_Variable.gai32RawData_DeltaC[Y, X] > Max_Array[DriveQuadrant, SenseQuadrant])
                     {
-                        PeakNodePoint[NX, NY].X = X;
-                        PeakNodePoint[NX, NY].Y = Y;
-                        Max_Array[NX, NY] = Global.Global_Variable.gai32RawData_DeltaC[Y, X];
+                        PeakNodePoint[DriveQuadrant, SenseQuadrant].X = X;
+                        PeakNodePoint[DriveQuadrant, SenseQuadrant].Y = Y;
+                        Max_Array[DriveQuadrant, SenseQuadrant] = Global.Global_Variable.gai32RawData_DeltaC[Y, X];
                     }
 
-                    YY = String.Format("\t{0},", Global.Global_Variable.gai32RawData_DeltaC[Y, X]);
-                    ZZ += YY;
+                    DeltaLine += String.Format("\t{0},", Global.Global_Variable.gai32RawData_DeltaC[Y, X]);
                 }
 
                 // Prints one console line per sense channel, listing its deltas across all drive
                 // channels.
-                Console.WriteLine(ZZ);
+                Console.WriteLine(DeltaLine);
             }
 
             // Picks the strongest quadrant. A tie between [0,0] and [0,1] goes to [0,1], and [1,0]
             // or [1,1] win only when strictly larger.
             if (Max_Array[0, 0] > Max_Array[0, 1])
             {
-                tempPoint.X = 0;
-                tempPoint.Y = 0;
-                Max_Num = Max_Array[0, 0];
+                PeakQuadrant.X = 0;
+                PeakQuadrant.Y = 0;
+                PeakDelta = Max_Array[0, 0];
             }
             else
             {
-                tempPoint.X = 0;
-                tempPoint.Y = 1;
-                Max_Num = Max_Array[0, 1];
+                PeakQuadrant.X = 0;
+                PeakQuadrant.Y = 1;
+                PeakDelta = Max_Array[0, 1];
             }
 
-            if (Max_Array[1, 0] > Max_Num)
+            if (Max_Array[1, 0] > PeakDelta)
             {
-                tempPoint.X = 1;
-                tempPoint.Y = 0;
-                Max_Num = Max_Array[1, 0];
+                PeakQuadrant.X = 1;
+                PeakQuadrant.Y = 0;
+                PeakDelta = Max_Array[1, 0];
             }
 
-            if (Max_Array[1, 1] > Max_Num)
+            if (Max_Array[1, 1] > PeakDelta)
             {
-                tempPoint.X = 1;
-                tempPoint.Y = 1;
-                Max_Num = Max_Array[1, 1];
+                PeakQuadrant.X = 1;
+                PeakQuadrant.Y = 1;
+                PeakDelta = Max_Array[1, 1];
             }
 
 
             // Peak1 must reach FIND_PEAK_DELTA_C; otherwise the frame is treated as having no
             // usable touch.
-            if (Max_Num < Global.Criterion.FIND_PEAK_DELTA_C)
+            if (PeakDelta < Global.Criterion.FIND_PEAK_DELTA_C)
             {
                 return false;
             }
 
-            Global.PeakPoint.Peak1.X = PeakNodePoint[tempPoint.X, tempPoint.Y].X;
-            Global.PeakPoint.Peak1.Y = PeakNodePoint[tempPoint.X, tempPoint.Y].Y;
+            Global.PeakPoint.Peak1.X = PeakNodePoint[PeakQuadrant.X, PeakQuadrant.Y].X;
+            Global.PeakPoint.Peak1.Y = PeakNodePoint[PeakQuadrant.X, PeakQuadrant.Y].Y;
 
             // Flipping both indices selects the diagonally opposite quadrant: [0,0] pairs with
             // [1,1], and [0,1] pairs with [1,0].
-            Global.PeakPoint.Peak2.X = PeakNodePoint[tempPoint.X == 1 ? 0 : 1, tempPoint.Y == 1 ? 0 : 1].X;
-            Global.PeakPoint.Peak2.Y = PeakNodePoint[tempPoint.X == 1 ? 0 : 1, tempPoint.Y == 1 ? 0 : 1].Y;
+            Global.PeakPoint.Peak2.X = PeakNodePoint[PeakQuadrant.X == 1 ? 0 : 1, PeakQuadrant.Y == 1 ? 0 : 1].X;
+            Global.PeakPoint.Peak2.Y = PeakNodePoint[PeakQuadrant.X == 1 ? 0 : 1, PeakQuadrant.Y == 1 ? 0 : 1].Y;
 
 
             // Peak2 is checked by its delta at its own node against the same threshold as Peak1. A
@@ -161,7 +160,7 @@ namespace SOP
                 // updated.
                 if (int.Parse(sqR["Candidate"].ToString()) == 1)
                 {
-                    AvgFarNear = TDF_Satisfy_Calculation1(int.Parse(sqR["Number"].ToString()), "MutualPeakTable");
+                    AvgFarNear = TDF_Satisfy_FarNear(int.Parse(sqR["Number"].ToString()), "MutualPeakTable");
 
                     // A setting fails when its two peaks differ on average by MC_NEAR_FAR_DELTA_C
                     // or more, for example 50 against a limit of 40.
@@ -182,7 +181,7 @@ namespace SOP
                         //=====================================
                         // (2) SNR Criterion  Near - Far method
                         //=====================================
-                        SNR = TDF_Satisfy_Calculation2(int.Parse(sqR["Number"].ToString()), "MutualPeakTable");
+                        SNR = TDF_Satisfy_SNR(int.Parse(sqR["Number"].ToString()), "MutualPeakTable");
 
                         // An SNR at or below the limit fails. Any setting whose SNR was reported
                         // as 0 dB therefore fails whenever SNR_CRITERION is 0 or above.
@@ -282,28 +281,28 @@ namespace SOP
                                 // single delta. For example, 900 / 1000 = 0.9 passes, while 700 /
                                 // 1000 = 0.7 fails. A zero maximum gives infinity or NaN, which is
                                 // forced to 0 and so fails.
-                                Double Operation = DeltaC75 / MaxPeakDeltaC;
-                                if (Double.IsInfinity(Operation) || Double.IsNaN(Operation) || Double.IsNegativeInfinity(Operation) || Double.IsPositiveInfinity(Operation))
+                                Double DeltaCRatio = DeltaC75 / MaxPeakDeltaC;
+                                if (Double.IsInfinity(DeltaCRatio) || Double.IsNaN(DeltaCRatio) || Double.IsNegativeInfinity(DeltaCRatio) || Double.IsPositiveInfinity(DeltaCRatio))
                                 {
-                                    Operation = 0;
+                                    DeltaCRatio = 0;
                                 }
 
                                 // The setting also fails when the average delta reaches 4000. The
                                 // ratio, not the delta, is what gets stored in the DeltaC75
                                 // column.
-                                if ((Operation <= 0.75) || (DeltaC75 >= 4000))
+                                if ((DeltaCRatio <= 0.75) || (DeltaC75 >= 4000))
                                 {
                                     // Only the outer row is updated; the other rows in the group
                                     // are judged when the outer loop reaches them.
                                     script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchMutualTable SET Candidate = 0, DeltaC75 = {0} WHERE Number = {1};",
-                                                            Operation, int.Parse(sqR["Number"].ToString()));
+                                                            DeltaCRatio, int.Parse(sqR["Number"].ToString()));
 
                                     SQLDB5.ExecuteSQLCommandNonQuery(script);
                                 }
                                 else
                                 {
                                     script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchMutualTable SET DeltaC75 = {0} WHERE Number = {1};",
-                                                            Operation, int.Parse(sqR["Number"].ToString()));
+                                                            DeltaCRatio, int.Parse(sqR["Number"].ToString()));
 
                                     SQLDB5.ExecuteSQLCommandNonQuery(script);
                                 }
@@ -390,12 +389,10 @@ namespace SOP
         /// setting; for example, averages 850 and 800 give 50. PeakTableName is placed straight
         /// into the SQL text, so it must be one of the fixed peak table names.
         /// </summary>
-        public double TDF_Satisfy_Calculation1(int Number, string PeakTableName)
+        public double TDF_Satisfy_FarNear(int Number, string PeakTableName)
         {
             string script = String.Format("SELECT ABS(AVG(Peak1DeltaC)-AVG(Peak2DeltaC)) FROM {0} WHERE Number = {1};", PeakTableName, Number);
-            double AvgFarNear = double.Parse(SQLDB2.ExecuteSQLCommandWithQueryScalarDOU(script).ToString());
-
-            return AvgFarNear;
+            return double.Parse(SQLDB2.ExecuteSQLCommandWithQueryScalarDOU(script).ToString());
         }
 
 
@@ -403,15 +400,15 @@ namespace SOP
         /// Computes the SNR in dB of one setting from its Peak1 samples. The signal is |mean
         /// touched - mean untouched|, and the noise is the larger of the two standard deviations.
         /// </summary>
-        public double TDF_Satisfy_Calculation2(int Number, string PeakTableName)
+        public double TDF_Satisfy_SNR(int Number, string PeakTableName)
         {
             string script;
 
-            double Peak1RawdataStd = 0;
-            double Peak2RawdataStd = 0;
+            double Peak1TouchStd = 0;
+            double Peak1UnTouchStd = 0;
             double NoiseMAX = 0;
 
-            double SNR_C = 0;
+            double Signal = 0;
 
             double Peak1Touch = 0, Peak1UnTouch = 0;
             SQLiteDataReader sqR;
@@ -430,38 +427,36 @@ namespace SOP
             sqR = SQLDB2.ExecuteSQLCommandWithQuery(script);
             while (sqR.Read())
             {
-                Peak1RawdataStd += Math.Pow(double.Parse(sqR["Peak1Touch"].ToString()) - Peak1Touch, 2);
+                Peak1TouchStd += Math.Pow(double.Parse(sqR["Peak1Touch"].ToString()) - Peak1Touch, 2);
             }
             sqR.Close();
 
             // The sum of squares is divided by u16SNR_FRAME_CNT, not by the number of rows read,
             // so the table is expected to hold exactly that many frames per Number.
-            Peak1RawdataStd /= Global.Global_Struct.ParameterBuffer.u16SNR_FRAME_CNT; Peak1RawdataStd = Math.Sqrt(Peak1RawdataStd);
+            Peak1TouchStd /= Global.Global_Struct.ParameterBuffer.u16SNR_FRAME_CNT; Peak1TouchStd = Math.Sqrt(Peak1TouchStd);
 
             // Noise of the untouched frames
             sqR = SQLDB2.ExecuteSQLCommandWithQuery(script);
             while (sqR.Read())
             {
-                // Despite its name, Peak2RawdataStd holds the noise of the untouched Peak1
-                // samples.
-                Peak2RawdataStd += Math.Pow(double.Parse(sqR["Peak1UnTouch"].ToString()) - Peak1UnTouch, 2);
+                Peak1UnTouchStd += Math.Pow(double.Parse(sqR["Peak1UnTouch"].ToString()) - Peak1UnTouch, 2);
             }
             sqR.Close();
 
-            Peak2RawdataStd /= Global.Global_Struct.ParameterBuffer.u16SNR_FRAME_CNT; Peak2RawdataStd = Math.Sqrt(Peak2RawdataStd);
+            Peak1UnTouchStd /= Global.Global_Struct.ParameterBuffer.u16SNR_FRAME_CNT; Peak1UnTouchStd = Math.Sqrt(Peak1UnTouchStd);
 
             // Find the maximum noise value for all Estimated Touch condition
-            NoiseMAX = Math.Max(Peak1RawdataStd, Peak2RawdataStd);
+            NoiseMAX = Math.Max(Peak1TouchStd, Peak1UnTouchStd);
 
             // Example: means 1000 and 1100 give a signal of 100; with worst-case noise 2, SNR =
             // 20*log10(50), about 34 dB.
-            SNR_C = Math.Abs(Peak1Touch - Peak1UnTouch);
+            Signal = Math.Abs(Peak1Touch - Peak1UnTouch);
 
 
 
             // Zero noise gives infinity, zero signal gives minus infinity, and 0/0 gives NaN; all
             // of these are reported as 0 dB. A zero frame count also ends here as 0 dB.
-            double SNR_dB = 20 * Math.Log10(SNR_C / NoiseMAX);
+            double SNR_dB = 20 * Math.Log10(Signal / NoiseMAX);
             if (Double.IsNaN(SNR_dB) || Double.IsInfinity(SNR_dB) || Double.IsNegativeInfinity(SNR_dB) || Double.IsPositiveInfinity(SNR_dB))
             {
                 SNR_dB = 0;
@@ -497,7 +492,7 @@ namespace SOP
             {
                 if (int.Parse(sqR["Candidate"].ToString()) == 1)
                 {
-                    AvgFarNear = TDF_Satisfy_Calculation1(int.Parse(sqR["Number"].ToString()), "SCXPeakTable");
+                    AvgFarNear = TDF_Satisfy_FarNear(int.Parse(sqR["Number"].ToString()), "SCXPeakTable");
 
                     if (AvgFarNear >= Global.Criterion.SC_NEAR_FAR_DELTA_C)
                     {
@@ -516,7 +511,7 @@ namespace SOP
                         //=====================================
                         // (2) SNR Criterion  Near - Far method
                         //=====================================
-                        SNR = TDF_Satisfy_Calculation2(int.Parse(sqR["Number"].ToString()), "SCXPeakTable");
+                        SNR = TDF_Satisfy_SNR(int.Parse(sqR["Number"].ToString()), "SCXPeakTable");
 
                         if (SNR <= Global.Criterion.SNR_CRITERION)
                         {
@@ -603,23 +598,23 @@ namespace SOP
 
                                 // A zero group maximum is forced to a ratio of 0 and fails the
                                 // 0.75 test.
-                                Double Operation = DeltaC75 / MaxPeakDeltaC;
-                                if (Double.IsInfinity(Operation) || Double.IsNaN(Operation) || Double.IsNegativeInfinity(Operation) || Double.IsPositiveInfinity(Operation))
+                                Double DeltaCRatio = DeltaC75 / MaxPeakDeltaC;
+                                if (Double.IsInfinity(DeltaCRatio) || Double.IsNaN(DeltaCRatio) || Double.IsNegativeInfinity(DeltaCRatio) || Double.IsPositiveInfinity(DeltaCRatio))
                                 {
-                                    Operation = 0;
+                                    DeltaCRatio = 0;
                                 }
 
-                                if ((Operation <= 0.75) || (DeltaC75 >= 4000))
+                                if ((DeltaCRatio <= 0.75) || (DeltaC75 >= 4000))
                                 {
                                     script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchSCXTable SET Candidate = 0, DeltaC75 = {0} WHERE Number = {1};",
-                                                            Operation, int.Parse(sqR["Number"].ToString()));
+                                                            DeltaCRatio, int.Parse(sqR["Number"].ToString()));
 
                                     SQLDB5.ExecuteSQLCommandNonQuery(script);
                                 }
                                 else
                                 {
                                     script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchSCXTable SET DeltaC75 = {0} WHERE Number = {1};",
-                                                            Operation, int.Parse(sqR["Number"].ToString()));
+                                                            DeltaCRatio, int.Parse(sqR["Number"].ToString()));
 
                                     SQLDB5.ExecuteSQLCommandNonQuery(script);
                                 }
@@ -692,7 +687,7 @@ namespace SOP
             {
                 if (int.Parse(sqR["Candidate"].ToString()) == 1)
                 {
-                    AvgFarNear = TDF_Satisfy_Calculation1(int.Parse(sqR["Number"].ToString()), "SCYPeakTable");
+                    AvgFarNear = TDF_Satisfy_FarNear(int.Parse(sqR["Number"].ToString()), "SCYPeakTable");
 
                     if (AvgFarNear >= Global.Criterion.SC_NEAR_FAR_DELTA_C)
                     {
@@ -711,7 +706,7 @@ namespace SOP
                         //=====================================
                         // (2) SNR Criterion  Near - Far method
                         //=====================================
-                        SNR = TDF_Satisfy_Calculation2(int.Parse(sqR["Number"].ToString()), "SCYPeakTable");
+                        SNR = TDF_Satisfy_SNR(int.Parse(sqR["Number"].ToString()), "SCYPeakTable");
 
                         if (SNR <= Global.Criterion.SNR_CRITERION)
                         {
@@ -795,23 +790,23 @@ namespace SOP
                                 }
                                 sqR_Series_Found_Candidate1.Close();
 
-                                Double Operation = DeltaC75 / MaxPeakDeltaC;
-                                if (Double.IsInfinity(Operation) || Double.IsNaN(Operation) || Double.IsNegativeInfinity(Operation) || Double.IsPositiveInfinity(Operation))
+                                Double DeltaCRatio = DeltaC75 / MaxPeakDeltaC;
+                                if (Double.IsInfinity(DeltaCRatio) || Double.IsNaN(DeltaCRatio) || Double.IsNegativeInfinity(DeltaCRatio) || Double.IsPositiveInfinity(DeltaCRatio))
                                 {
-                                    Operation = 0;
+                                    DeltaCRatio = 0;
                                 }
 
-                                if ((Operation <= 0.75) || (DeltaC75 >= 4000))
+                                if ((DeltaCRatio <= 0.75) || (DeltaC75 >= 4000))
                                 {
                                     script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchSCYTable SET Candidate = 0, DeltaC75 = {0} WHERE Number = {1};",
-                                                            Operation, int.Parse(sqR["Number"].ToString()));
+                                                            DeltaCRatio, int.Parse(sqR["Number"].ToString()));
 
                                     SQLDB5.ExecuteSQLCommandNonQuery(script);
                                 }
                                 else
                                 {
                                     script = String.Format(CultureInfo.InvariantCulture, "UPDATE FindMaxTouchSCYTable SET DeltaC75 = {0} WHERE Number = {1};",
-                                                            Operation, int.Parse(sqR["Number"].ToString()));
+                                                            DeltaCRatio, int.Parse(sqR["Number"].ToString()));
 
                                     SQLDB5.ExecuteSQLCommandNonQuery(script);
                                 }

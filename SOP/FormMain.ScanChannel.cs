@@ -31,7 +31,7 @@ namespace SOP
                 case enumScanChAICoreState.INITIAL:
                     {
                         ControlVariable.Clear();
-                        MessageDefine.SendMessage(Global_Variable.gs32pHandle, 1029, (int)ParameterDefine.ChannelTouch.Hide, 0);
+                        MessageDefine.SendMessage(Global_Variable.gs32pHandle, MessageDefine.WM_SHOWINSTRUCTION, (int)ParameterDefine.ChannelTouch.Hide, 0);
                         MessageDefine.SendMessage(Global_Variable.gs32pHandle, 1026, 0, 0);
                         genumScanChAICoreStatus = enumScanChAICoreState.GET_IC_INFORMATION;
                         break;
@@ -61,13 +61,13 @@ namespace SOP
                     {
                         if (genumScanChAICoreStatus == enumScanChAICoreState.USER_STOP)
                         {
-                            MessageDefine.SendMessage(Global_Variable.gs32pHandle, 1029, (int)ParameterDefine.ChannelTouch.HideALL, 0);
+                            MessageDefine.SendMessage(Global_Variable.gs32pHandle, MessageDefine.WM_SHOWINSTRUCTION, (int)ParameterDefine.ChannelTouch.HideALL, 0);
                         }
                         else if (genumScanChAICoreStatus == enumScanChAICoreState.ERROR)
                         {
-                            MessageDefine.SendMessage(Global_Variable.gs32pHandle, 1029, (int)ParameterDefine.ChannelTouch.Busy, 0);
+                            MessageDefine.SendMessage(Global_Variable.gs32pHandle, MessageDefine.WM_SHOWINSTRUCTION, (int)ParameterDefine.ChannelTouch.Busy, 0);
                         }
-                        Thread_Setting(2, ref thdUsbRead, ThreadFunc_UsbRead);
+                        Thread_Setting(ThreadStatus.THREAD_ABORT, ref thdUsbRead, ThreadFunc_UsbRead);
                         CDCProtocol.CDC_Finish(ref UsbHid);
                         gus16RecordStatus = RecordStatus.RECORD_FINISH;
                         IsStopTest = true;

@@ -179,7 +179,7 @@ namespace SOP
                 if (rtn == DialogResult.Yes)
                 {
                     genumAICoreStatus = enumAICoreState.FIND_MINIMUM_TOUCH;
-                    AICoreState[(int)((byte)enumAICoreState.FIND_MINIMUM_TOUCH)] = false;
+                    AICoreState[(int)enumAICoreState.FIND_MINIMUM_TOUCH] = false;
                     return Global.Global_Variable.SendCommandResult;
                 }
             }
@@ -201,7 +201,7 @@ namespace SOP
                         if (rtn == DialogResult.Yes)
                         {
                             genumAICoreStatus = enumAICoreState.FIND_MINIMUM_TOUCH;
-                            AICoreState[(int)((byte)enumAICoreState.FIND_MINIMUM_TOUCH)] = false;
+                            AICoreState[(int)enumAICoreState.FIND_MINIMUM_TOUCH] = false;
                             return Global.Global_Variable.SendCommandResult;
                         }
                     }
@@ -219,7 +219,7 @@ namespace SOP
                             if (rtn == DialogResult.Yes)
                             {
                                 genumAICoreStatus = enumAICoreState.FIND_MINIMUM_TOUCH;
-                                AICoreState[(int)((byte)enumAICoreState.FIND_MINIMUM_TOUCH)] = false;
+                                AICoreState[(int)enumAICoreState.FIND_MINIMUM_TOUCH] = false;
                                 return Global.Global_Variable.SendCommandResult;
                             }
                         }

@@ -164,8 +164,8 @@ namespace SOP
                 {
                     foreach (DataGridViewRow Row in TmpDataGridView.Rows)
                     {
-                        if (Convert.ToInt32(Row.Cells[(int)enumDataGridViewColumn._PAGECOUNT_].Value) == i32Group
-                            && Convert.ToInt32(Row.Cells[(int)enumDataGridViewColumn._ITEMCOUNT_].Value) == i32Item)
+                        if (Convert.ToInt32(Row.Cells[(int)enumDataGridViewColumn._PAGEINDEX_].Value) == i32Group
+                            && Convert.ToInt32(Row.Cells[(int)enumDataGridViewColumn._ITEMINDEX_].Value) == i32Item)
                         {
                             Row.Cells[(int)enumDataGridViewColumn._VALUE_].Value = (int)Value;
                         }
@@ -195,8 +195,8 @@ namespace SOP
                 return;
             }
             Row.Cells[e.ColumnIndex].ErrorText = "";
-            TPLProcess.XMLContent[Convert.ToInt32(Row.Cells[(int)enumDataGridViewColumn._PAGECOUNT_].Value)]
-                .lsTuningVar[Convert.ToInt32(Row.Cells[(int)enumDataGridViewColumn._ITEMCOUNT_].Value)].alValue[0] = i32Value;
+            TPLProcess.XMLContent[Convert.ToInt32(Row.Cells[(int)enumDataGridViewColumn._PAGEINDEX_].Value)]
+                .lsTuningVar[Convert.ToInt32(Row.Cells[(int)enumDataGridViewColumn._ITEMINDEX_].Value)].alValue[0] = i32Value;
         }
         #endregion
 

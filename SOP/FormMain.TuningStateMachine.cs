@@ -35,7 +35,7 @@ namespace SOP
                 case enumAICoreState.FIND_PEAK_TOUCH_NOTIFY:
                 case enumAICoreState.SWEEP_PARAMETER_REMOVE_ANY_TOUCH_NOTIFY:
                     {
-                        MessageDefine.SendMessage(Global_Variable.gs32pHandle, 1029, i32Notification, 0);
+                        MessageDefine.SendMessage(Global_Variable.gs32pHandle, MessageDefine.WM_SHOWINSTRUCTION, i32Notification, 0);
                         genumAICoreStatus++;
                         gus16RecordStatus = RecordStatus.RECORD_SUSPENDING;
                         break;
@@ -46,9 +46,9 @@ namespace SOP
                     {
                         if (i32Notification != 0)
                         {
-                            MessageDefine.SendMessage(Global_Variable.gs32pHandle, 1029, i32Notification, 0);
+                            MessageDefine.SendMessage(Global_Variable.gs32pHandle, MessageDefine.WM_SHOWINSTRUCTION, i32Notification, 0);
                         }
-                        Thread_Setting(2, ref thdUsbRead, ThreadFunc_UsbRead);
+                        Thread_Setting(ThreadStatus.THREAD_ABORT, ref thdUsbRead, ThreadFunc_UsbRead);
                         CDCProtocol.CDC_Finish(ref UsbHid);
                         SQLDB1.CloseDataBase();
                         SQLDB2.CloseDataBase();
@@ -63,7 +63,7 @@ namespace SOP
                             this.Invoke(new MethodInvoker(delegate ()
                             {
                                 DiagramOptimum.Parent = tabControlMain;
-                                TabControl_Set_SelectIndex(enumTableControlState.Diagram);
+                                TabControl_Set_SelectIndex(enumTabControlState.Diagram);
                                 textBox1.Text = AppDomain.CurrentDomain.BaseDirectory + "TuningData.db";
                                 radioOptimumPeak1.Checked = true;
                                 radioOptimumMC.Checked = true;
@@ -80,7 +80,7 @@ namespace SOP
                             AICoreState[(int)genumAICoreStatus] = true;
                             if (i32Notification != 0)
                             {
-                                MessageDefine.SendMessage(Global_Variable.gs32pHandle, 1029, i32Notification, 0);
+                                MessageDefine.SendMessage(Global_Variable.gs32pHandle, MessageDefine.WM_SHOWINSTRUCTION, i32Notification, 0);
                             }
                             // The two enums are mapped by name; the peak-node and settle steps are
                             // the process's CHECK_PEAK and NOTOUCH (the untouched data is judged).

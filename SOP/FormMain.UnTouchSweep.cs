@@ -305,20 +305,20 @@ namespace SOP
                     }
                     else
                     {
-                        int RX_Offset, P2Y_Offset;
-                        RX_Offset = PeakPoint.Peak1.Y;
-                        P2Y_Offset = PeakPoint.Peak2.Y;
+                        int SavedPeak1Y, SavedPeak2Y;
+                        SavedPeak1Y = PeakPoint.Peak1.Y;
+                        SavedPeak2Y = PeakPoint.Peak2.Y;
                         // On controllers other than IXBENIX2315 and IXBENIX2312, each peak's Y is mirrored
                         // across the TX range before Set_Self_DAC. With TX_StartCH 0, TX_EndCH 19
                         // and Y 5, the value written is 19 - 0 - 5 = 14.
-                        PeakPoint.Peak1.Y = Global_Struct.ParameterBuffer.u16TX_EndCH - Global_Struct.ParameterBuffer.u16TX_StartCH - RX_Offset;
-                        PeakPoint.Peak2.Y = Global_Struct.ParameterBuffer.u16TX_EndCH - Global_Struct.ParameterBuffer.u16TX_StartCH - P2Y_Offset;
+                        PeakPoint.Peak1.Y = Global_Struct.ParameterBuffer.u16TX_EndCH - Global_Struct.ParameterBuffer.u16TX_StartCH - SavedPeak1Y;
+                        PeakPoint.Peak2.Y = Global_Struct.ParameterBuffer.u16TX_EndCH - Global_Struct.ParameterBuffer.u16TX_StartCH - SavedPeak2Y;
                         Global_Variable.SendCommandResult = WriteProtocol.Set_Self_DAC(ref UsbHid);
                         // The original Y values are put back right after the write. The SCY table
                         // indexes gai32SC_XY by Peak.Y, so leaving the mirrored values in place
                         // would read the wrong entries.
-                        PeakPoint.Peak1.Y = RX_Offset;
-                        PeakPoint.Peak2.Y = P2Y_Offset;
+                        PeakPoint.Peak1.Y = SavedPeak1Y;
+                        PeakPoint.Peak2.Y = SavedPeak2Y;
                     }
                     if (Global_Variable.SendCommandResult == false)
                     {
@@ -480,16 +480,16 @@ namespace SOP
                     }
                     else
                     {
-                        int RX_Offset, P2Y_Offset;
-                        RX_Offset = PeakPoint.Peak1.Y;
-                        P2Y_Offset = PeakPoint.Peak2.Y;
+                        int SavedPeak1Y, SavedPeak2Y;
+                        SavedPeak1Y = PeakPoint.Peak1.Y;
+                        SavedPeak2Y = PeakPoint.Peak2.Y;
                         // Same mirroring as in the SCX pass. The original Y values must be
                         // restored before the UPDATE below, which indexes by Peak1.Y and Peak2.Y.
-                        PeakPoint.Peak1.Y = Global_Struct.ParameterBuffer.u16TX_EndCH - Global_Struct.ParameterBuffer.u16TX_StartCH - RX_Offset;
-                        PeakPoint.Peak2.Y = Global_Struct.ParameterBuffer.u16TX_EndCH - Global_Struct.ParameterBuffer.u16TX_StartCH - P2Y_Offset;
+                        PeakPoint.Peak1.Y = Global_Struct.ParameterBuffer.u16TX_EndCH - Global_Struct.ParameterBuffer.u16TX_StartCH - SavedPeak1Y;
+                        PeakPoint.Peak2.Y = Global_Struct.ParameterBuffer.u16TX_EndCH - Global_Struct.ParameterBuffer.u16TX_StartCH - SavedPeak2Y;
                         Global_Variable.SendCommandResult = WriteProtocol.Set_Self_DAC(ref UsbHid);
-                        PeakPoint.Peak1.Y = RX_Offset;
-                        PeakPoint.Peak2.Y = P2Y_Offset;
+                        PeakPoint.Peak1.Y = SavedPeak1Y;
+                        PeakPoint.Peak2.Y = SavedPeak2Y;
                     }
                     if (Global_Variable.SendCommandResult == false)
                     {

@@ -39,7 +39,7 @@ namespace SOP
         private DalnoLix.Read_Protocol ReadProtocol = new DalnoLix.Read_Protocol();
         private DalnoLix.Write_Protocol WriteProtocol = new DalnoLix.Write_Protocol(ref Global.Global_Variable.gabWriteBuffer, ref Global.Global_Variable.gabReadBuffer);
         private DalnoLix.CDC_Protocol CDCProtocol = new DalnoLix.CDC_Protocol();
-        private ushort gus16RecordStatus = 3;
+        private ushort gus16RecordStatus = RecordStatus.RECORD_FINISH;
         private KK_USB.USBHID UsbHid = new KK_USB.USBHID();
         private DataTable dtScanTime_Pre = new DataTable("ScanTime_Pre");
 
@@ -122,14 +122,14 @@ namespace SOP
             #region // Load VID/PID/Report ID //
             StringBuilder sbVIDPIDReportID = new StringBuilder();
             Global.Global_Function.GetPrivateProfileString("Device_Info", "VID", "0x222A", sbVIDPIDReportID, 256, @"C:\WelroVik.ini");
-            string[] pchVIDPIDReportIDs = sbVIDPIDReportID.ToString().Split(',');
+            string[] astrVIDs = sbVIDPIDReportID.ToString().Split(',');
             // Only the first five comma-separated IDs are used; extra ones are ignored, and slots
             // past the list's length keep their current values. Base-16 conversion accepts an
             // optional "0x" prefix, so "0x222A" and "222A" parse the same. An entry that isn't hex
             // throws here, inside the form constructor.
-            for (int t = 0; ((t < 5) && (t < pchVIDPIDReportIDs.Length)); t++)
+            for (int t = 0; ((t < 5) && (t < astrVIDs.Length)); t++)
             {
-                Global.Global_Variable.gau32VID[t] = Convert.ToUInt32(pchVIDPIDReportIDs[t].Trim(), 16);
+                Global.Global_Variable.gau32VID[t] = Convert.ToUInt32(astrVIDs[t].Trim(), 16);
             }
 
             // The same builder is reused for the second key, so it is emptied first.
