@@ -28,9 +28,6 @@ namespace TuningCompareTool
         private const int _CODE_VERSION_ADDRESS_BYTE_ILI2315_3_ = 52;
         private const int _CODE_VERSION_ADDRESS_BYTE_ILI2315_4_ = 53;
 
-        /// <summary>
-        /// Also used as the base 16 passed to Convert.ToInt32 when parsing hex text.
-        /// </summary>
         private const int _IHEX_MAX_DATA_LEN_ = 16;
 
         public struct HexInfo
@@ -69,8 +66,7 @@ namespace TuningCompareTool
             // from the latest type 04 record and is zero until one is read.
             Byte[] bHexMemAddress = new Byte[2];
             Byte[] bHexAddress = new Byte[2];
-            String strAddress = "";
-            Byte inGetStyle = 0x00;
+            Byte bRecordType = 0x00;
             Byte[] bSaveMemory = new Byte[0x01];
             Int64 bCheckSumTemp = 0L;
             Int32 inStringMappingCount = 0x00;
@@ -122,7 +118,7 @@ namespace TuningCompareTool
                     // The record offset is big-endian in the text, at characters 3 to 6.
                     bHexMemAddress[0x00] = Byte.Parse(strRowHexCode.Substring(3, 0x02), System.Globalization.NumberStyles.HexNumber);
                     bHexMemAddress[0x01] = Byte.Parse(strRowHexCode.Substring(5, 0x02), System.Globalization.NumberStyles.HexNumber);
-                    inGetStyle = Byte.Parse(strRowHexCode.Substring(7, 0x02), System.Globalization.NumberStyles.HexNumber);
+                    bRecordType = Byte.Parse(strRowHexCode.Substring(7, 0x02), System.Globalization.NumberStyles.HexNumber);
 
                     // 先将bSaveMemory的长度设定为此行16进位码的实际数据数。
                     bSaveMemory = new Byte[inGetDataNumber];
@@ -135,12 +131,12 @@ namespace TuningCompareTool
                     }
 
                     // 资料类型为00时，代表此行资料，类型为04时，代表下一行的资料位址
-                    if (inGetStyle == 0x00)
+                    if (bRecordType == 0x00)
                     {
                         // Absolute address = (upper << 16) + offset. Example: upper 0x0001 and
                         // offset 0x2000 give 0x12000.
-                        DecodeHexInfo.StartAddress = Math.Min(DecodeHexInfo.StartAddress, ((Convert.ToInt32(ByteArrayToString(bHexAddress), _IHEX_MAX_DATA_LEN_) << 0x010)
-                                 + Convert.ToInt32(ByteArrayToString(bHexMemAddress), _IHEX_MAX_DATA_LEN_)));
+                        DecodeHexInfo.StartAddress = Math.Min(DecodeHexInfo.StartAddress, ((Convert.ToInt32(ByteArrayToString(bHexAddress), 16) << 0x010)
+                                 + Convert.ToInt32(ByteArrayToString(bHexMemAddress), 16)));
 
                         // Each data record is queued as "AAAAAAAA,DATA;". Bytes are copied into
                         // the buffer only after the whole file is read, because the buffer length
@@ -151,9 +147,9 @@ namespace TuningCompareTool
                         inStringMappingCount++;
                         // inHexAddress ends as the highest end address (start + count), and this
                         // becomes the buffer length. Example: 16 bytes at 0x0100 end at 0x0110.
-                        if ((int)Convert.ToInt32(ByteArrayToString(bHexAddress) + ByteArrayToString(bHexMemAddress), _IHEX_MAX_DATA_LEN_) + inGetDataNumber > inHexAddress)
+                        if (Convert.ToInt32(ByteArrayToString(bHexAddress) + ByteArrayToString(bHexMemAddress), 16) + inGetDataNumber > inHexAddress)
                         {
-                            inHexAddress = Convert.ToInt32(ByteArrayToString(bHexAddress) + ByteArrayToString(bHexMemAddress), _IHEX_MAX_DATA_LEN_) + inGetDataNumber; //决定要配置的宣告陈列大小
+                            inHexAddress = Convert.ToInt32(ByteArrayToString(bHexAddress) + ByteArrayToString(bHexMemAddress), 16) + inGetDataNumber; //决定要配置的宣告陈列大小
                         }
                         for (Int32 i = 0; i < inGetDataNumber; i++)
                         {
@@ -162,26 +158,25 @@ namespace TuningCompareTool
                         }
                     }
 
-                    if (inGetStyle == 0x04)
+                    if (bRecordType == 0x04)
                     {
-                        strAddress = ByteArrayToString(bSaveMemory);
                         // Only the first two data bytes of a type 04 record are used. They are
                         // re-read from the line text.
-                        bHexAddress = new Byte[strAddress.Length / 0x02];
+                        bHexAddress = new Byte[bSaveMemory.Length];
                         for (Int32 i = 0; i < 0x02; i++)
                         {
-                            bHexAddress[i] = (Byte)(Byte.Parse(strRowHexCode.Substring(9 + i * 0x02, 0x02), System.Globalization.NumberStyles.HexNumber));
+                            bHexAddress[i] = Byte.Parse(strRowHexCode.Substring(9 + i * 0x02, 0x02), System.Globalization.NumberStyles.HexNumber);
                         }
                     }
 
-                    if (inGetStyle == 0xAD) //可调参数起始位置
+                    if (bRecordType == 0xAD) //可调参数起始位置
                     {
                         // Type 0xAD is not a standard Intel HEX type. Its data bytes, read as one
                         // big-endian hex number, set TuningAdd.
-                        DecodeHexInfo.TuningAdd = Convert.ToInt32(ByteArrayToString(bSaveMemory), _IHEX_MAX_DATA_LEN_);
+                        DecodeHexInfo.TuningAdd = Convert.ToInt32(ByteArrayToString(bSaveMemory), 16);
                     }
 
-                    if (inGetStyle == 0xAC)
+                    if (bRecordType == 0xAC)
                     {
                         //此典型作法应该是直接给定3个Byte的bSaveMemory，再用转换Function，将其转换成Int32
                         for (Int32 i = 0; i < bSaveMemory.Length; i++)
@@ -241,13 +236,13 @@ namespace TuningCompareTool
                 {
                     // A byte that is no longer 0xFF was set by an earlier record. This fails the
                     // decode and stops copying that record.
-                    if (DecodeHexInfo.HexBuffer[Convert.ToInt32(strHexMapping[i, 0x00], _IHEX_MAX_DATA_LEN_) + k] != 0xFF)
+                    if (DecodeHexInfo.HexBuffer[Convert.ToInt32(strHexMapping[i, 0x00], 16) + k] != 0xFF)
                     {
                         boIsDecodeSuccess = false;
                         break;
                     }
-                    DecodeHexInfo.HexBuffer[(Convert.ToInt32(strHexMapping[i, 0x00], _IHEX_MAX_DATA_LEN_) + k)]
-                       = (Byte)Convert.ToInt32(strHexMapping[i, 0x01].Substring(k * 0x002, 0x002), _IHEX_MAX_DATA_LEN_);
+                    DecodeHexInfo.HexBuffer[(Convert.ToInt32(strHexMapping[i, 0x00], 16) + k)]
+                       = (Byte)Convert.ToInt32(strHexMapping[i, 0x01].Substring(k * 0x002, 0x002), 16);
                 }
             }
 
@@ -281,7 +276,7 @@ namespace TuningCompareTool
             // TagAddress plus each offset must lie inside HexBuffer, or the indexer throws
             // ArgumentOutOfRangeException. Without a type 0xAC record these reads come from the
             // start of the image.
-            DecodeHexInfo.McuName = (uint)(Convert.ToUInt32(DecodeHexInfo.HexBuffer[DecodeHexInfo.TagAddress + _MCU_KERNEL_ADDRESS_LOW_BYTE_]) | (Convert.ToUInt32(DecodeHexInfo.HexBuffer[DecodeHexInfo.TagAddress + _MCU_KERNEL_ADDRESS_HIGH_BYTE_]) << 8));
+            DecodeHexInfo.McuName = Convert.ToUInt32(DecodeHexInfo.HexBuffer[DecodeHexInfo.TagAddress + _MCU_KERNEL_ADDRESS_LOW_BYTE_]) | (Convert.ToUInt32(DecodeHexInfo.HexBuffer[DecodeHexInfo.TagAddress + _MCU_KERNEL_ADDRESS_HIGH_BYTE_]) << 8);
 
             // Chip codes 0x2315 and 0x2312 keep the version at tag offsets 50 to 53. All other
             // codes keep it at 24 to 27.
@@ -355,7 +350,7 @@ namespace TuningCompareTool
         /// byte. The checksum makes all bytes after the colon sum to 0 modulo 256, the check
         /// DecodeIntelHex does. Example: type 01 with no data gives ":00000001FF".
         /// </summary>
-        private static String IntelHexRecord(Byte inGetStyle, Int32 inOffset, Byte[] bSaveMemory)
+        private static String IntelHexRecord(Byte bRecordType, Int32 inOffset, Byte[] bSaveMemory)
         {
             Byte[] bRecord = new Byte[bSaveMemory.Length + 0x05];
             Int32 inCheckSum = 0x00;
@@ -363,7 +358,7 @@ namespace TuningCompareTool
             bRecord[0x00] = (Byte)bSaveMemory.Length;
             bRecord[0x01] = (Byte)(inOffset >> 0x08);
             bRecord[0x02] = (Byte)inOffset;
-            bRecord[0x03] = inGetStyle;
+            bRecord[0x03] = bRecordType;
             Array.Copy(bSaveMemory, 0x00, bRecord, 0x04, bSaveMemory.Length);
             for (Int32 i = 0x00; i < bRecord.Length - 0x01; i++)
             {

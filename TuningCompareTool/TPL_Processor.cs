@@ -152,16 +152,15 @@ namespace TuningCompareTool
                     // C# binds & before ^, so the low byte is XORed with 0x13. The high byte is
                     // XORed only when nonzero, which keeps single-byte characters single-byte.
                     // Example: 0x1234 becomes 0x0127.
-                    Int32 inENByte = Convert.ToInt16(chEncrypt[j] & 0xFF ^ 0x13);
-                    Int32 inEHByte = Convert.ToInt16((chEncrypt[j] & 0xFF00) >> 8);
-                    if (inEHByte != 0)
+                    Int32 inLowByte = chEncrypt[j] & 0xFF ^ 0x13;
+                    Int32 inHighByte = (chEncrypt[j] & 0xFF00) >> 8;
+                    if (inHighByte != 0)
                     {
-                        inEHByte = (Convert.ToInt32((inEHByte ^ 0x13) << 8));
+                        inHighByte = (inHighByte ^ 0x13) << 8;
                     }
-                    chEncrypt[j] = Convert.ToChar(inENByte + inEHByte);
+                    chEncrypt[j] = Convert.ToChar(inLowByte + inHighByte);
                 }
-                String strDecryptTemp = new string(chEncrypt);
-                lsDecrypt.Add(strDecryptTemp);
+                lsDecrypt.Add(new string(chEncrypt));
             }
 
             // UTF-16 with a byte order mark, and CRLF after every line including the last.

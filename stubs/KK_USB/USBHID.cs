@@ -1,5 +1,5 @@
 // Stand-in for the touch-panel controller behind USB HID: no device can be had here, so this class
-// simulates one (see DEVICE.md). It answers what Write_Protocol / CDC_Protocol send and computes
+// simulates one. It answers what Write_Protocol / CDC_Protocol send and computes
 // every reply from the request and its simulated panel: MCU IXBENIX2510, 20 sense x 15 drive
 // channels wired to RX pins 4..23 and TX pins 3..17, raw values that follow the settings written
 // with 0xFA (gain, BK count, TDF, pulse width) plus small noise. Open frames (0x0C) cover the
