@@ -925,7 +925,7 @@ namespace DalnoLix {
 		/// <returns></returns>
 		private bool WaitforSpecifiedFlag(ref bool flag)
 		{
-			            // TickCount is in milliseconds. With C#'s default unchecked arithmetic, the
+            // TickCount is in milliseconds. With C#'s default unchecked arithmetic, the
             // subtraction stays correct even when TickCount wraps past int.MaxValue.
             int s32EnterCheckStatusTime = System.Environment.TickCount;
 
